@@ -1,0 +1,59 @@
+using SQLite;
+
+namespace Monitor_Mobile.DBLocal
+{
+    /// <summary>
+    /// Opens the older endpoint table, which is keyed by name, so its data can be read and then
+    /// cleared. CreateTable makes the table if it is missing, so get() returns an empty list rather
+    /// than failing on a fresh install.
+    /// </summary>
+    public class GetDataFromOldTableConnectionEndPoint
+    {
+        SQLiteConnection connection;
+
+        public GetDataFromOldTableConnectionEndPoint()
+        {
+            try
+            {
+                connection = new SQLiteConnection(credencialesServerDB.DatabasePath, credencialesServerDB.flags);
+                connection.CreateTable<Table.dConnectionEndpoint>();
+                System.Console.WriteLine("Tabla dConnectionEndpoint creada o iniciada");
+            }
+            catch (System.Exception e)
+            {
+                System.Console.WriteLine($"Error en constructor GetDataFromOldTableUser {e}");
+            }
+        }
+        public System.Collections.Generic.List<Table.dConnectionEndpoint> get()
+        {
+            try
+            {
+                var result = connection.Table<Table.dConnectionEndpoint>().ToList();
+                return result;
+
+            }
+            catch (System.Exception a)
+            {
+                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Clears the older table. The table itself is kept.
+        /// </summary>
+        public void Delete()
+        {
+            try
+            {
+                connection.Execute("DELETE FROM dConnectionEndpoint");
+            }
+            catch (System.Exception a)
+            {
+                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+            }
+        }
+
+    }
+
+}

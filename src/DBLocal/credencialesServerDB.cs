@@ -1,0 +1,19 @@
+using SQLite;
+
+namespace Monitor_Mobile.DBLocal
+{
+    /// <summary>
+    /// Location and open flags of the database file that holds the server endpoints.
+    /// </summary>
+    public class credencialesServerDB
+    {
+        private const string DBFileName = "ServerDBLocal.db3";
+        public const SQLiteOpenFlags flags =
+            SQLiteOpenFlags.ReadWrite |
+            SQLiteOpenFlags.Create |
+            SQLiteOpenFlags.SharedCache;
+
+        public static string DatabasePath =>
+            System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, DBFileName);
+    }
+}

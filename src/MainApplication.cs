@@ -1,0 +1,11 @@
+using Android.App;
+using Android.Runtime;
+
+namespace Monitor_Mobile;
+
+[Application(UsesCleartextTraffic = true)]
+public class MainApplication : MauiApplication
+{
+    public MainApplication(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership) { }
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}

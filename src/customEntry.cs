@@ -1,0 +1,10 @@
+using Microsoft.Maui.Controls;
+
+namespace Monitor_Mobile;
+
+public class customEntry : Entry
+{
+    public customEntry()
+    {
+    }
+}
