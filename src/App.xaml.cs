@@ -80,8 +80,8 @@ public partial class App : Application
                     Console.WriteLine(ServerOLd);
                     Console.WriteLine("---------------------------SERVER ACTUAL----------------------------");
 
+                    getUserLocal.putUuidUser(uuidNewUser, dGetLoginConfigTableOldUser.uuidUser);
                     dGetLoginConfigTableOldUser.uuidUser = uuidNewUser;
-                    getUserLocal.putUuidUser(dGetLoginConfigTableOldUser.uuidUser);
                     dGetLoginConfigTableOldUser.ValueServer = ServerOLd; 
                     getUserLocal.put(dGetLoginConfigTableOldUser);
 

@@ -1,4 +1,3 @@
-using Android.Net;
 using Camera.MAUI;
 using CommunityToolkit.Maui;
 using DevExpress.Maui;
@@ -12,7 +11,6 @@ using SkiaSharp.Views.Maui.Controls.Hosting;
 using Color = Microsoft.Maui.Graphics.Color;
 using Monitor_Mobile.Entities;
 using Newtonsoft.Json;
-using static Android.Content.ClipData;
 using Microsoft.Maui.Storage;
 using SQLite;
 

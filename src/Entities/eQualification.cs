@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Monitor_Mobile.MVVM.Models;
-using Monitor_Mobile.Utilities.CustomException;
 
 namespace Monitor_Mobile.Entities
 {

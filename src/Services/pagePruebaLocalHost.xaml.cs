@@ -1,4 +1,3 @@
-using Monitor_Mobile.Entities.ProfileEntities;
 using System;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;

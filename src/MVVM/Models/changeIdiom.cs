@@ -3,7 +3,6 @@ using Monitor_Mobile.DBLocal;
 using Monitor_Mobile.Setting;
 using System;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Controls.Xaml.Diagnostics;
 using Microsoft.Maui.Storage;

@@ -6,15 +6,15 @@ using System.Windows.Input;
 using Monitor_Mobile.Entities;
 using Monitor_Mobile.Services;
 using Microsoft.AspNet.SignalR.Client;
-using Monitor_Mobile.Views;
 using Microsoft.Maui.Controls;
 using Monitor_Mobile.DBLocal;
 using Monitor_Mobile.MVVM.Models;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
-using DevExpress.Maui.Scheduler;
 using Monitor_Mobile.DBLocal.Table;
+using Table = Monitor_Mobile.DBLocal.Table;
+using encryptModel = Monitor_Mobile.MVVM.Models.encryptModel;
 using System.Net.NetworkInformation;
 using Microsoft.Maui.Animations;
 

@@ -14,7 +14,6 @@ using Http = Microsoft.Maui;
 using LocalStorage = Monitor_Mobile.DBLocal;
 using System.Collections.Generic;
 using System.Linq;
-using static Android.Provider.Settings;
 
 
 namespace Monitor_Mobile.MVVM.ViewModels

@@ -1,14 +1,13 @@
 using Acr.UserDialogs;
-using CommunityToolkit.Maui.Behaviors;
 using DevExpress.Maui.CollectionView;
 using DevExpress.Maui.Core;
 using Monitor_Mobile.DBLocal;
 using Monitor_Mobile.DBLocal.Table;
 using Monitor_Mobile.Entities;
 using Monitor_Mobile.MVVM.Models;
+using encryptModel = Monitor_Mobile.MVVM.Models.encryptModel;
 using Monitor_Mobile.MVVM.ViewModels;
 using Monitor_Mobile.Services;
-using Monitor_Mobile.Themes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

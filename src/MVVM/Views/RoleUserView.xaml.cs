@@ -11,11 +11,9 @@ using Monitor_Mobile.MVVM.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Camera.MAUI;
-using DevExpress.Maui.Core.Commands;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.ApplicationModel;
-using Monitor_Mobile.DBLocal.Services;
 
 namespace Monitor_Mobile.MVVM.Views;
 

@@ -4,7 +4,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Maui.CollectionView;
 using DevExpress.Maui.Controls;
 using DevExpress.Maui.Core;
-using DevExpress.Maui.Scheduler;
 using Microsoft.AspNet.SignalR.Client;
 using Monitor_Mobile.DBLocal;
 using Monitor_Mobile.DBLocal.Table;

@@ -4,7 +4,6 @@ using Monitor_Mobile.Entities;
 using Monitor_Mobile.MVVM.Models;
 using Monitor_Mobile.MVVM.ViewModels;
 using Monitor_Mobile.Services;
-using Monitor_Mobile.Utils;
 using Acr.UserDialogs;
 using Newtonsoft.Json.Linq;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using DevExpress.Maui.CollectionView;
-using DevExpress.Maui.Scheduler;
 using Microsoft.Maui.Controls;
 using Monitor_Mobile.DBLocal;
 using Monitor_Mobile.DBLocal.Table;

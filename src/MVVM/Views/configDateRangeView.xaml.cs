@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using DevExpress.Maui.Editors;
-using DevExpress.Maui.Scheduler;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics.Platform;
 using Monitor_Mobile.DBLocal;

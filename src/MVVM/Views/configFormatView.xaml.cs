@@ -128,7 +128,7 @@ public partial class configFormatView : ContentPage
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
-                serviceMonitorPlus.sendLogApiInformation(uri: uri, request: JsonConvert.SerializeObject(jsonObject), response: JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(apiRoute: uri, request: JsonConvert.SerializeObject(jsonObject), response: JsonConvert.SerializeObject(response));
                 return;
             }
 
@@ -139,7 +139,7 @@ public partial class configFormatView : ContentPage
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t12"), result.message, "Ok");
-                serviceMonitorPlus.sendLogApiInformation(uri: uri, request: JsonConvert.SerializeObject(jsonObject), response: JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(apiRoute: uri, request: JsonConvert.SerializeObject(jsonObject), response: JsonConvert.SerializeObject(response));
                 return;
             }
             // The list goes through the property wrapper so the change notification fires before

@@ -5,7 +5,6 @@ using Monitor_Mobile.DBLocal.Table;
 using Monitor_Mobile.Entities;
 using Monitor_Mobile.MVVM.Models;
 using Monitor_Mobile.MVVM.ViewModels;
-using Monitor_Mobile.Resources.Languages;
 using Monitor_Mobile.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

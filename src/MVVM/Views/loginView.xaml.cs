@@ -56,8 +56,10 @@ public partial class loginView : ContentPage
         BindingContext = ViewModel;
         Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("customEntry", (Handler, view) =>
         {
+#if ANDROID
             Handler.PlatformView.SetBackgroundColor(Android.Graphics.Color.Transparent);
             Handler.PlatformView.SetCursorVisible(false);
+#endif
         });
     }
     private async void btn_login_Clicked(object sender, EventArgs e)

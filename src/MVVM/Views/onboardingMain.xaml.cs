@@ -3,7 +3,6 @@ using Monitor_Mobile.MVVM.Models;
 using Monitor_Mobile.MVVM.ViewModels;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Monitor_Mobile.Helpers;
 using Monitor_Mobile.DBLocal;
 using System.Collections.Generic;
 namespace Monitor_Mobile.MVVM.Views;

@@ -1,6 +1,5 @@
 using Monitor_Mobile.MVVM.ViewModels;
 using Monitor_Mobile.MVVM.Models;
-using Monitor_Mobile.Resources.Languages;
 using Newtonsoft.Json;
 
 namespace Monitor_Mobile.MVVM.Views;

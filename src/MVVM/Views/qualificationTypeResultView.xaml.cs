@@ -8,7 +8,6 @@ using Monitor_Mobile.Services;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using DevExpress.Maui.Scheduler;
 
 [QueryProperty(nameof(qualificationType), nameof(qualificationType))]
 [QueryProperty(nameof(typeResult), nameof(typeResult))]

@@ -1,14 +1,8 @@
 using Acr.UserDialogs;
-using CommunityToolkit.Maui.Layouts;
 using DevExpress.Data.Filtering;
-using DevExpress.Maui.Core.Internal;
 using DevExpress.Maui.Editors;
-using DevExpress.Maui.Editors.Internal;
 using Monitor_Mobile.Entities;
-using Monitor_Mobile.MVVM.Controllers;
 using Monitor_Mobile.MVVM.Models;
-using Monitor_Mobile.MVVM.Models.GestorDB;
-using Monitor_Mobile.MVVM.Views.alertsDetail;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -608,7 +602,7 @@ public partial class qualificationOptionsView : ContentPage
                 {
                     DateTime pickerDateTime = de_ReminderDate.Date.Value;
                     DateTime pickerTimeTime = te_ReminderDate.Time.Value;
-                    qualificationMain.reminder = new DateTimePlus
+                    _reminder = new DateTimePlus
                     {
                         year = pickerDateTime.Year,
                         month = pickerDateTime.Month,
@@ -622,7 +616,7 @@ public partial class qualificationOptionsView : ContentPage
                 {
                     DateTime pickerDateTime = de_ReminderDate.Date.Value;
                     DateTime pickerTimeTime = te_ReminderDate.Time.Value;
-                    qualificationMain.reminder = new DateTimePlus
+                    _reminder = new DateTimePlus
                     {
                         year = pickerDateTime.Year,
                         month = pickerDateTime.Month,

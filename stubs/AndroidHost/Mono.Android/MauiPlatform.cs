@@ -1,0 +1,58 @@
+// Stands in for MAUI's Android platform: the application and activity base classes that start a MAUI
+// app on Android. As there, the application builds the MauiApp, keeps its services, resolves the
+// App and creates its Window; the activity then takes the window through its first lifecycle steps.
+// The platform services (Preferences, FileSystem, Dispatcher...) are the host's, set before this runs.
+using Android.OS;
+using Android.Runtime;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+
+namespace Microsoft.Maui
+{
+    public abstract class MauiApplication : IPlatformApplication
+    {
+        protected MauiApplication(IntPtr handle, JniHandleOwnership ownership) { }
+
+        /// <summary>The running application, as Android's MauiApplication.Current.</summary>
+        public static MauiApplication Current { get; private set; } = null!;
+
+        public IServiceProvider Services { get; private set; } = null!;
+
+        public IApplication Application { get; private set; } = null!;
+
+        protected abstract MauiApp CreateMauiApp();
+
+        /// <summary>Android calls this once when the process starts.</summary>
+        public virtual void OnCreate()
+        {
+            Current = this;
+            IPlatformApplication.Current = this;
+            Services = CreateMauiApp().Services;
+            Application = Services.GetRequiredService<IApplication>();
+            if (Application is Microsoft.Maui.Controls.Application app)
+                Microsoft.Maui.Controls.Application.Current = app;
+
+            // The window gets its own service scope, as each Android activity's window does.
+            var windowServices = Services.CreateScope().ServiceProvider;
+            foreach (var init in windowServices.GetServices<IMauiInitializeScopedService>())
+                init.Initialize(windowServices);
+            Application.CreateWindow(new ActivationState(new MauiContext(windowServices)));
+        }
+    }
+
+    public abstract class MauiAppCompatActivity
+    {
+        /// <summary>Runs the activity as Android does when it opens it: create, then resume.</summary>
+        public void Create(Bundle? savedInstanceState)
+        {
+            OnCreate(savedInstanceState);
+            var window = Window;
+            window?.Resumed();
+            window?.Activated();
+        }
+
+        protected virtual void OnCreate(Bundle? savedInstanceState) => Window?.Created();
+
+        static IWindow? Window => MauiApplication.Current?.Application?.Windows.FirstOrDefault();
+    }
+}

@@ -1,0 +1,25 @@
+using System.Globalization;
+using Monitor_Mobile.MVVM.Models;
+
+namespace Monitor_Mobile.Tests;
+
+public class TranslationTests
+{
+    [Fact]
+    public async Task LoginTextsFollowTheLanguage()
+    {
+        CultureInfo before = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("es-GT");
+            await changeIdiom.change();
+            Assert.Equal(("Usuario", "Contraseña"), (getTranslation.getTag("t3"), getTranslation.getTag("t4")));
+
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            await changeIdiom.change();
+            Assert.Equal("Password", getTranslation.getTag("t4"));
+            Assert.Equal("Invalid translation", getTranslation.getTag("no-such-tag"));
+        }
+        finally { CultureInfo.CurrentCulture = before; }
+    }
+}
