@@ -32,6 +32,10 @@ namespace Monitor_Mobile.MVVM.ViewModels
         #endregion
         #region Variables
         private bool _isVisiblePopup = false;
+        /// <summary>
+        /// Servidor de la demo; la variable de entorno MONITOR_DEMO_SERVER lo cambia.
+        /// </summary>
+        public static string urlDemoServer => Environment.GetEnvironmentVariable("MONITOR_DEMO_SERVER") ?? "https://monitor-server.example:60000";
 
         #endregion
 
@@ -268,7 +272,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
 
                             eDatosQr objData = new eDatosQr
                             {
-                                srv = "https://monitor-server.example:60000",
+                                srv = urlDemoServer,
                                 uuidToken = "<DEMO_APP_TOKEN>",
                             };
                             

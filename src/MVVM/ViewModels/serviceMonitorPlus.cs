@@ -25,6 +25,11 @@ namespace Monitor_Mobile.MVVM.ViewModels
     public static class serviceMonitorPlus
     {
         /// <summary>
+        /// Base del API de monitoreo; la variable de entorno MONITOR_API_URL la cambia.
+        /// </summary>
+        public static string urlMonitorApi => Environment.GetEnvironmentVariable("MONITOR_API_URL") ?? "https://monitor-api.example";
+
+        /// <summary>
         /// Returns true when the app may go on: the installed version is current, or the server
         /// failed more than three times. Returns false when the user closes a dialog, takes the
         /// download link, or an exception occurs.
@@ -41,7 +46,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                     ManuFacturer = DeviceInfo.Manufacturer.ToString()
                 };
 
-                string urlRequest = "https://monitor-api.example/appversion/get";
+                string urlRequest = $"{urlMonitorApi}/appversion/get";
 
                 eResponse response = await api.Post<eDatosAppVerssionRequest>(urlRequest, request);
 
@@ -200,7 +205,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
 
                 };
 
-                string urlRequest = $"https://monitor-api.example/user";
+                string urlRequest = $"{urlMonitorApi}/user";
 
                 // The task is discarded, so a failed request is never seen here. Only errors
                 // raised before the first await reach the catch.
@@ -258,7 +263,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 };
 
 
-                string urlRequest = $"https://monitor-api.example/logapi";
+                string urlRequest = $"{urlMonitorApi}/logapi";
 
                 // This call is awaited, unlike the user report, but a failed response is only left
                 // out of the console message.
