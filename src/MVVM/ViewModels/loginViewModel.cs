@@ -536,8 +536,9 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 var CreedentialsTable = userCredentialTable.get();
                 // The biometric flag is kept only when the same user who owns the stored
                 // credential signs in again; a different user always resets it to false. On a
-                // biometric sign-in the stored password is written back instead of the typed one.
-                userCredentialTable.put(CreedentialsTable != null ? (user == CreedentialsTable.name ? CreedentialsTable.accesBiometric : false) : false, _isAccessFromBiometric? CreedentialsTable.password : password);
+                // biometric or automatic sign-in the stored password is written back instead of
+                // the typed one.
+                userCredentialTable.put(CreedentialsTable != null ? (user == CreedentialsTable.name ? CreedentialsTable.accesBiometric : false) : false, (_isAccessFromBiometric || _isAccesAUtomatic) ? CreedentialsTable.password : password);
 
                 userCredentialTable.get();
 

@@ -189,6 +189,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
             {
                 Preferences.Set("UserActive", uuidUser);
                 UserExxist = userConfigDB.post(eDatosGetLoginConfig, uuidUser, nameServer);
+                if (UserExxist) uuidUser = Preferences.Get("UserActive", string.Empty);
 
                 if (!isDefaultServer)
                 {

@@ -115,6 +115,9 @@ public sealed class AndroidDevice
         // What MAUI keeps per process and a new process would not have.
         Application.Current = null;
         typeof(Routing).GetMethod("Clear", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+        // The app's static database connection (changeIdiom's) is opened once per process: point it at this device's file.
+        var connection = typeof(Monitor_Mobile.DBLocal.configTableUserDB).GetField("connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        connection.SetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb, connection.GetValue(new Monitor_Mobile.DBLocal.configTableUserDB()));
         device.Ui.Invoke(() =>
         {
             var app = new Monitor_Mobile.MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
