@@ -115,6 +115,10 @@ public sealed class AndroidDevice
         // What MAUI keeps per process and a new process would not have.
         Application.Current = null;
         typeof(Routing).GetMethod("Clear", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+        // And the app's: no translations loaded yet, and the profiles table that picks the language, whose
+        // constructor runs again so that it opens this device's file.
+        Monitor_Mobile.MVVM.Models.dTags.objTags = null;
+        typeof(Monitor_Mobile.DBLocal.configTableUserDB).GetConstructor(Type.EmptyTypes)!.Invoke(Monitor_Mobile.MVVM.Models.changeIdiom._userDb, null);
         device.Ui.Invoke(() =>
         {
             var app = new Monitor_Mobile.MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);

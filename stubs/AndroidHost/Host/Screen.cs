@@ -86,6 +86,9 @@ static class Screen
             case ImageButton:
                 s.AppendLine($"{indent}[{Tag("imagebutton", name, null)}]");
                 return;
+            case ProgressBar bar:
+                s.AppendLine($"{indent}[{Tag("progress", name, $"{bar.Progress * 100:0}% {ColorName(bar.ProgressColor)}")}]");
+                return;
             case InputView input:
                 var shown = string.IsNullOrEmpty(input.Text) ? $"({input.Placeholder})"
                     : input is Entry { IsPassword: true } ? new string('*', input.Text.Length) : $"\"{input.Text}\"";
@@ -111,6 +114,10 @@ static class Screen
         ComboBoxEdit c => $"{c.SelectedItem ?? "()"} of " + string.Join(" | ", c.ItemsSource?.Cast<object>() ?? []),
         _ => "",
     };
+
+    /// <summary>A colour by its name in Colors ("White"), or its hex value.</summary>
+    static string? ColorName(Microsoft.Maui.Graphics.Color? c) =>
+        typeof(Colors).GetFields().FirstOrDefault(f => Equals(f.GetValue(null), c))?.Name ?? c?.ToArgbHex();
 
     static string? Text(Label l) => l.FormattedText is { } f ? string.Concat(f.Spans.Select(x => x.Text)) : l.Text;
 
