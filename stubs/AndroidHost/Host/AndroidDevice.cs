@@ -90,6 +90,7 @@ public sealed class AndroidDevice
     readonly StreamWriter _logcat;
     bool _loading;
     object? _failedContent;
+    ShellItem? _shownItem;
 
     AndroidDevice(DeviceOptions o)
     {
@@ -99,6 +100,9 @@ public sealed class AndroidDevice
     }
 
     public DeviceOptions Options { get; }
+
+    static readonly System.Reflection.FieldInfo UserDb = typeof(Monitor_Mobile.DBLocal.configTableUserDB)
+        .GetField("connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
 
     /// <summary>Turns the device on and opens the app as Android's launcher does. Stops the previous device.</summary>
     public static AndroidDevice Start(DeviceOptions? options = null)
@@ -115,6 +119,8 @@ public sealed class AndroidDevice
         // What MAUI keeps per process and a new process would not have.
         Application.Current = null;
         typeof(Routing).GetMethod("Clear", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+        // ...and what the app keeps: changeIdiom's static user database, opened in this device's data folder.
+        UserDb.SetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb, UserDb.GetValue(new Monitor_Mobile.DBLocal.configTableUserDB()));
         device.Ui.Invoke(() =>
         {
             var app = new Monitor_Mobile.MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -160,7 +166,19 @@ public sealed class AndroidDevice
         }
         if (Window?.Page is { } root) root.IsPlatformEnabled = true;
         if (CurrentPageOnUi is { } page) page.IsPlatformEnabled = true;
+        // As the platform replaces the previous ShellItem's fragment: its pages are unloaded, and a page shown
+        // again is loaded again.
+        if (Window?.Page is Shell { CurrentItem: var item } s && item != _shownItem)
+        {
+            foreach (var content in _shownItem?.Items.SelectMany(x => x.Items) ?? [])
+                if (((IShellContentController)content).Page is { } old) LoadedState(old, "SendUnloaded");
+            _shownItem = item;
+            if (s.CurrentPage is { } shown) LoadedState(shown, "SendLoaded");
+        }
     }
+
+    static void LoadedState(VisualElement e, string send) => typeof(VisualElement)
+        .GetMethod(send, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, [typeof(bool)])!.Invoke(e, [false]);
 
     internal Page? CurrentPageOnUi
     {
@@ -260,6 +278,7 @@ public sealed class AndroidDevice
         if (Stopped) return;
         Stopped = true;
         Ui.Stop();
+        (UserDb.GetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb) as IDisposable)?.Dispose();
         if (Current == this) Current = null;
         lock (_logcat) _logcat.Dispose();
     }
