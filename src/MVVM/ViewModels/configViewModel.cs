@@ -255,18 +255,18 @@ namespace Monitor_Mobile.MVVM.ViewModels
             }
         }
         /// <summary>
-        /// Renews the token of the account in the "UserActive" preference, not of the passed
-        /// account, which this method never reads. Returns true only after the new token is stored
-        /// both locally and in eUserInformation.
+        /// Renews the token of the passed account (or, without one, of the "UserActive" account)
+        /// and makes it the active one. Returns true only after the new token is stored both
+        /// locally and in eUserInformation.
         /// </summary>
         public async Task<bool> RenovarToken(ListUserActive active=null, string uuidNode=null)
         {
             try
             {
-                UserDialogs.Instance.ShowLoading("caegando");
+                UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
 
                 var tok = eUserInformation.uuidToken;
-                var userPreview = Preferences.Get("UserActive", string.Empty);
+                var userPreview = active?.uuidUser ?? Preferences.Get("UserActive", string.Empty);
                 configTableUserDB configTableUserDB = new configTableUserDB();
 
                 //Recibe los user, el preview y el actual
@@ -307,6 +307,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 // The local store is written before the in-memory token so both hold the same
                 // value when true is returned.
                 configTableUserDB.putToken(datosRenewalToken.token, userPreview);
+                Preferences.Set("UserActive", userPreview);
                 eUserInformation.uuidToken=datosRenewalToken.token;
                 UserDialogs.Instance.HideLoading();
                 return true;

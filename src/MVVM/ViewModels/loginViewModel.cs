@@ -405,6 +405,9 @@ namespace Monitor_Mobile.MVVM.ViewModels
                                     { "dataPreviewLogin", dataPreviewLogin},
 
                                 };
+                            // The typed password is stored here, as loginTree does, since RoleUserView's
+                            // login tree has none; the node switch signs in again with it.
+                            _credentialService.put(false, (_isAccessFromBiometric || _isAccesAUtomatic) ? _passwordBiometric : this.password);
                             await Shell.Current.GoToAsync(goToRoleUserView, animate: false, QueryParameters);
 
 

@@ -97,9 +97,9 @@ public partial class configDateRangeView : ContentPage
         {
             _eDateParams = _tableViewverAlert.getDateParams();
              
-            // This string is both the label text and the mode key; the save and picker handlers
-            // compare against the same literal.
-            if (_eDateParams.intervalName == "customOptionSearchDataType")
+            // The stored name is the translated label, as validateConfigUserView stores it and
+            // alertsView reads it; the save and picker handlers compare against the same label.
+            if (_eDateParams.intervalName == getTranslation.getTag("T_CustomDate"))
             {
                 DateTime sDate = new(_eDateParams.startDate.year, _eDateParams.startDate.month, _eDateParams.startDate.day, _eDateParams.startDate.hour, _eDateParams.startDate.minute, _eDateParams.startDate.second);
                 dateStart.Date = sDate;
@@ -142,7 +142,7 @@ public partial class configDateRangeView : ContentPage
         {
             // Only the span modes need a positive count; custom mode skips this check because its
             // interval is forced to zero.
-            if (lbDate.Text != "customOptionSearchDataType")
+            if (lbDate.Text != getTranslation.getTag("T_CustomDate"))
             {
                 // The cast drops any fraction, so 0.5 becomes 0 and is rejected.
                 if ((int)txtInterval.Value <= 0)
@@ -165,7 +165,7 @@ public partial class configDateRangeView : ContentPage
                  
                 // Custom mode stores zero so a stored count is never read as part of a custom
                 // range.
-                if (lbDate.Text == "customOptionSearchDataType")
+                if (lbDate.Text == getTranslation.getTag("T_CustomDate"))
                 {
                     interval = 0;
                 }
@@ -226,14 +226,14 @@ public partial class configDateRangeView : ContentPage
         try
         {
 
-            string resultad = await UserDialogs.Instance.ActionSheetAsync(getTranslation.getTag("T_intervalName"), "cancel", "", null, new string[] { "dayOptionSearchDataType", "monthOptionSearchDataType", "yearOptionSearchDataType", "customOptionSearchDataType" });
+            string resultad = await UserDialogs.Instance.ActionSheetAsync(getTranslation.getTag("T_intervalName"), "cancel", "", null, new string[] { getTranslation.getTag("T_perDay"), getTranslation.getTag("T_perMonth"), getTranslation.getTag("T_perYear"), getTranslation.getTag("T_CustomDate") });
             // Any choice except the cancel label replaces the mode and toggles which inputs are
             // visible.
             if (resultad != "cancel")
             {
                 lbDate.Text = resultad;
 
-                if (resultad == "customOptionSearchDataType")
+                if (resultad == getTranslation.getTag("T_CustomDate"))
                 {
                     txtInterval.IsVisible = false;
                     dateStart.IsVisible = true;

@@ -1,0 +1,99 @@
+using Monitor_Mobile.Entities;
+
+namespace Monitor_Mobile.Tests;
+
+/// <summary>Issue 5: the viewer configuration after sign-in, and configView to edit it.</summary>
+public class ConfigTests
+{
+    static string Until(Phone phone, string text)
+    {
+        Assert.True(phone.Device.WaitFor(text, TimeSpan.FromSeconds(10)), phone.Device.Screen());
+        return phone.Device.Screen();
+    }
+
+    [Fact]
+    public async Task ViewerConfigIsStoredAndOpensAlerts_AFailureGoesBackToLogin()
+    {
+        using var phone = new Phone();
+        await phone.SignIn("ana@norte", "ana-2024");
+        Until(phone, "(alertsView)");
+        string screen = await phone.Run("tap Configuración");
+        Assert.Contains("Tarjetas", screen);
+        Assert.Contains("Compras no presenciales", screen);
+        Assert.Contains("Riesgo alto", screen);
+        Assert.Contains("Por día: 1", screen);
+
+        // The session has expired on the server: the configuration call is refused.
+        await phone.OnUi(() => { eUserInformation.uuidToken = "EXPIRED"; return Shell.Current.GoToAsync("//validateConfigUserView"); });
+        screen = Until(phone, "(loginView)");
+        Assert.Contains("La sesión no es válida o expiró", Until(phone, "[Ok]"));
+    }
+
+    [Fact]
+    public async Task NoViewerOpensConfigView_EachPickerStoresItsChoice()
+    {
+        using var phone = new Phone();
+        await phone.SignIn("luis@norte", "luis-2024");
+        Assert.Contains("Intervalo: 1", Until(phone, "(configView)"));
+
+        string screen = await phone.Run("tap brBuzon");
+        Assert.Contains("2. Transferencias", screen);
+        screen = await phone.Run("row 2", "tap brRegistro");
+        Assert.Contains("1. Transferencias salientes", screen);
+        screen = await phone.Run("row 1", "tap brCola");
+        Assert.Contains("1. Transferencias", screen);
+        Assert.DoesNotContain("Riesgo bajo", screen);
+        screen = await phone.Run("row 1");
+        Assert.Contains("(configView)", screen);
+        Assert.Contains("Transferencias salientes", screen);
+        Assert.Equal("Q-TRF", phone.OnUi(() => new DBLocal.configTableViewerAlertConfig().get().keyFilterValue));
+    }
+
+    [Fact]
+    public async Task DateRangePerMonthReachesTheAlertList_ACountOfZeroIsRefused()
+    {
+        using var phone = new Phone();
+        await phone.SignIn("ana@norte", "ana-2024");
+        Until(phone, "(alertsView)");
+        await phone.Run("tap Configuración", "tap brFecha", "tap lbDate", "answer \"Por mes\"", "type txtInterval 0");
+        Assert.Contains("El valor del intervalo debe ser mayor que cero.", await phone.Run("tap itemGuardar"));
+
+        string screen = await phone.Run("answer Ok", "type txtInterval 2", "tap itemGuardar");
+        Assert.Contains("Por mes: 2", screen);
+        // 40 days back: inside two months, outside the day a custom range would give.
+        Assert.Contains("Lucía Gómez", await phone.Run("tap Alertas"));
+    }
+
+    [Fact]
+    public async Task PickingAnAccountEntersAsThatAccount()
+    {
+        using var phone = new Phone();
+        await phone.SignIn("ana@norte", "ana-2024");
+        Until(phone, "(alertsView)");
+        phone.Restart();
+        await phone.SignIn("luis@norte", "luis-2024");
+        Until(phone, "(configView)");
+
+        string screen = await phone.Run("tap btnUsuarios");
+        Assert.Contains("1. ana@norte", screen);
+        await phone.Run("row cvUsuarios 1");
+        Assert.Contains("Ana Pérez", Until(phone, "(alertsView)"));
+    }
+
+    [Fact]
+    public async Task PickingANodeSignsInOnItsDomain()
+    {
+        using var phone = new Phone();
+        await phone.SignIn("ana@norte", "ana-2024");
+        Until(phone, "(alertsView)");
+        string screen = await phone.Run("tap Configuración", "tap btnNodos");
+        Assert.Contains("2. Banco Sur | sur", screen);
+
+        await phone.Run("row 2", "row 1");
+        Until(phone, "(configView)");
+        Assert.Contains(phone.Backend.Snapshot()["sessions"]!, s => (string)s["Login"] == "ana" && (string)s["Node"] == "NOD-S");
+        screen = await phone.Run("tap brBuzon");
+        Assert.Contains("1. Transferencias", screen);
+        Assert.DoesNotContain("Tarjetas", screen);
+    }
+}
