@@ -25,7 +25,7 @@ public class ConfigTests
 
         // The session has expired on the server: the configuration call is refused.
         await phone.OnUi(() => { eUserInformation.uuidToken = "EXPIRED"; return Shell.Current.GoToAsync("//validateConfigUserView"); });
-        screen = Until(phone, "(loginView)");
+        Until(phone, "(loginView)");
         Assert.Contains("La sesión no es válida o expiró", Until(phone, "[Ok]"));
     }
 
