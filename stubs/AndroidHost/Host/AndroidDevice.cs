@@ -100,6 +100,9 @@ public sealed class AndroidDevice
 
     public DeviceOptions Options { get; }
 
+    static readonly System.Reflection.FieldInfo UserDb = typeof(Monitor_Mobile.DBLocal.configTableUserDB)
+        .GetField("connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+
     /// <summary>Turns the device on and opens the app as Android's launcher does. Stops the previous device.</summary>
     public static AndroidDevice Start(DeviceOptions? options = null)
     {
@@ -115,6 +118,8 @@ public sealed class AndroidDevice
         // What MAUI keeps per process and a new process would not have.
         Application.Current = null;
         typeof(Routing).GetMethod("Clear", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+        // ...and what the app keeps: changeIdiom's static user database, opened in this device's data folder.
+        UserDb.SetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb, UserDb.GetValue(new Monitor_Mobile.DBLocal.configTableUserDB()));
         device.Ui.Invoke(() =>
         {
             var app = new Monitor_Mobile.MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -260,6 +265,7 @@ public sealed class AndroidDevice
         if (Stopped) return;
         Stopped = true;
         Ui.Stop();
+        (UserDb.GetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb) as IDisposable)?.Dispose();
         if (Current == this) Current = null;
         lock (_logcat) _logcat.Dispose();
     }
