@@ -199,14 +199,14 @@ public partial class alertsDetailPluginsView : ContentPage
         {
 
             BTMverMas.State = DevExpress.Maui.Controls.BottomSheetState.FullExpanded;
-            // The loading dialog and ItemsSource assignment run on a thread-pool thread; the 100
-            // ms delay keeps the dialog visible briefly.
+            // Throws if dtChilds was not supplied by navigation; the exception is caught and
+            // only logged.
+            BTMcvVerMas.ItemsSource = dtChilds.detailTransaction;
+            // The loading dialog runs on a thread-pool thread; the 100 ms delay keeps it visible
+            // briefly.
             await Task.Run(async () =>
             {
                 Acr.UserDialogs.UserDialogs.Instance.ShowLoading($"{getTranslation.getTag("t1")}");
-                // Throws if dtChilds was not supplied by navigation; the exception is caught and
-                // only logged.
-                BTMcvVerMas.ItemsSource = dtChilds.detailTransaction;
                 await Task.Delay(100);
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             });
