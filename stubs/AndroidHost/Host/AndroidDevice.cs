@@ -115,6 +115,7 @@ public sealed class AndroidDevice
         // What MAUI keeps per process and a new process would not have.
         Application.Current = null;
         typeof(Routing).GetMethod("Clear", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+        UserTable(open: true);
         device.Ui.Invoke(() =>
         {
             var app = new Monitor_Mobile.MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -125,6 +126,15 @@ public sealed class AndroidDevice
         }).GetAwaiter().GetResult();
         device.Settle();
         return device;
+    }
+
+    /// <summary>The app's static user table (changeIdiom._userDb) opens the data folder once per process: a new device
+    /// gives it a connection to its own folder, a stopped one closes it.</summary>
+    static void UserTable(bool open)
+    {
+        var connection = typeof(Monitor_Mobile.DBLocal.configTableUserDB).GetField("connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        (connection.GetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb) as IDisposable)?.Dispose();
+        connection.SetValue(Monitor_Mobile.MVVM.Models.changeIdiom._userDb, open ? connection.GetValue(new Monitor_Mobile.DBLocal.configTableUserDB()) : null);
     }
 
     /// <summary>Gives the window its platform part: a handler with a MAUI context whose services answer the dialogs.</summary>
@@ -261,6 +271,7 @@ public sealed class AndroidDevice
         Stopped = true;
         Ui.Stop();
         if (Current == this) Current = null;
+        UserTable(open: false);
         lock (_logcat) _logcat.Dispose();
     }
 }

@@ -91,6 +91,9 @@ static class Screen
                     : input is Entry { IsPassword: true } ? new string('*', input.Text.Length) : $"\"{input.Text}\"";
                 s.AppendLine($"{indent}[{Tag("entry", name, shown)}]");
                 return;
+            case WebView web:
+                s.AppendLine($"{indent}[{Tag("web", name, (web.Source as UrlWebViewSource)?.Url)}]");
+                return;
             case DateEdit or TimeEdit or NumericEdit or ComboBoxEdit:
                 s.AppendLine($"{indent}[{Tag(e.GetType().Name.Replace("Edit", "").ToLowerInvariant(), name, Value(e))}]");
                 return;
