@@ -169,11 +169,12 @@ public partial class qualificationOptionsView : ContentPage
                 if (_pendingType.remember == true && _pendingType.times == true)
                 {
                     gr_reminder_time.IsVisible = true;
-                    lb_reminder_time_time.Text = $"{_pendingType.minutes} {cbTimeRange.SelectedItem}";
+                    lb_reminder_time_time.Text = $"{teReminderTime.Text} {cbTimeRange.SelectedItem}";
                     // This stores the chosen unit label (minutes or hours) in app preferences
-                    // under "rangeTime", so another page can read it. The value is the translated
-                    // label text.
+                    // under "rangeTime", and the amount typed under "rangeTimeAmount", so the
+                    // review page can show them. The unit is the translated label text.
                     Microsoft.Maui.Storage.Preferences.Set("rangeTime", (string)cbTimeRange.SelectedItem);
+                    Microsoft.Maui.Storage.Preferences.Set("rangeTimeAmount", teReminderTime.Text);
                 }
                 else if (_pendingType.remember == true && _pendingType.specificDate == true)
                 {

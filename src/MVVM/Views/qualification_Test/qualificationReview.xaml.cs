@@ -158,7 +158,7 @@ public partial class qualificationReview : ContentPage
     }
 
     private List<indicators> listIndicators;
-    private List<indicators> _listIndicators
+    public List<indicators> _listIndicators
     {
         get
         {
@@ -276,13 +276,13 @@ public partial class qualificationReview : ContentPage
                 int second = _reminder.second;
 
 
-                // Only a timed reminder shows minutes with the unit from preferences; every other
+                // Only a timed reminder shows the amount and unit from preferences; every other
                 // branch shows the stored reminder date, without seconds.
                 if (_pendingType.remember && _pendingType.times)
                 {
                     gr_reminder_time.IsVisible = true;
                     string isTimer = Preferences.Get("rangeTime", string.Empty);
-                    lb_reminder_time_time.Text = $"{_pendingType.minutes} {isTimer}";
+                    lb_reminder_time_time.Text = $"{Preferences.Get("rangeTimeAmount", string.Empty)} {isTimer}";
 
                 }
                 else if (_pendingType.remember && _pendingType.specificDate)
