@@ -67,7 +67,11 @@ public sealed class Backend
     readonly List<JToken> userReports = new(), apiLog = new();
     readonly List<string> calls = new();
 
-    public Backend(string json) => Data = JObject.Parse(json);
+    public Backend(string json)
+    {
+        Data = JObject.Parse(json);
+        foreach (var p in (Data["comments"] as JObject)?.Properties() ?? []) comments[p.Name] = p.Value.Select(c => (JObject)c.DeepClone()).ToList();
+    }
 
     // ---- helpers -------------------------------------------------------------------------------------
     static string S(JToken? t) => t == null || t.Type == JTokenType.Null ? "" : (string)t!;

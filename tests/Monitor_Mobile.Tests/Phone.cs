@@ -19,7 +19,8 @@ public sealed class Phone : IDisposable
     public Phone(bool withServer = true, Action<DeviceOptions> setup = null)
     {
         DataDir = Directory.CreateTempSubdirectory("phone").FullName;
-        _options = new DeviceOptions { DataDir = DataDir, Fingerprint = "none" };
+        // Set, not left to the environment, which the previous phone's start filled in.
+        _options = new DeviceOptions { DataDir = DataDir, Fingerprint = "none", PhotoDir = Path.Combine(DataDir, "DCIM"), Location = null, CameraImage = null };
         if (withServer)
         {
             Server = MonitorBackend.Start("http://127.0.0.1:0", Path.Combine(DataDir, "qr.png"));

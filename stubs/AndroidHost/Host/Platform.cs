@@ -3,6 +3,7 @@
 // location), put in place through MAUI's internal static setters, as the Android platform does.
 using System.Globalization;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
@@ -164,7 +165,33 @@ sealed class Photos(string folder) : IMediaPicker
             ? Directory.GetFiles(folder).Where(f => Images.Contains(Path.GetExtension(f).ToLowerInvariant())).Order().FirstOrDefault()
             : null;
         Console.WriteLine($"[{what}] {file ?? "no photo in " + folder}");
-        return Task.FromResult(file == null ? null : new FileResult(file));
+        return Task.FromResult(file == null ? null : Readable(file));
+    }
+
+    /// <summary>MAUI's Android FileResult reads its file; the net10.0 one throws. So the photo is a FileResult
+    /// subclass made at run time that overrides MAUI's internal reader with File.OpenRead, as Android's does.</summary>
+    static readonly Func<string, FileResult> Readable = MakeReadable();
+
+    static Func<string, FileResult> MakeReadable()
+    {
+        var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("DevicePhotos"), AssemblyBuilderAccess.Run);
+        assembly.SetCustomAttribute(new CustomAttributeBuilder(
+            typeof(System.Runtime.CompilerServices.IgnoresAccessChecksToAttribute).GetConstructor([typeof(string)])!, ["Microsoft.Maui.Essentials"]));
+        var type = assembly.DefineDynamicModule("DevicePhotos").DefineType("PhotoFile", TypeAttributes.Sealed, typeof(FileResult));
+        var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]).GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Ldarg_1);
+        il.Emit(OpCodes.Call, typeof(FileResult).GetConstructor([typeof(string)])!);
+        il.Emit(OpCodes.Ret);
+        var read = typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        il = type.DefineMethod(read.Name, MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig, read.ReturnType, []).GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Call, typeof(FileBase).GetProperty(nameof(FileBase.FullPath))!.GetMethod!);
+        il.Emit(OpCodes.Call, typeof(File).GetMethod(nameof(File.OpenRead), [typeof(string)])!);
+        il.Emit(OpCodes.Call, typeof(Task).GetMethod(nameof(Task.FromResult))!.MakeGenericMethod(typeof(Stream)));
+        il.Emit(OpCodes.Ret);
+        var made = type.CreateType();
+        return path => (FileResult)Activator.CreateInstance(made, path)!;
     }
 
     public bool IsCaptureSupported => true;
