@@ -8,6 +8,7 @@ public class TranslationTests
     [Fact]
     public async Task LoginTextsFollowTheLanguage()
     {
+        using var phone = new Phone(withServer: false); // no stored user, whatever phone the process ran before
         CultureInfo before = CultureInfo.CurrentCulture;
         try
         {

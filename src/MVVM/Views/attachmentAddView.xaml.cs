@@ -173,6 +173,7 @@ public partial class attachmentAddView : ContentPage
                 }
                 else
                 {
+                    UserDialogs.Instance.HideLoading();
                     showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("T_ActivarUbicacion"), ("Ok"));
                 }
             }
