@@ -2,8 +2,7 @@
 // (pie series) that draw their points as text, one Label per point reading "argument: value (#colour)" in
 // the point's colour, so the host's text screen shows series, points and colours. Each series takes its
 // points from ItemsSource through ArgumentDataMember and ValueDataMember; a point's colour comes from the
-// series' PointColorizer when set, else from the chart's Palette (one colour per series in a ChartView, one
-// per point in a PieChartView).
+// chart's Palette (one colour per series in a ChartView, one per point in a PieChartView).
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -63,8 +62,7 @@ public class ChartView : ContentView
             for (var p = 0; p < points.Count; p++)
             {
                 var (argument, value) = points[p];
-                var color = _series[s].PointColorizer?.GetColor(new ColoredPointInfo(argument))
-                    ?? (palette is { Length: > 0 } ? palette[PaletteIndex(s, p) % palette.Length] : null);
+                var color = palette is { Length: > 0 } ? palette[PaletteIndex(s, p) % palette.Length] : null;
                 _points.Children.Add(new Label
                 {
                     Text = color == null ? $"{argument}: {value}" : $"{argument}: {value} ({color.ToArgbHex()})",
@@ -88,13 +86,10 @@ public abstract class Series : BindableObject
         typeof(string), typeof(Series), null);
     public static readonly BindableProperty ValueDataMemberProperty = BindableProperty.Create(nameof(ValueDataMember),
         typeof(string), typeof(Series), null);
-    public static readonly BindableProperty PointColorizerProperty = BindableProperty.Create(nameof(PointColorizer),
-        typeof(ICustomPointColorizer), typeof(Series), null);
 
     public IEnumerable? ItemsSource { get => (IEnumerable?)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
     public string? ArgumentDataMember { get => (string?)GetValue(ArgumentDataMemberProperty); set => SetValue(ArgumentDataMemberProperty, value); }
     public string? ValueDataMember { get => (string?)GetValue(ValueDataMemberProperty); set => SetValue(ValueDataMemberProperty, value); }
-    public ICustomPointColorizer? PointColorizer { get => (ICustomPointColorizer?)GetValue(PointColorizerProperty); set => SetValue(PointColorizerProperty, value); }
 
     // The points as text: (argument, value) per item of ItemsSource.
     internal List<(string Argument, string Value)> Points()
