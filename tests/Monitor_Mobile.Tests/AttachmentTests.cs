@@ -74,6 +74,7 @@ public class AttachmentTests
 
         Assert.DoesNotContain("btnOpenFile", await phone.Run("row 1"));
         Assert.IsType<StreamImageSource>(phone.OnUi(() => phone.Device.CurrentPage.FindByName<Image>("imgAttachmenteFile").Source));
+        Assert.Contains("\n[image stream]", await phone.Run("tap imgButtonExpand")); // the photo over the whole page
     }
 
     [Fact]

@@ -86,6 +86,10 @@ static class Screen
             case ImageButton:
                 s.AppendLine($"{indent}[{Tag("imagebutton", name, null)}]");
                 return;
+            case Image image:
+                if (image.Source is { } source)
+                    s.AppendLine($"{indent}[{Tag("image", name, source switch { FileImageSource f => f.File, UriImageSource u => u.Uri?.ToString(), StreamImageSource => "stream", _ => source.GetType().Name })}]");
+                return;
             case ProgressBar bar:
                 s.AppendLine($"{indent}[{Tag("progress", name, $"{bar.Progress * 100:0}% {ColorName(bar.ProgressColor)}")}]");
                 return;
