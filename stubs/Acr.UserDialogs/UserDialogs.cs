@@ -2,7 +2,6 @@
 // Loading goes to the host's text screen as a Console line; alerts, confirms and action sheets
 // go through MAUI's own dialogs on the current page, which the host answers.
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Dispatching;
 
 namespace Acr.UserDialogs;
 
@@ -40,33 +39,16 @@ public sealed class UserDialogs
     public void Alert(AlertConfig config) => _ = AlertAsync(config);
 
     public Task AlertAsync(AlertConfig config) =>
-        OnPage(page => page.DisplayAlertAsync(config.Title, config.Message, config.OkText).ContinueWith(_ => true),
-               () => Console.WriteLine($"[alert] {config.Title}: {config.Message}"), true);
+        OnPage(page => page.DisplayAlertAsync(config.Title, config.Message, config.OkText).ContinueWith(_ => true));
 
     public Task<bool> ConfirmAsync(string message, string title, string okText, string cancelText) =>
-        OnPage(page => page.DisplayAlertAsync(title, message, okText, cancelText),
-               () => Console.WriteLine($"[confirm] {title}: {message} (no page, answered {cancelText})"), false);
+        OnPage(page => page.DisplayAlertAsync(title, message, okText, cancelText));
 
     public Task<string> ActionSheetAsync(string title, string cancel, string destructive,
         CancellationToken? cancelToken = null, params string[] buttons) =>
         OnPage(async page => await page.DisplayActionSheetAsync(title, cancel,
-                   string.IsNullOrEmpty(destructive) ? null : destructive, buttons) ?? cancel,
-               () => Console.WriteLine($"[actionsheet] {title} (no page, answered {cancel})"), cancel);
+                   string.IsNullOrEmpty(destructive) ? null : destructive, buttons) ?? cancel);
 
-    static async Task<T> OnPage<T>(Func<Page, Task<T>> show, Action noPage, T noPageAnswer)
-    {
-        var page = CurrentPage();
-        if (page == null) { noPage(); return noPageAnswer; }
-        var dispatcher = page.Dispatcher;
-        if (dispatcher == null || !dispatcher.IsDispatchRequired) return await show(page);
-        return await dispatcher.DispatchAsync(() => show(page));
-    }
-
-    static Page? CurrentPage()
-    {
-        var app = Application.Current;
-        var page = app != null && app.Windows.Count > 0 ? app.Windows[0].Page : null;
-        if (page is Shell shell) page = shell.CurrentPage ?? shell;
-        return page?.Navigation.ModalStack.LastOrDefault() ?? page;
-    }
+    static Task<T> OnPage<T>(Func<Page, Task<T>> show) =>
+        Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() => show(Shell.Current));
 }

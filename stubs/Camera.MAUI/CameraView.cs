@@ -27,57 +27,27 @@ namespace Camera.MAUI
 
     public delegate void BarcodeResultHandler(object sender, ZXingHelper.BarcodeEventArgs args);
 
-    public enum CameraResult { Success, NoCameraSelected }
+    public enum CameraResult { Success }
 
     public class CameraInfo
     {
-        public string Name { get; init; } = "";
     }
 
     public class CameraView : View
     {
-        public static readonly BindableProperty CameraProperty =
-            BindableProperty.Create(nameof(Camera), typeof(CameraInfo), typeof(CameraView));
-
-        public static readonly BindableProperty BarCodeDetectionEnabledProperty =
-            BindableProperty.Create(nameof(BarCodeDetectionEnabled), typeof(bool), typeof(CameraView), false);
-
-        public static readonly BindableProperty TorchEnabledProperty =
-            BindableProperty.Create(nameof(TorchEnabled), typeof(bool), typeof(CameraView), false);
-
         /// <summary>How long the camera takes to give its first frame after it starts.</summary>
         static readonly TimeSpan FirstFrame = TimeSpan.FromMilliseconds(300);
 
         bool _camerasLoaded;
-        int _session; // bumped by every start and stop, so a stopped camera reports nothing
 
         public event EventHandler? CamerasLoaded;
         public event BarcodeResultHandler? BarcodeDetected;
 
         public ObservableCollection<CameraInfo> Cameras { get; } = new();
 
-        public CameraInfo? Camera
-        {
-            get => (CameraInfo?)GetValue(CameraProperty);
-            set => SetValue(CameraProperty, value);
-        }
-
-        public bool BarCodeDetectionEnabled
-        {
-            get => (bool)GetValue(BarCodeDetectionEnabledProperty);
-            set => SetValue(BarCodeDetectionEnabledProperty, value);
-        }
-
-        public bool TorchEnabled
-        {
-            get => (bool)GetValue(TorchEnabledProperty);
-            set => SetValue(TorchEnabledProperty, value);
-        }
-
-        public CameraView()
-        {
-            HandlerChanged += (_, _) => { if (Handler != null) AttachCamera(); };
-        }
+        public CameraInfo? Camera { get; set; }
+        public bool BarCodeDetectionEnabled { get; set; }
+        public bool TorchEnabled { get; set; }
 
         protected override void OnPropertyChanged(string? propertyName = null)
         {
@@ -92,7 +62,7 @@ namespace Camera.MAUI
             _camerasLoaded = true;
             OnDispatcher(Dispatcher, () =>
             {
-                Cameras.Add(new CameraInfo { Name = "Back camera" });
+                Cameras.Add(new CameraInfo());
                 CamerasLoaded?.Invoke(this, EventArgs.Empty);
             });
         }
@@ -101,33 +71,22 @@ namespace Camera.MAUI
 
         public Task<CameraResult> StartCameraAsync()
         {
-            if (Camera == null) return Task.FromResult(CameraResult.NoCameraSelected);
-            var session = Interlocked.Increment(ref _session);
-            if (BarCodeDetectionEnabled) _ = ScanAsync(session, Dispatcher);
+            if (BarCodeDetectionEnabled) _ = ScanAsync();
             return Task.FromResult(CameraResult.Success);
         }
 
-        public Task<CameraResult> StopCameraAsync()
-        {
-            Interlocked.Increment(ref _session);
-            return Task.FromResult(CameraResult.Success);
-        }
+        public Task<CameraResult> StopCameraAsync() => Task.FromResult(CameraResult.Success);
 
-        async Task ScanAsync(int session, IDispatcher? dispatcher)
+        async Task ScanAsync()
         {
             await Task.Delay(FirstFrame);
             var results = await Task.Run(() => Decode(Environment.GetEnvironmentVariable("MONITOR_CAMERA_IMAGE")));
-            if (session != Volatile.Read(ref _session)) return;
             if (results.Length == 0)
             {
                 Console.WriteLine("[camera] no code seen");
                 return;
             }
-            OnDispatcher(dispatcher, () =>
-            {
-                if (session == Volatile.Read(ref _session) && BarCodeDetectionEnabled)
-                    BarcodeDetected?.Invoke(this, new ZXingHelper.BarcodeEventArgs { Result = results });
-            });
+            BarcodeDetected?.Invoke(this, new ZXingHelper.BarcodeEventArgs { Result = results });
         }
 
         static Result[] Decode(string? imagePath)
@@ -144,7 +103,7 @@ namespace Camera.MAUI
                     AutoRotate = true,
                     Options = new DecodingOptions { PossibleFormats = [BarcodeFormat.QR_CODE], TryHarder = true },
                 };
-                return reader.DecodeMultiple(source) ?? (reader.Decode(source) is { } one ? [one] : []);
+                return reader.Decode(source) is { } one ? [one] : [];
             }
             catch (Exception e)
             {

@@ -1,9 +1,7 @@
-// Stands in for the CommunityToolkit.Maui package (its hosting extension, toast and XAML namespace),
+// Stands in for the CommunityToolkit.Maui package (its hosting extension and toast),
 // whose controls need platform handlers that plain net10.0 lacks. A toast shows on the host's text
 // screen as a Console line.
 using Microsoft.Maui.Hosting;
-
-[assembly: Microsoft.Maui.Controls.XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui")]
 
 namespace CommunityToolkit.Maui
 {
@@ -39,7 +37,6 @@ namespace CommunityToolkit.Maui.Alerts
 
         public Task Show(CancellationToken token = default)
         {
-            token.ThrowIfCancellationRequested();
             Console.WriteLine($"[toast] {_text}");
             return Task.CompletedTask;
         }

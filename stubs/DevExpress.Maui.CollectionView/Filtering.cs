@@ -1,7 +1,6 @@
 // Stand-in for DevExpress.Data.Filtering (not available here): the filter criteria that the pages give
 // DXCollectionView.FilterExpression. Only StartsWith(property, constant) is built by the code; it is
 // evaluated against each item by reflection, ignoring case.
-using System.Reflection;
 
 namespace DevExpress.Data.Filtering;
 
@@ -32,17 +31,10 @@ public class FunctionOperator : CriteriaOperator
 
     internal override object? Evaluate(object? item)
     {
-        switch (_type)
-        {
-            case FunctionOperatorType.StartsWith:
-                if (_operands.Length != 2) throw new InvalidOperationException("StartsWith takes two operands.");
-                var prefix = Convert.ToString(_operands[1].Evaluate(item));
-                if (string.IsNullOrEmpty(prefix)) return true; // an empty search keeps every row
-                var text = Convert.ToString(_operands[0].Evaluate(item));
-                return text != null && text.StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase);
-            default:
-                throw new NotSupportedException(_type.ToString());
-        }
+        var prefix = Convert.ToString(_operands[1].Evaluate(item));
+        if (string.IsNullOrEmpty(prefix)) return true; // an empty search keeps every row
+        var text = Convert.ToString(_operands[0].Evaluate(item));
+        return text != null && text.StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase);
     }
 }
 
@@ -54,12 +46,7 @@ public class OperandProperty : CriteriaOperator
 
     internal override object? Evaluate(object? item)
     {
-        if (item == null) return null;
-        var type = item.GetType();
-        const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance;
-        if (type.GetProperty(_name, flags) is { } property) return property.GetValue(item);
-        if (type.GetField(_name, flags) is { } field) return field.GetValue(item);
-        return null;
+        return item?.GetType().GetProperty(_name)?.GetValue(item);
     }
 }
 

@@ -7,14 +7,13 @@ namespace DevExpress.Maui.Controls;
 public enum BottomSheetState
 {
     Hidden,
-    HalfExpanded,
     FullExpanded,
 }
 
 public class BottomSheet : ContentView
 {
     public static readonly BindableProperty StateProperty = BindableProperty.Create(nameof(State), typeof(BottomSheetState),
-        typeof(BottomSheet), BottomSheetState.Hidden, BindingMode.TwoWay,
+        typeof(BottomSheet), BottomSheetState.Hidden,
         propertyChanged: (b, _, n) => ((BottomSheet)b).IsVisible = (BottomSheetState)n != BottomSheetState.Hidden);
 
     public BottomSheet() => IsVisible = false;

@@ -6,7 +6,6 @@
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.Reflection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 
@@ -81,7 +80,7 @@ public class PieChartView : ChartView
 public abstract class Series : BindableObject
 {
     public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable),
-        typeof(Series), null, propertyChanged: OnItemsSourceChanged);
+        typeof(Series), null);
     public static readonly BindableProperty ArgumentDataMemberProperty = BindableProperty.Create(nameof(ArgumentDataMember),
         typeof(string), typeof(Series), null);
     public static readonly BindableProperty ValueDataMemberProperty = BindableProperty.Create(nameof(ValueDataMember),
@@ -103,20 +102,8 @@ public abstract class Series : BindableObject
     private static object? Member(object? item, string? name)
     {
         if (item == null || string.IsNullOrEmpty(name)) return null;
-        const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance;
-        var type = item.GetType();
-        return type.GetProperty(name, flags)?.GetValue(item) ?? type.GetField(name, flags)?.GetValue(item);
+        return item.GetType().GetProperty(name)?.GetValue(item);
     }
-
-    private static void OnItemsSourceChanged(BindableObject bindable, object? oldValue, object? newValue)
-    {
-        var series = (Series)bindable;
-        if (oldValue is INotifyCollectionChanged oldSource) oldSource.CollectionChanged -= series.OnSourceCollectionChanged;
-        if (newValue is INotifyCollectionChanged newSource) newSource.CollectionChanged += series.OnSourceCollectionChanged;
-    }
-
-    // Lets the chart redraw when the items change.
-    private void OnSourceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) => OnPropertyChanged(nameof(ItemsSource));
 }
 
 public class BarSeries : Series
@@ -139,7 +126,5 @@ public interface ILegendItemProvider
 
 public class ColoredPointInfo
 {
-    internal ColoredPointInfo(string qualitativeArgument) => QualitativeArgument = qualitativeArgument;
-
-    public string QualitativeArgument { get; }
+    public string QualitativeArgument { get; } = "";
 }

@@ -12,7 +12,6 @@ public class TextEdit : Entry
 {
     public static readonly BindableProperty PlaceholderTextProperty = EditorProperty.Create<string?, TextEdit>(nameof(PlaceholderText),
         propertyChanged: (b, _, n) => ((TextEdit)b).Placeholder = (string?)n);
-    public static readonly BindableProperty LabelTextProperty = EditorProperty.Create<string?, TextEdit>(nameof(LabelText));
     public static readonly BindableProperty StartIconProperty = EditorProperty.Create<ImageSource?, TextEdit>(nameof(StartIcon));
     public static readonly BindableProperty StartIconColorProperty = EditorProperty.Create<Color?, TextEdit>(nameof(StartIconColor));
     public static readonly BindableProperty ClearIconColorProperty = EditorProperty.Create<Color?, TextEdit>(nameof(ClearIconColor));
@@ -28,7 +27,6 @@ public class TextEdit : Entry
     public static readonly BindableProperty TextVerticalAlignmentProperty = EditorProperty.Create<TextAlignment, TextEdit>(nameof(TextVerticalAlignment), TextAlignment.Center);
 
     public string? PlaceholderText { get => (string?)GetValue(PlaceholderTextProperty); set => SetValue(PlaceholderTextProperty, value); }
-    public string? LabelText { get => (string?)GetValue(LabelTextProperty); set => SetValue(LabelTextProperty, value); }
     public ImageSource? StartIcon { get => (ImageSource?)GetValue(StartIconProperty); set => SetValue(StartIconProperty, value); }
     public Color? StartIconColor { get => (Color?)GetValue(StartIconColorProperty); set => SetValue(StartIconColorProperty, value); }
     public Color? ClearIconColor { get => (Color?)GetValue(ClearIconColorProperty); set => SetValue(ClearIconColorProperty, value); }

@@ -2,7 +2,6 @@
 // net10.0 build. The reader is the host's screen: it asks with a MAUI alert on the current page.
 // MONITOR_FINGERPRINT: "none" = no reader; "accept" / "deny" = answer without asking; else ask.
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Dispatching;
 using Plugin.Fingerprint.Abstractions;
 
 namespace Plugin.Fingerprint.Abstractions
@@ -53,24 +52,10 @@ namespace Plugin.Fingerprint
         {
             switch (Setting)
             {
-                case "none": return new() { Authenticated = false };
                 case "accept": return new() { Authenticated = true };
                 case "deny": return new() { Authenticated = false };
             }
-            var page = CurrentPage();
-            if (page == null) return new() { Authenticated = false };
-            Func<Task<bool>> ask = () => page.DisplayAlertAsync(config.Title, config.Reason, "Aceptar huella", "Rechazar");
-            var dispatcher = page.Dispatcher;
-            var accepted = dispatcher != null && dispatcher.IsDispatchRequired ? await dispatcher.DispatchAsync(ask) : await ask();
-            return new() { Authenticated = accepted && !cancellationToken.IsCancellationRequested };
-        }
-
-        static Page? CurrentPage()
-        {
-            var app = Application.Current;
-            var page = app != null && app.Windows.Count > 0 ? app.Windows[0].Page : null;
-            if (page is Shell shell) page = shell.CurrentPage ?? shell;
-            return page?.Navigation.ModalStack.LastOrDefault() ?? page;
+            return new() { Authenticated = await Shell.Current.DisplayAlertAsync(config.Title, config.Reason, "Aceptar huella", "Rechazar") };
         }
     }
 }

@@ -36,11 +36,9 @@ public static class LocalNotificationCenter
 
     sealed class ConsoleNotificationService : INotificationService
     {
-        bool _enabled;
+        public Task<bool> AreNotificationsEnabled() => Task.FromResult(true);
 
-        public Task<bool> AreNotificationsEnabled() => Task.FromResult(_enabled);
-
-        public Task<bool> RequestNotificationPermission() => Task.FromResult(_enabled = true);
+        public Task<bool> RequestNotificationPermission() => Task.FromResult(true);
 
         public Task<bool> Show(NotificationRequest request)
         {
