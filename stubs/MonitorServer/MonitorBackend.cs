@@ -16,36 +16,31 @@ namespace MonitorServer;
 /// <summary>Starts the back end in-process (tests) or from Program.</summary>
 public static class MonitorBackend
 {
-    /// <param name="url">http://127.0.0.1:PORT (0 = a free port); any other host is refused.</param>
+    /// <param name="port">the port on 127.0.0.1 (0 = a free port).</param>
     /// <param name="qrImagePath">where the QR environment's PNG goes (default: a file in the temp folder).</param>
     /// <param name="dataPath">a data file to use instead of the data.json built into the assembly.</param>
-    public static WebApplication Start(string url = "http://127.0.0.1:0", string? qrImagePath = null, string? dataPath = null)
+    public static WebApplication Start(int port = 0, string? qrImagePath = null, string? dataPath = null)
     {
-        var u = new Uri(url);
-        if (u.Host is not ("127.0.0.1" or "localhost")) throw new ArgumentException("The monitor back end binds to 127.0.0.1 only", nameof(url));
         using var res = typeof(Backend).Assembly.GetManifestResourceStream("MonitorServer.data.json")!;
         var backend = new Backend(dataPath != null ? File.ReadAllText(dataPath) : new StreamReader(res).ReadToEnd());
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
-        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, u.Port));
+        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
         builder.Services.AddSingleton(backend);
         var app = builder.Build();
         backend.Map(app);
         app.Start();
         backend.Url = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First().TrimEnd('/');
-        backend.WriteQr(qrImagePath ?? Path.Combine(Path.GetTempPath(), $"monitor-qr-{new Uri(backend.Url).Port}.png"));
+        backend.QrImagePath = MonitorServer.Backend.WriteQr(qrImagePath ?? Path.Combine(Path.GetTempPath(), $"monitor-qr-{new Uri(backend.Url).Port}.png"), backend.QrText);
         return app;
     }
     public static Backend Backend(this WebApplication app) => app.Services.GetRequiredService<Backend>();
-    /// <summary>The Server URL (http://127.0.0.1:PORT); the demo-server setting takes this, the monitor-API setting this + "/monitorapi".</summary>
-    public static string BaseUrl(this WebApplication app) => app.Backend().Url;
 }
 
 public sealed class Session
 {
     public string Token = Guid.NewGuid().ToString().ToUpperInvariant(), Bridge = "", User = "", Login = "", Node = "", Module = "";
     public string? Role;
-    public DateTime Issued = DateTime.Now;
 }
 
 public sealed class Backend
@@ -53,15 +48,15 @@ public sealed class Backend
     public const string PendingType = "33E1FC38-E1DB-4994-A96C-3244093DBA63";
     const string NoSession = "La sesión no es válida o expiró; inicie sesión de nuevo";
     public JObject Data { get; }
+    /// <summary>The Server URL (http://127.0.0.1:PORT); the demo-server setting takes this, the monitor-API setting this + "/monitorapi".</summary>
     public string Url { get; internal set; } = "";
-    public string QrImagePath { get; private set; } = "";
+    public string QrImagePath { get; internal set; } = "";
     /// <summary>The QR payload: the first environment's app token and the Server URL.</summary>
     public string QrText => JsonConvert.SerializeObject(new { uuidToken = S(Data["environments"]![0]!["appToken"]), srv = Url });
     readonly object gate = new();
     readonly Dictionary<string, RSA> keys = new();
     readonly Dictionary<string, Session> sessions = new();
-    readonly Dictionary<string, (string User, string Name, DateTime At)> locks = new();
-    readonly HashSet<string> reads = new();
+    readonly Dictionary<string, string> locks = new();
     readonly Dictionary<string, JObject> quals = new();
     readonly Dictionary<string, List<JObject>> comments = new();
     readonly List<JToken> userReports = new(), apiLog = new();
@@ -94,19 +89,11 @@ public sealed class Backend
     static string Initials(string name) => string.Concat(name.Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(2).Select(w => char.ToUpperInvariant(w[0])));
     static object DP(DateTime d) => new { day = d.Day, month = d.Month, year = d.Year, hour = d.Hour, minute = d.Minute, second = d.Second };
     static DateTime? Dt(JToken? t) { try { return t is JObject o ? new DateTime((int)o["year"]!, (int)o["month"]!, (int)o["day"]!, (int?)o["hour"] ?? 0, (int?)o["minute"] ?? 0, (int?)o["second"] ?? 0) : null; } catch { return null; } }
-    static object Gen(JToken x, string selected) => new { uuid = S(x["uuid"]), name = S(x["name"]), description = S(x["description"] ?? x["name"]), selected = S(x["uuid"]) == selected, code = 0 };
-    bool Pending(JToken a) => quals.TryGetValue(S(a["uuid"]), out var q) && (bool?)q["pending"] == true;
-    bool Qualified(JToken a) => quals.ContainsKey(S(a["uuid"])) && !Pending(a);
-    bool Blocked(Session s, string group) => locks.TryGetValue(group, out var l) && l.User != s.User;
+    static object Gen(JToken x) => new { uuid = S(x["uuid"]), name = S(x["name"]), description = S(x["description"] ?? x["name"]) };
+    bool Blocked(Session s, string group) => locks.TryGetValue(group, out var l) && l != s.User;
     string Key(JToken st, string hash, string value) => $"{S(st["uuid"])}|{hash}|{value}";
-    bool HasComments(JToken a) { var st = StructOf(a); var cols = st["columns"]!.Select(c => S(c[0])).ToList(); var v = Values(a);
-        return st["attachmentColumns"]!.Any(h => comments.ContainsKey(Key(st, S(h), v[cols.IndexOf(S(h))]))); }
     IEnumerable<JToken> Conditions(JToken a) => StructOf(a)["conditions"]!.Where(c => Has(a["rules"], S(c[0])));
-    string Message(JToken a, bool textOnly)
-    {
-        var text = $"Operación {S(a["tx"])} por {Money(Amount(a))} en {Values(a).Last()}: {string.Join(", ", Conditions(a).Select(c => S(c[1])))}";
-        return textOnly ? text : $"<p>{WebUtility.HtmlEncode(text)}</p>";
-    }
+    string Message(JToken a) => $"Operación {S(a["tx"])} por {Money(Amount(a))} en {Values(a).Last()}: {string.Join(", ", Conditions(a).Select(c => S(c[1])))}";
 
     /// <summary>The one place that reads a password the app encrypted (Base64 of RSA over UTF-8). Switch the padding here.</summary>
     static string? Decrypt(RSA key, string base64)
@@ -142,11 +129,9 @@ public sealed class Backend
         return new
         {
             alertId = id, grouperColumnHash = S(st["columns"]![0]![0]), uuidColumnGrouper = S(st["columns"]![0]![1]), grouperColumnValue = S(g["value"]),
-            identifierColumn = S(g["value"]), descriptorColumn = S(g["descriptor"]), mainScoreColumn = (double)g["score"]!, scoreColor = S(g["color"]),
-            urgencyColumn = (int)g["score"]! >= 80 ? "Alta" : (int)g["score"]! >= 50 ? "Media" : "Baja", iconAlert = S(g["value"]),
-            transactionAmountColumn = Money(kids.Sum(Amount)), dateColumn = last.ToString("dd/MM/yyyy"), hourColumn = last.ToString("HH:mm:ss"), dateField = last.ToString("s"),
-            numberOfAlerts = kids.Count.ToString(), numberOfPending = kids.Count(Pending), pending = kids.Any(Pending), qualified = kids.All(Qualified),
-            read = reads.Contains(s.User + "|" + id), attachment = kids.Any(HasComments), blocked = Blocked(s, id), alertMessage = Message(kids[0], true),
+            identifierColumn = S(g["value"]), descriptorColumn = S(g["descriptor"]), mainScoreColumn = (double)g["score"]!, iconAlert = S(g["value"]),
+            transactionAmountColumn = Money(kids.Sum(Amount)), dateColumn = last.ToString("dd/MM/yyyy"), hourColumn = last.ToString("HH:mm:ss"),
+            numberOfAlerts = kids.Count.ToString(), blocked = Blocked(s, id),
         };
     }
 
@@ -155,27 +140,24 @@ public sealed class Backend
         var g = Group(a); var st = StructOf(a); var at = At(a); var v = Values(a); quals.TryGetValue(S(a["uuid"]), out var q);
         return new
         {
-            alertId = S(a["uuid"]), hashColumn = S(st["columns"]![0]![0]), grouperColumnValue = v[0], transactionID = S(a["tx"]), transactionDate = at,
+            alertId = S(a["uuid"]), hashColumn = S(st["columns"]![0]![0]), grouperColumnValue = v[0], transactionID = S(a["tx"]),
             identifierColumn = v[0], identifierDetailColumn = S(a["tx"]), descriptorColumn = S(g["descriptor"]), descriptorDetailColumn = v.Last(),
-            mainScoreColumn = (double)g["score"]!, scoreColor = S(g["color"]), iconAlert = v[0], transactionAmountColumn = Money(Amount(a)),
-            urgencyColumn = (int)g["score"]! >= 80 ? "Alta" : (int)g["score"]! >= 50 ? "Media" : "Baja",
-            dateColumn = at.ToString("dd/MM/yyyy"), hourColumn = at.ToString("HH:mm:ss"), dateField = at.ToString("s"), dateSeconds = new DateTimeOffset(at).ToUnixTimeSeconds().ToString(),
-            numberOfAlerts = 1, numberOfPending = Pending(a) ? 1 : 0, pending = Pending(a), qualified = Qualified(a), qualificationIcon = q == null ? "" : S(q["icon"]),
-            attachment = HasComments(a), blocked = Blocked(s, S(g["uuid"])), alertMessage = Message(a, true),
-            detailTransaction = st["columns"]!.Select((c, i) => new { columnIcon = S(c[3]), columnName = S(c[2]), columnValue = v[i], dataIndexHash = "COL-" + S(c[0]), uuidField = S(c[1]), valueField = v[i] }),
+            mainScoreColumn = (double)g["score"]!, iconAlert = v[0], transactionAmountColumn = Money(Amount(a)),
+            dateColumn = at.ToString("dd/MM/yyyy"), hourColumn = at.ToString("HH:mm:ss"),
+            numberOfAlerts = 1, qualificationIcon = q == null ? "" : S(q["icon"]), blocked = Blocked(s, S(g["uuid"])),
+            detailTransaction = st["columns"]!.Select((c, i) => new { columnName = S(c[2]), columnValue = v[i], dataIndexHash = "COL-" + S(c[0]) }),
         };
     }
 
-    object Visor(JToken t, int i)
+    object Visor(JToken t)
     {
         IEnumerable<JToken> L(string k) => t[k] ?? new JArray();
         return new
         {
-            uuid = S(t["uuid"]), name = S(t["name"]), qualificationName = S(t["name"]), icon = S(t["icon"]), order = i + 1, selected = false, qualificationHeader = false,
-            qualificationTranslation = Array.Empty<object>(), hasActionTaken = L("actions").Any(),
+            uuid = S(t["uuid"]), name = S(t["name"]), qualificationName = S(t["name"]),
             resultType = L("results").Select(r => new { uuid = S(r[0]), resultTypeName = S(r[1]) }),
             actionTaken = L("actions").Select(r => new { uuid = S(r[0]), actionTakenName = S(r[1]) }),
-            indicators = L("indicators").Select(r => new { uuidIndicator = S(r[0]), uuid = S(r[0]), name = S(r[1]), nameUnique = S(r[1]), nameIndicator = S(r[2]), value = 0.0, editable = true, visible = true, automaticCalculation = false }),
+            indicators = L("indicators").Select(r => new { uuidIndicator = S(r[0]), uuid = S(r[0]), name = S(r[1]), nameIndicator = S(r[2]), value = 0.0, editable = true, visible = true }),
             pendingType = L("pending").Select(p => new { uuid = S(p["uuid"]), name = S(p["name"]), pendingTypeName = S(p["name"]), description = S(p["name"]), minutes = (int)p["minutes"]!, remember = (bool)p["remember"]!, specificDate = (bool)p["specificDate"]!, times = (bool)p["times"]! }),
         };
     }
@@ -238,24 +220,19 @@ public sealed class Backend
             if (password == null) return Fail("No se pudo leer la contraseña cifrada");
             var (user, node) = Named(S(b["user"]), env);
             if (node == null || S(user!["password"]) != password)
-                return J(new { success = false, code = "0", message = "Usuario o contraseña incorrectos", isForgotPassword = false, useTemporalPassword = false });
+                return Fail("Usuario o contraseña incorrectos");
             var s = NewSession(user, S(env["bridge"]), S(node["uuid"]), S(env["module"]), null);
-            var lang = Find("languages", S(env["language"]));
             return Ok(new
             {
-                token = s.Token, enableTOTP = false, isForgotPassword = false, useTemporalPassword = false,
-                language = new { uuid = S(lang?["uuid"]), name = S(lang?["name"]), initials = S(lang?["initials"]), description = S(lang?["name"]), isDefault = true },
-                userInfo = new { uuid = S(user["uuid"]), fullName = S(user["fullName"]), avatar = Initials(S(user["fullName"])), uuidLanguage = S(env["language"]) },
+                token = s.Token,
                 organizationNode = new
                 {
-                    name = S(node["text"]), description = S(node["description"]), logo = "", theme = "", uuid = new[] { S(node["uuid"]) },
+                    name = S(node["text"]), uuid = new[] { S(node["uuid"]) },
                     moduleList = ((JObject)user["modules"]!).Properties().OrderBy(p => p.Name == S(env["module"]) ? 0 : 1).Select(p =>
                     {
-                        var m = Find("modules", p.Name)!;
                         return new
                         {
-                            uuid = p.Name, name = S(m["name"]), nickName = S(m["nickName"]), description = S(m["name"]), mobile = (bool)m["mobile"]!, controlArea = 0,
-                            useWorkflowV4 = false, uuidBridge = S(env["bridge"]), globalParameters = Array.Empty<object>(),
+                            uuid = p.Name, mobile = (bool)Find("modules", p.Name)!["mobile"]!,
                             roleList = p.Value.Select(r => Find("roles", S(r))!).Select(r => new { uuid = S(r["uuid"]), name = S(r["name"]), description = S(r["description"]) }),
                         };
                     }),
@@ -288,7 +265,7 @@ public sealed class Backend
             if (user["modules"]?[S(b["uuidModule"])] == null) return Fail("El usuario no tiene acceso a ese módulo");
             var env = Data["environments"]!.First(e => S(e["bridge"]) == s.Bridge);
             return Ok(new { OrganizationNodeList = user["nodes"]!.Where(n => Has(env["nodes"], S(n))).Select(n => Find("nodes", S(n))!)
-                .Select(n => new { uuid = S(n["uuid"]), text = S(n["text"]), nickName = S(n["nickName"]), domain = S(n["domain"]), description = S(n["description"]) }) });
+                .Select(n => new { uuid = S(n["uuid"]), text = S(n["text"]), domain = S(n["domain"]) }) });
         });
 
         // Viewer configuration and its catalogues
@@ -302,19 +279,19 @@ public sealed class Backend
             {
                 uuidStructureViewerAlert = S(st["uuid"]), nameStructureViewerAlert = S(st["name"]), recordList = v["events"],
                 nameEvent = S(st["events"]!.FirstOrDefault(e => S(e["uuid"]) == S(v["events"]![0]))?["name"]),
-                keyFilter = S(v["keyFilter"]), keyFilterValue = q == null ? null : S(q["uuid"]), keyFilterName = q == null ? null : S(q["name"]), remind = false,
+                keyFilter = S(v["keyFilter"]), keyFilterValue = q == null ? null : S(q["uuid"]), keyFilterName = q == null ? null : S(q["name"]),
                 dateParams = new { all = false, intervalName = S(v["interval"]), intervalValue = (int?)v["intervalValue"] ?? 1, startDate = DP(DateTime.Today), endDate = DP(DateTime.Today.AddDays(1).AddSeconds(-1)) },
             } });
         });
         P("/config/catalogs.svc/visor/getAllStructureViewerAlert", (b, c) => Auth(b) is not { } s ? Fail(NoSession)
-            : Ok(new { structureViewerAlert = Visible(s).Select(x => Gen(x, S(b["uuidStructureViewerAlert"]))) }));
+            : Ok(new { structureViewerAlert = Visible(s).Select(Gen) }));
         P("/config/catalogs.svc/visor/getEventsByStructureViewerAlert", (b, c) =>
             Auth(b) is not { } s ? Fail(NoSession) : Structure(s, S(b["uuidStructureViewerAlert"])) is not { } st ? Fail("Estructura de visor no encontrada")
-            : Ok(new { events = st["events"]!.Select(e => Gen(e, S(b["uuidEvent"]))) }));
+            : Ok(new { events = st["events"]!.Select(Gen) }));
         P("/config/catalogs.svc/configuration/monitor/queue", (b, c) =>
             Auth(b) is not { } s ? Fail(NoSession) : Structure(s, S(b["uuidStructureViewerAlert"])) is not { } st ? Fail("Estructura de visor no encontrada")
             : Ok(new { list = Data["queues"]!.Where(q => S(q["structure"]) == S(st["uuid"]) && Has(q["users"], s.Login) && (S(b["uuidEvent"]) == "" || Has(q["events"], S(b["uuidEvent"]))))
-                .Select(q => Gen(q, S(b["uuidQueue"]))) }));
+                .Select(Gen) }));
 
         // Alerts
         P("/alert/investigationCases.svc/dataParent/mobileViewer", (b, c) =>
@@ -345,19 +322,19 @@ public sealed class Backend
             if (g == null || Structure(s, S(g["structure"])) == null || S(g["structure"]) != S(b["uuidStructureViewerAlert"]) || S(g["value"]) != S(b["grouperValue"]))
                 return Fail("Alerta no encontrada", 404);
             var id = S(g["uuid"]);
-            if (locks.TryGetValue(id, out var l) && l.User != s.User) return Fail($"La alerta está bloqueada por {l.Name}", 409);
+            if (Blocked(s, id)) return Fail("La alerta está bloqueada por otro usuario", 409);
             var block = (bool?)b["blocked"] == true;
-            if (block) { locks[id] = (s.User, S(User(s)["fullName"]), DateTime.Now); reads.Add(s.User + "|" + id); } else locks.Remove(id);
+            if (block) locks[id] = s.User; else locks.Remove(id);
             return J(Ok(block ? "Alerta bloqueada" : "Alerta desbloqueada"));
         });
         JToken? AlertFor(Session s, string id) => Find("alerts", id) is { } a && Structure(s, S(Group(a)["structure"])) != null ? a : null;
         P("/alert/investigationCases/alert/message", (b, c) =>
             Auth(b) is not { } s ? Fail(NoSession) : AlertFor(s, S(b["alertID"])) is not { } a ? Fail("Alerta no encontrada")
-            : Ok(new { alertMessage = Message(a, (bool?)b["textOnly"] ?? true) }));
+            : Ok(new { alertMessage = Message(a) }));
         P("/alert/investigationCases.svc/get/alertConditions", (b, c) =>
             Auth(b) is not { } s ? Fail(NoSession) : AlertFor(s, S(b["uuidAlert"])) is not { } a ? Fail("Alerta no encontrada")
             : S(a["event"]) != S(b["uuidEvent"]) ? Fail("La alerta no pertenece al evento")
-            : Ok(new { alertConditions = Conditions(a).Select(x => new { code = (int)x[0]!, name = S(x[1]), description = S(x[2]), typeAlert = S(x[3]), typeDescription = S(x[4]) }) }));
+            : Ok(new { alertConditions = Conditions(a).Select(x => new { code = (int)x[0]!, name = S(x[1]), description = S(x[2]) }) }));
 
         // Attachments and comments, keyed by structure, column hash and column value.
         P("/alert/investigationCases/vieweralert/attachment/columns", (b, c) =>
@@ -393,25 +370,13 @@ public sealed class Backend
             var key = Key(st!, S(b["attachmentUuid"]), S(b["relationUuid"]));
             if (!comments.TryGetValue(key, out var list)) comments[key] = list = new();
             list.Insert(0, rec);
-            return Ok(new { uuidDetail = S(rec["uuid"]), newComments = list.Count }, "Comentario guardado");
+            return J(Ok("Comentario guardado"));
         });
 
-        // Qualification catalogue (current wizard: getVisor; older pages: the three catalogs/visor calls) and qualifying.
+        // Qualification catalogue and qualifying.
         P("/config/visor.svc/getVisor", (b, c) =>
             Auth(b) is not { } s ? Fail(NoSession) : Structure(s, S(b["uuid"])) is not { } st || !st["events"]!.Any(e => S(e["uuid"]) == S(b["uuidEvent"]))
             ? Fail("Estructura o evento no encontrado") : Ok(new { qualificationType = Data["qualificationTypes"]!.Select(Visor) }));
-        IResult Catalog(JObject b, Func<JToken, IResult> f) => Auth(b) is not { } s ? Fail(NoSession)
-            : Structure(s, S(b["uuidStructureViewerAlert"])) == null ? Fail("Estructura de visor no encontrada")
-            : Find("qualificationTypes", S(b["uuidQualificationType"])) is not { } t ? Fail("Tipo de calificación desconocido") : f(t);
-        P("/config/catalogs/qualification/type/structure", (b, c) => Auth(b) is null ? Fail(NoSession) : Ok(new { qualificationTypeVisor = Data["qualificationTypes"]!.Select((t, i) =>
-            new { uuid = S(t["uuid"]), name = S(t["name"]), qualificationName = S(t["name"]), icon = S(t["icon"]), order = i + 1, qualificationHeader = false, selected = S(t["uuid"]) == S(b["uuidQualificationType"]),
-                  indicators = (t["indicators"] ?? new JArray()).Select(x => new { uuid = S(x[0]), name = S(x[1]), nameUnique = S(x[2]), editable = true, automaticCalculation = false, value = 0 }) }) }));
-        P("/config/catalogs/visor/result/type/structure/uuidUser", (b, c) => Catalog(b, t =>
-            Ok(new { resultType = (t["results"] ?? new JArray()).Select(r => new { uuid = S(r[0]), name = S(r[1]), description = S(r[1]), selected = S(r[0]) == S(b["uuidResultType"]), code = 0 }) })));
-        P("/config/catalogs/visor/action/taken/structure/uuidUser", (b, c) => Catalog(b, t =>
-            Ok(new { ActionsTaken = (t["actions"] ?? new JArray()).Select(r => new { uuid = S(r[0]), name = S(r[1]), description = S(r[1]), selected = S(r[0]) == S(b["uuidActionTaken"]), code = 0 }) })));
-        P("/config/visor/automatic/indicators/config", (b, c) => Catalog(b, t =>
-            Ok(new { allowedIndicatorsArray = (t["indicators"] ?? new JArray()).Select(r => new { uuid = S(r[0]), automaticCalculation = false }) })));
         P("/alert/investigationCases.svc/alert/qualified", (b, c) =>
         {
             if (Auth(b) is not { } s) return Fail(NoSession, 401);
@@ -449,28 +414,18 @@ public sealed class Backend
                 static IResult Page(string title, string body, int status = 200) => Results.Content(
                     $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><meta name=\"viewport\" content=\"width=device-width\"><title>{WebUtility.HtmlEncode(title)}</title></head><body><h1>{WebUtility.HtmlEncode(title)}</h1>{body}</body></html>",
                     "text/html; charset=utf-8", Encoding.UTF8, status);
-                static string Row(params object?[] cells) => "<tr>" + string.Concat(cells.Select(x => $"<td>{WebUtility.HtmlEncode(x?.ToString())}</td>")) + "</tr>";
                 if (!sessions.TryGetValue(token, out var s)) return Page("Sesión no válida", "<p>" + NoSession + "</p>", 401);
                 if (ReportsOf(s).FirstOrDefault(r => S(r["uuid"]) == report) is not { } rep) return Page("Reporte no disponible", "<p>El reporte no existe o su rol no puede verlo.</p>", 403);
-                var rows = S(rep["kind"]) == "qualifications"
-                    ? Row("Alerta", "Calificación", "Usuario", "Fecha") + string.Concat(quals.Values.Select(q => Row(q["alertId"], q["typeName"], S(Find("users", S(q["user"]))?["fullName"]), q["at"])))
-                    : Row("Estructura", "Alertas", "Calificadas", "Pendientes", "Bloqueadas", "Con comentarios") + string.Concat(Visible(s).Select(st =>
-                    {
-                        var al = Data["alerts"]!.Where(a => S(Group(a)["structure"]) == S(st["uuid"])).ToList();
-                        return Row(st["name"], al.Count, al.Count(Qualified), al.Count(Pending), al.Select(a => S(a["group"])).Distinct().Count(locks.ContainsKey), al.Count(HasComments));
-                    }));
-                return Page(S(rep["name"]), $"<p>{WebUtility.HtmlEncode(S(rep["description"]))} · {device}</p><table border=\"1\">{rows}</table>");
+                return Page(S(rep["name"]), $"<p>{WebUtility.HtmlEncode(S(rep["description"]))} · {device}</p>");
             }
         });
 
         // The monitor API (the app's fixed host): version check, user reports, API log.
         P("/monitorapi/appversion/get", (b, c) =>
         {
-            var a = Data["app"]!; var rel = DateTime.Parse(S(a["released"]), CultureInfo.InvariantCulture);
-            return Ok(new { uuid = S(b["osName"]) + "-" + S(a["latestVersion"]), osDevice = S(b["osName"]), currentVersion = S(a["latestVersion"]), latestVersion = S(a["latestVersion"]),
-                url = Base(c) + S(a["url"]), releaseVersionDate = DP(rel), supportVersionDate = DP(rel.AddYears(1)) });
+            var a = Data["app"]!;
+            return Ok(new { latestVersion = S(a["latestVersion"]), url = Base(c) + S(a["url"]) });
         });
-        app.MapGet("/monitorapi/download", () => Results.Text($"App package, version {S(Data["app"]!["latestVersion"])}\n"));
         P("/monitorapi/user", (b, c) => { if (S(b["uuid"]) == "") return Fail("Falta uuid", 400); userReports.Add(b); return J(new { code = 200, isSuccess = true, message = "Usuario registrado" }); });
         P("/monitorapi/logapi", (b, c) => { if (S(b["api"]) == "") return Fail("Falta api", 400); apiLog.Add(b); return J(new { code = 200, isSuccess = true, message = "Registro guardado" }); });
 
@@ -482,25 +437,25 @@ public sealed class Backend
     {
         lock (gate) return JObject.FromObject(new
         {
-            url = Url, qrImagePath = QrImagePath, qrText = QrText,
-            sessions = sessions.Values.Select(s => new { s.Token, s.Bridge, s.User, s.Login, s.Node, s.Module, s.Role, s.Issued }),
-            locks = locks.Select(l => new { group = l.Key, l.Value.User, l.Value.Name, l.Value.At }), reads,
+            sessions = sessions.Values.Select(s => new { s.Token, s.Bridge, s.User, s.Login, s.Node, s.Module, s.Role }),
+            locks = locks.Select(l => new { group = l.Key, User = l.Value }),
             qualifications = quals.Values, comments = comments.Select(c => new { key = c.Key, list = c.Value }),
             userReports, apiLog, calls,
         });
     }
 
-    internal void WriteQr(string path)
+    /// <summary>Writes a QR code of the text as a PNG; returns its full path.</summary>
+    public static string WriteQr(string path, string text)
     {
         var px = new ZXing.BarcodeWriterPixelData
         {
             Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.QrCode.QrCodeEncodingOptions { Width = 360, Height = 360, Margin = 2 },
-        }.Write(QrText);
+        }.Write(text);
         using var bmp = new SKBitmap(new SKImageInfo(px.Width, px.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
         Marshal.Copy(px.Pixels, 0, bmp.GetPixels(), px.Pixels.Length);
         using var png = bmp.Encode(SKEncodedImageFormat.Png, 100);
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
         File.WriteAllBytes(path, png.ToArray());
-        QrImagePath = Path.GetFullPath(path);
+        return Path.GetFullPath(path);
     }
 }

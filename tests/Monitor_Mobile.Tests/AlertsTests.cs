@@ -1,10 +1,9 @@
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Monitor_Mobile.DBLocal;
 using Monitor_Mobile.DBLocal.Table;
+using Monitor_Mobile.MVVM.Models.encryptModel;
 using Monitor_Mobile.MVVM.Views;
-using MonitorServer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -27,14 +26,12 @@ public class AlertsTests
     /// <summary>A second user signs in to the back end and locks a group through its API.</summary>
     static async Task LockAs(Phone phone, string user, string password, string group)
     {
-        using var http = new HttpClient { BaseAddress = new Uri(phone.Server.BaseUrl()) };
+        using var http = new HttpClient { BaseAddress = new Uri(phone.Backend.Url) };
         async Task<JObject> Post(string path, object body) => JObject.Parse(await (await http.PostAsync(path,
             new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync());
         string bridge = (string)phone.Backend.Data["environments"][0]["bridge"];
-        using var rsa = RSA.Create();
-        rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String((string)(await Post("/userInteraction.svc/login/getPublicKey", new { bridge }))["uuidPublicKey"]), out _);
-        var login = await Post("/security/userInteraction.svc/login",
-            new { bridge, user, password = Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(password), RSAEncryptionPadding.OaepSHA256)) });
+        string key = (string)(await Post("/userInteraction.svc/login/getPublicKey", new { bridge }))["uuidPublicKey"];
+        var login = await Post("/security/userInteraction.svc/login", new { bridge, user, password = EncryptPlus.EncryptText(password, key) });
         var g = phone.Backend.Data["groups"].First(x => (string)x["uuid"] == group);
         var locked = await Post("/alert/investigationCases.svc/alert/block",
             new { alertId = group, uuidStructureViewerAlert = g["structure"], grouperValue = g["value"], uuidToken = login["token"], blocked = true });

@@ -23,9 +23,9 @@ public sealed class Phone : IDisposable
         _options = new DeviceOptions { DataDir = DataDir, Fingerprint = "none", PhotoDir = Path.Combine(DataDir, "DCIM"), Location = null, CameraImage = null };
         if (withServer)
         {
-            Server = MonitorBackend.Start("http://127.0.0.1:0", Path.Combine(DataDir, "qr.png"));
-            _options.ApiUrl = Server.BaseUrl() + "/monitorapi";
-            _options.DemoServer = Server.BaseUrl();
+            Server = MonitorBackend.Start(qrImagePath: Path.Combine(DataDir, "qr.png"));
+            _options.ApiUrl = Backend.Url + "/monitorapi";
+            _options.DemoServer = Backend.Url;
             _options.CameraImage = Backend.QrImagePath;
         }
         setup?.Invoke(_options);

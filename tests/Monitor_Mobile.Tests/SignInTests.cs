@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using AndroidHost;
 using Microsoft.Maui.Storage;
 using Monitor_Mobile.DBLocal;
@@ -9,7 +8,6 @@ using Monitor_Mobile.MVVM.Views;
 using MonitorServer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SkiaSharp;
 
 namespace Monitor_Mobile.Tests;
 
@@ -33,7 +31,7 @@ public class SignInTests
             new configTableUserDB().getByUuid(Preferences.Get("UserActive", "")).publicKey, new configTableServerDB().get("Security")));
         Assert.True(saved);
         Assert.NotEmpty(key);
-        Assert.Equal(phone.Server.BaseUrl() + "/security", security);
+        Assert.Equal(phone.Backend.Url + "/security", security);
 
         // The QR of a profile already saved: the saved one stays active and the scan finishes.
         await phone.Run("answer Ok", "tap QR", "tap BTNscan");
@@ -45,12 +43,7 @@ public class SignInTests
     public async Task QrOfOtherTextGivesTheScanError()
     {
         using var phone = new Phone(setup: o => o.CameraImage = Path.Combine(o.DataDir, "other.png"));
-        var px = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write("no es un ambiente");
-        using (var bmp = new SKBitmap(new SKImageInfo(px.Width, px.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
-        {
-            Marshal.Copy(px.Pixels, 0, bmp.GetPixels(), px.Pixels.Length);
-            File.WriteAllBytes(Path.Combine(phone.DataDir, "other.png"), bmp.Encode(SKEncodedImageFormat.Png, 100).ToArray());
-        }
+        Backend.WriteQr(Path.Combine(phone.DataDir, "other.png"), "no es un ambiente");
         await phone.Run("swipe 4", "tap BTNnext", "tap QR", "tap BTNscan");
         DialogSays(phone, "T_EscaneoQR");
         Assert.False(phone.OnUi(() => Preferences.Get("isSavedConfiguration", true)));
@@ -152,22 +145,9 @@ public class SignInTests
     [Fact]
     public async Task AppOlderThanTheLatestIsAskedToUpdate()
     {
-        var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-        data["app"]["latestVersion"] = "1.1";
-        string path = Path.GetTempFileName();
-        File.WriteAllText(path, data.ToString());
-        var server = MonitorBackend.Start(qrImagePath: path + ".png", dataPath: path);
-        try
-        {
-            using var phone = new Phone(false, o => o.ApiUrl = server.BaseUrl() + "/monitorapi");
-            Assert.Contains(Tag("T_UpdateVersion"), await phone.Run("swipe 4", "tap BTNnext", $"tap {Tag("t5")}"));
-            Assert.Contains($"[browser] {server.BaseUrl()}/monitorapi/download", await phone.Run($"answer {Tag("T_Reintentar")}"));
-        }
-        finally
-        {
-            await server.StopAsync();
-            File.Delete(path);
-            File.Delete(path + ".png");
-        }
+        using var phone = new Phone();
+        phone.Backend.Data["app"]["latestVersion"] = "1.1";
+        Assert.Contains(Tag("T_UpdateVersion"), await phone.Run("swipe 4", "tap BTNnext", $"tap {Tag("t5")}"));
+        Assert.Contains($"[browser] {phone.Backend.Url}/monitorapi/download", await phone.Run($"answer {Tag("T_Reintentar")}"));
     }
 }
