@@ -46,8 +46,8 @@ public sealed class DeviceOptions
     public string PhotoDir { get => this["MONITOR_PHOTO_DIR"] ?? Path.Combine(DataDir, "DCIM"); set => this["MONITOR_PHOTO_DIR"] = value; }
     public string? Location { get => this["MONITOR_LOCATION"]; set => this["MONITOR_LOCATION"] = value; }
     public string? Fingerprint { get => this["MONITOR_FINGERPRINT"]; set => this["MONITOR_FINGERPRINT"] = value; }
-    public string ApiUrl { get => this["MONITOR_API_URL"] ?? "https://monitor-api.example"; set => this["MONITOR_API_URL"] = value; }
-    public string DemoServer { get => this["MONITOR_DEMO_SERVER"] ?? "https://monitor-server.example:60000"; set => this["MONITOR_DEMO_SERVER"] = value; }
+    public string? ApiUrl { get => this["MONITOR_API_URL"]; set => this["MONITOR_API_URL"] = value; }
+    public string? DemoServer { get => this["MONITOR_DEMO_SERVER"]; set => this["MONITOR_DEMO_SERVER"] = value; }
 
     internal Location? GeoLocation => Location?.Split(',') is [var lat, var lon]
         ? new Location(double.Parse(lat, CultureInfo.InvariantCulture), double.Parse(lon, CultureInfo.InvariantCulture))
@@ -69,11 +69,7 @@ public sealed class DeviceOptions
     /// <summary>Sets the environment variables, which the stubs and the app read.</summary>
     internal void Export()
     {
-        Environment.SetEnvironmentVariable("MONITOR_DATA_DIR", DataDir);
-        Environment.SetEnvironmentVariable("MONITOR_PHOTO_DIR", PhotoDir);
-        Environment.SetEnvironmentVariable("MONITOR_API_URL", ApiUrl);
-        Environment.SetEnvironmentVariable("MONITOR_DEMO_SERVER", DemoServer);
-        foreach (var env in new[] { "MONITOR_CAMERA_IMAGE", "MONITOR_LOCATION", "MONITOR_FINGERPRINT" })
+        foreach (var env in new[] { "MONITOR_CAMERA_IMAGE", "MONITOR_FINGERPRINT", "MONITOR_API_URL", "MONITOR_DEMO_SERVER" })
             Environment.SetEnvironmentVariable(env, this[env]);
     }
 }
@@ -94,12 +90,9 @@ public sealed class AndroidDevice
 
     AndroidDevice(DeviceOptions o)
     {
-        Options = o;
         Directory.CreateDirectory(o.DataDir);
         _logcat = new StreamWriter(Path.Combine(o.DataDir, "logcat.txt"), append: true) { AutoFlush = true };
     }
-
-    public DeviceOptions Options { get; }
 
     static readonly System.Reflection.FieldInfo UserDb = typeof(Monitor_Mobile.DBLocal.configTableUserDB)
         .GetField("connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
@@ -149,6 +142,7 @@ public sealed class AndroidDevice
         // The platform does this when the window's page gets its handler: it subscribes the dialogs.
         typeof(Window).GetMethod("OnPageHandlerChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
             .Invoke(Window, [Window, EventArgs.Empty]);
+        if (Window.Page is { } root) root.IsPlatformEnabled = true;
         app.DescendantAdded += (_, e) => { if (e.Element is Page p) p.IsPlatformEnabled = true; };
         Ui.Pass = BuildCurrentPage;
         BuildCurrentPage();
@@ -166,8 +160,6 @@ public sealed class AndroidDevice
             content.GetOrCreateContent();
             _failedContent = null;
         }
-        if (Window?.Page is { } root) root.IsPlatformEnabled = true;
-        if (CurrentPageOnUi is { } page) page.IsPlatformEnabled = true;
         // As the platform replaces the previous ShellItem's fragment: its pages are unloaded, and a page shown
         // again is loaded again.
         if (Window?.Page is Shell { CurrentItem: var item } s && item != _shownItem)
@@ -271,8 +263,6 @@ public sealed class AndroidDevice
     public Page? CurrentPage => OnUi(() => CurrentPageOnUi);
 
     public T OnUi<T>(Func<T> f) => Ui.Invoke(f).GetAwaiter().GetResult();
-
-    public void OnUi(Action a) => OnUi(() => { a(); return 0; });
 
     /// <summary>Turns the device off: its UI thread ends and later work for it is dropped.</summary>
     public void Stop()

@@ -3,7 +3,7 @@
 namespace System.Runtime.CompilerServices;
 
 [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-sealed class IgnoresAccessChecksToAttribute(string assemblyName) : Attribute
+sealed class IgnoresAccessChecksToAttribute : Attribute
 {
-    public string AssemblyName => assemblyName;
+    public IgnoresAccessChecksToAttribute(string assemblyName) { }
 }

@@ -60,24 +60,18 @@ sealed class DevicePreferences(string folder) : IPreferences
     public void Remove(string key, string? sharedName = null) => Change(sharedName, v => v.Remove(key));
     public void Clear(string? sharedName = null) => Change(sharedName, v => v.Clear());
 
-    // As on Android, a null value removes the key and a DateTime is kept as its binary form.
+    // As on Android, a null value removes the key.
     public void Set<T>(string key, T value, string? sharedName = null) => Change(sharedName, v =>
     {
         if (value is null) v.Remove(key);
-        else v[key] = value is DateTime d ? d.ToBinary().ToString(CultureInfo.InvariantCulture)
-            : Convert.ToString(value, CultureInfo.InvariantCulture)!;
+        else v[key] = Convert.ToString(value, CultureInfo.InvariantCulture)!;
     });
 
     public T Get<T>(string key, T defaultValue, string? sharedName = null)
     {
         string? text;
         lock (_gate) if (!Load(sharedName).TryGetValue(key, out text)) return defaultValue;
-        var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-        try
-        {
-            return (T)(type == typeof(DateTime) ? DateTime.FromBinary(long.Parse(text, CultureInfo.InvariantCulture))
-                : Convert.ChangeType(text, type, CultureInfo.InvariantCulture));
-        }
+        try { return (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture); }
         catch (FormatException) { return defaultValue; }
     }
 }
@@ -92,10 +86,8 @@ sealed class DeviceFiles : IFileSystem
 
     public string CacheDirectory { get; }
     public string AppDataDirectory { get; }
-    // The app package's raw assets are the files copied beside the app's assembly.
-    static string Asset(string name) => Path.Combine(AppContext.BaseDirectory, name);
-    public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Asset(filename)));
-    public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Asset(filename)));
+    public Task<Stream> OpenAppPackageFileAsync(string filename) => throw new NotSupportedException();
+    public Task<bool> AppPackageFileExistsAsync(string filename) => throw new NotSupportedException();
 }
 
 sealed class PhoneInfo : IDeviceInfo
@@ -147,11 +139,10 @@ sealed class Opener : IBrowser, ILauncher, IMap
     public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
     public Task OpenAsync(double latitude, double longitude, MapLaunchOptions options) =>
         TryOpenAsync(latitude, longitude, options);
-    public Task OpenAsync(Placemark placemark, MapLaunchOptions options) => TryOpenAsync(placemark, options);
+    public Task OpenAsync(Placemark placemark, MapLaunchOptions options) => throw new NotSupportedException();
     public Task<bool> TryOpenAsync(double latitude, double longitude, MapLaunchOptions options) =>
         Show(FormattableString.Invariant($"[map] {latitude},{longitude} {options?.Name}"));
-    public Task<bool> TryOpenAsync(Placemark placemark, MapLaunchOptions options) =>
-        Show($"[map] {placemark.Thoroughfare} {placemark.Locality} {placemark.CountryName} {options?.Name}");
+    public Task<bool> TryOpenAsync(Placemark placemark, MapLaunchOptions options) => throw new NotSupportedException();
 }
 
 /// <summary>The camera and the gallery both give the first image of the device's photo folder, or nothing.</summary>

@@ -78,7 +78,7 @@ static class Screen
                 indent += "  ";
                 break;
             case Label label:
-                if (Text(label) is { Length: > 0 } text) s.AppendLine(indent + text);
+                if (label.Text is { Length: > 0 } text) s.AppendLine(indent + text);
                 return;
             case Button button:
                 s.AppendLine($"{indent}[{Tag("button", name, button.Text)}]{(button.IsEnabled ? "" : " (disabled)")}");
@@ -88,7 +88,7 @@ static class Screen
                 return;
             case Image image:
                 if (image.Source is { } source)
-                    s.AppendLine($"{indent}[{Tag("image", name, source switch { FileImageSource f => f.File, UriImageSource u => u.Uri?.ToString(), StreamImageSource => "stream", _ => source.GetType().Name })}]");
+                    s.AppendLine($"{indent}[{Tag("image", name, source is FileImageSource f ? f.File : "stream")}]");
                 return;
             case ProgressBar bar:
                 s.AppendLine($"{indent}[{Tag("progress", name, $"{bar.Progress * 100:0}% {ColorName(bar.ProgressColor)}")}]");
@@ -126,15 +126,10 @@ static class Screen
     static string? ColorName(Microsoft.Maui.Graphics.Color? c) =>
         typeof(Colors).GetFields().FirstOrDefault(f => Equals(f.GetValue(null), c))?.Name ?? c?.ToArgbHex();
 
-    static string? Text(Label l) => l.FormattedText is { } f ? string.Concat(f.Spans.Select(x => x.Text)) : l.Text;
-
-    /// <summary>The texts a row or tappable shows: its labels, buttons and entries.</summary>
+    /// <summary>The texts a row shows: its labels.</summary>
     static IEnumerable<string> Texts(Element e) => e switch
     {
-        VisualElement { IsVisible: false } => [],
-        Label l => Text(l) is { Length: > 0 } t ? [t] : [],
-        Button b => [$"[{b.Text}]"],
-        InputView i => [$"[{i.Text}]"],
+        Label l => l.Text is { Length: > 0 } t ? [t] : [],
         _ => Children(e).SelectMany(Texts),
     };
 
@@ -254,7 +249,7 @@ static class Screen
         }
         var hit = Find(page, e => Same(Name(e), target) || e switch
         {
-            Label l => Same(Text(l), target),
+            Label l => Same(l.Text, target),
             Button b => Same(b.Text, target),
             _ => false,
         });

@@ -1,7 +1,7 @@
 // Stands in for Android's main (UI) thread and its Looper under MAUI's Android platform: one thread that
-// runs queued work in order, a SynchronizationContext so awaits resume on it, MAUI's dispatcher and
-// dispatcher timers over it, and MainThread. After each batch of work it runs the platform's pass
-// (building the page that Shell navigated to), as Android's frame callback would.
+// runs queued work in order, a SynchronizationContext so awaits resume on it, MAUI's dispatcher over it,
+// and MainThread. After each batch of work it runs the platform's pass (building the page that Shell
+// navigated to), as Android's frame callback would.
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
@@ -72,45 +72,10 @@ sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 
     // SynchronizationContext: awaits on the UI thread come back here.
     public override void Post(SendOrPostCallback d, object? state) => Dispatch(() => d(state));
-    public override void Send(SendOrPostCallback d, object? state) => Invoke(() => { d(state); return 0; }).Wait();
-    public override SynchronizationContext CreateCopy() => this;
 
     // IDispatcher / IDispatcherProvider: threads other than the UI thread have no dispatcher, as on Android.
     public bool IsDispatchRequired => !IsUiThread;
-    public bool DispatchDelayed(TimeSpan delay, Action action)
-    {
-        _ = Task.Delay(delay).ContinueWith(_ => Dispatch(action), TaskScheduler.Default);
-        return true;
-    }
-    public IDispatcherTimer CreateTimer() => new Timer(this);
+    public bool DispatchDelayed(TimeSpan delay, Action action) => throw new NotSupportedException();
+    public IDispatcherTimer CreateTimer() => throw new NotSupportedException();
     public IDispatcher? GetForCurrentThread() => IsUiThread ? this : null;
-
-    sealed class Timer(UiThread ui) : IDispatcherTimer
-    {
-        System.Threading.Timer? _timer;
-        public TimeSpan Interval { get; set; }
-        public bool IsRepeating { get; set; } = true;
-        public bool IsRunning => _timer != null;
-        public event EventHandler? Tick;
-
-        public void Start()
-        {
-            Stop();
-            var every = Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1);
-            _timer = new System.Threading.Timer(_ => ui.Dispatch(OnTick), null, every, IsRepeating ? every : Timeout.InfiniteTimeSpan);
-        }
-
-        void OnTick()
-        {
-            if (_timer == null) return;
-            if (!IsRepeating) Stop();
-            Tick?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void Stop()
-        {
-            _timer?.Dispose();
-            _timer = null;
-        }
-    }
 }

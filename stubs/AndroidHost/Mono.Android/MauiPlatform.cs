@@ -13,9 +13,6 @@ namespace Microsoft.Maui
     {
         protected MauiApplication(IntPtr handle, JniHandleOwnership ownership) { }
 
-        /// <summary>The running application, as Android's MauiApplication.Current.</summary>
-        public static MauiApplication Current { get; private set; } = null!;
-
         public IServiceProvider Services { get; private set; } = null!;
 
         public IApplication Application { get; private set; } = null!;
@@ -25,18 +22,10 @@ namespace Microsoft.Maui
         /// <summary>Android calls this once when the process starts.</summary>
         public virtual void OnCreate()
         {
-            Current = this;
             IPlatformApplication.Current = this;
             Services = CreateMauiApp().Services;
             Application = Services.GetRequiredService<IApplication>();
-            if (Application is Microsoft.Maui.Controls.Application app)
-                Microsoft.Maui.Controls.Application.Current = app;
-
-            // The window gets its own service scope, as each Android activity's window does.
-            var windowServices = Services.CreateScope().ServiceProvider;
-            foreach (var init in windowServices.GetServices<IMauiInitializeScopedService>())
-                init.Initialize(windowServices);
-            Application.CreateWindow(new ActivationState(new MauiContext(windowServices)));
+            Application.CreateWindow(new ActivationState(new MauiContext(Services)));
         }
     }
 
@@ -53,6 +42,6 @@ namespace Microsoft.Maui
 
         protected virtual void OnCreate(Bundle? savedInstanceState) => Window?.Created();
 
-        static IWindow? Window => MauiApplication.Current?.Application?.Windows.FirstOrDefault();
+        static IWindow? Window => IPlatformApplication.Current?.Application?.Windows.FirstOrDefault();
     }
 }
