@@ -145,6 +145,7 @@ namespace Monitor_Mobile.DBLocal
             catch (System.Exception a)
             {
                 System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                throw;
             }
         }
         /// <summary>

@@ -30,6 +30,39 @@ public class ConfigTests
     }
 
     [Fact]
+    public async Task ABadStoredRangeARefusedRecordListAndAnUnsavableViewerAreHandled()
+    {
+        using var phone = new Phone();
+        await phone.SignIn("ana@norte", "ana-2024");
+        Until(phone, "(alertsView)");
+        void Store(string column, string value) => phone.OnUi(() => { new DBLocal.configTableViewerAlertConfig().put(column, value); return 0; });
+
+        // The stored range does not read: the date page still takes its spinner down.
+        Store("dateParams", "");
+        Assert.EndsWith("[loading] done", await phone.Run("tap Configuración", "tap brFecha"));
+
+        // The back end refuses the record list: the API log gets the call without the session token.
+        Store("uuidStructureViewerAlert", "NONE");
+        Assert.Contains("Estructura de visor no encontrada", await phone.Run("back", "tap brRegistro"));
+        var logged = phone.Backend.Snapshot()["apiLog"]!.Last();
+        Assert.EndsWith("getEventsByStructureViewerAlert", (string)logged["api"]);
+        Assert.DoesNotContain(eUserInformation.uuidToken, logged.ToString());
+
+        // The Alert entry leads to a call that answers success with no configuration in it: nothing is saved.
+        await phone.Run("answer Ok");
+        await phone.OnUi(() =>
+        {
+            using var db = new SQLite.SQLiteConnection(DBLocal.credencialesServerDB.DatabasePath);
+            db.Execute("UPDATE dConnectionEndpoint_V2 SET value = ? WHERE name = 'Alert'", phone.Backend.Url + "/monitorapi/appversion/get?");
+            Preferences.Set("isConfigSave", false);
+            return Shell.Current.GoToAsync("//validateConfigUserView");
+        });
+        Assert.Contains("ViewerAlertConfig: ", Until(phone, "[Ok]"));
+        Assert.Contains("(validateConfigUserView)", phone.Device.Screen());
+        Assert.False(phone.OnUi(() => Preferences.Get("isConfigSave", false)));
+    }
+
+    [Fact]
     public async Task NoViewerOpensConfigView_EachPickerStoresItsChoice()
     {
         using var phone = new Phone();

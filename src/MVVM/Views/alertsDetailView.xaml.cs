@@ -177,6 +177,8 @@ public partial class alertsDetailView : ContentPage
         }
         catch (Exception ex)
         {
+            UserDialogs.Instance.HideLoading();
+            showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
             Console.WriteLine(ex.Message);
         }
     }

@@ -59,8 +59,8 @@ public partial class configDateRangeView : ContentPage
     readonly DateTime now = DateTime.Now;
     public configDateRangeView()
 	{
-        // The loading dialog is hidden only at the end of a successful getEdateParams; if loading
-        // throws, it stays up.
+        // The loading dialog is hidden at the end of getEdateParams, or in its catch if loading
+        // throws.
         UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
 
         InitializeComponent();
@@ -103,12 +103,12 @@ public partial class configDateRangeView : ContentPage
             {
                 DateTime sDate = new(_eDateParams.startDate.year, _eDateParams.startDate.month, _eDateParams.startDate.day, _eDateParams.startDate.hour, _eDateParams.startDate.minute, _eDateParams.startDate.second);
                 dateStart.Date = sDate;
-                // Start may not pass the stored start, and end may go back one day before it,
-                // matching the limits the DateChanged handlers set.
+                // Start may not pass the stored start, and end may not go before it, matching the
+                // limits the DateChanged handlers set.
                 dateStart.MaxDate = sDate;
                 DateTime eDate = new(_eDateParams.endDate.year, _eDateParams.endDate.month, _eDateParams.endDate.day, _eDateParams.endDate.hour, _eDateParams.endDate.minute, _eDateParams.endDate.second);
                 dateEnd.Date = eDate;
-                dateEnd.MinDate = sDate.AddDays(-1);
+                dateEnd.MinDate = sDate;
 
                 txtInterval.IsVisible = false;
                 dateStart.IsVisible = true;
@@ -132,6 +132,7 @@ public partial class configDateRangeView : ContentPage
         }
         catch (Exception ex)
         {
+            UserDialogs.Instance.HideLoading();
             Console.WriteLine(ex.Message);
         }
     }
@@ -257,11 +258,10 @@ public partial class configDateRangeView : ContentPage
     {
         try
         {
-            // Each picker bounds the other: changing start moves the earliest end to one day
-            // before it.
+            // Each picker bounds the other: changing start moves the earliest end to it.
             DateTime sDate = (DateTime)dateStart.Date;
             //Validar el rango de la fecha final respecto a la inicial
-            dateEnd.MinDate = sDate.AddDays(-1);
+            dateEnd.MinDate = sDate;
         }
         catch (Exception ex)
         {

@@ -156,6 +156,7 @@ public partial class configFormatView : ContentPage
         }
         catch (Exception ex)
         {
+            UserDialogs.Instance.HideLoading();
             Console.WriteLine(ex.Message);
         }
 

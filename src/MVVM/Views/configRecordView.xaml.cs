@@ -71,12 +71,17 @@ public partial class configRecordView : ContentPage
                 new JProperty("uuidStructureViewerAlert", configViewer.uuidStructureViewerAlert),
                 new JProperty("uuidEvent", configViewer.uuidEvent)
             };
+            // The logged copies (this one and the response's jsonRequest) carry the session token
+            // masked; the request sent keeps it.
+            JObject logRequest = (JObject)jsonObject.DeepClone();
+            logRequest["uuidToken"] = "***";
 
             //Direccion de la API
             string uriAPI = $"{_readServerInformation.get("Config")}/catalogs.svc/{"visor"}/{"getEventsByStructureViewerAlert"}";
 
             //Call API
             eResponse response = await _apiService.Post<JObject>(uriAPI, jsonObject);
+            response.jsonRequest = JsonConvert.SerializeObject(logRequest);
             
             //Validar respuesta
             if (!response.IsSuccess)
@@ -85,7 +90,7 @@ public partial class configRecordView : ContentPage
                 // checks is skipped.
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
-                serviceMonitorPlus.sendLogApiInformation(uriAPI, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(uriAPI, JsonConvert.SerializeObject(logRequest), JsonConvert.SerializeObject(response));
                 
                 return;
             }
@@ -98,7 +103,7 @@ public partial class configRecordView : ContentPage
             {
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t12"), _temp.message, "Ok");
-                serviceMonitorPlus.sendLogApiInformation(uriAPI, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(uriAPI, JsonConvert.SerializeObject(logRequest), JsonConvert.SerializeObject(response));
                 return;
             }
 

@@ -86,8 +86,8 @@ public partial class reportsDetailView : ContentPage
         {
             string deviceType = "mobile";
             // The token and report uuid go straight into the path, so report must already be set
-            // by Shell navigation before OnAppearing runs; a null report throws here and only gets
-            // logged.
+            // by Shell navigation before OnAppearing runs; a null report throws here, the overlay is
+            // hidden and the error only gets logged.
             string url = $"{_readServer.get("Reports")}/Home/Viewer/{eUserInformation.uuidToken}/{report.uuid}/{deviceType}";
             webViewReport.Source = url;
             // The loading overlay stays up for a fixed five seconds rather than until the web view
@@ -97,6 +97,6 @@ public partial class reportsDetailView : ContentPage
             UserDialogs.Instance.HideLoading();
 
         }
-        catch (Exception ex){Console.WriteLine(ex.Message);}
+        catch (Exception ex){UserDialogs.Instance.HideLoading(); Console.WriteLine(ex.Message);}
     }
 }

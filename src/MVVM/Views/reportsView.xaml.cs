@@ -107,8 +107,10 @@ public partial class reportsView : ContentPage
         }
         catch (Exception err)
         { 
-            // If an exception is thrown after ShowLoading, HideLoading is not reached from this
-            // path.
+            // An exception thrown after ShowLoading skips the HideLoading above, so it is hidden
+            // here.
+            UserDialogs.Instance.HideLoading();
+            showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
             Console.WriteLine(err.Message);
         }
     }

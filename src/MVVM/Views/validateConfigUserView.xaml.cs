@@ -191,8 +191,8 @@ public partial class validateConfigUserView : ContentPage
         }
         catch (Exception ex)
         {
-            // Any exception in the request or navigation ends here with an alert. No navigation
-            // happens in that case.
+            // Any exception in the request, the saving or navigation ends here with an alert. No
+            // navigation happens in that case.
             showAlert.Alert(getTranslation.getTag("t13"), "ViewerAlertConfig: " + ex.Message, "Ok");
         }
     }
@@ -279,6 +279,7 @@ public partial class validateConfigUserView : ContentPage
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
+            throw;
         }
     }
 }
