@@ -71,10 +71,12 @@ public class DXCollectionView : ContentView
             newValue == null ? [] : [newValue]));
     }
 
-    // The pages sometimes set ItemsSource from a worker thread; the rows are then rebuilt on the UI thread.
+    // The rows are views, so like the device it throws when ItemsSource or the rows change off the UI thread.
     private void RequestRebuild()
     {
-        Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(Rebuild);
+        if (!Microsoft.Maui.ApplicationModel.MainThread.IsMainThread)
+            throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.");
+        Rebuild();
     }
 
     private void Rebuild()

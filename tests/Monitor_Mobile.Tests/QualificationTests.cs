@@ -22,7 +22,9 @@ public class QualificationTests
         var (phone, screen) = await RateAs(1);
         using var _ = phone;
         Assert.Contains("[button btnNextMain: Siguiente] (disabled)", screen);
-        screen = await phone.Run("tap brTypeResult", "row 1", "tap brActionTaken", "row 2");
+        screen = await phone.Run("tap brTypeResult");
+        Assert.Contains("list BTcvTypeResult:\n    1. Fraude confirmado", screen);   // the sheet's list is filled on the UI thread
+        screen = await phone.Run("row 1", "tap brActionTaken", "row 2");
         Assert.Contains("[button btnNextMain: Siguiente] (disabled)", screen);   // indicators still missing
         await phone.Run("tap brIndicators", "type BTbrLbValueamountAvoidedResearch 100", "type editoreamountLostResearch 20",
             "type editoramountSaveResearch 5", "tap btnSaveIndicators");

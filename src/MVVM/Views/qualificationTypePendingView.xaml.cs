@@ -42,7 +42,7 @@ public partial class qualificationTypePendingView : ContentPage
     {
         try
         {
-            Title = getTranslation.getTag("");
+            Title = getTranslation.getTag("T_PendingTypeSelect");
         }
         catch (Exception ex)
         {

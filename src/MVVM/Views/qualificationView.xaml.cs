@@ -463,7 +463,7 @@ public partial class qualificationView : ContentPage
         {
             if (qualificationType != null)
             {
-               if (typeResult != null)
+               if (typeResult != null || pendingtype != null)
                {
                     // Either comment editor counts, since only one is used per platform; a
                     // whitespace-only comment passes this check.
@@ -505,8 +505,8 @@ public partial class qualificationView : ContentPage
             viewerAlertConfig_table _config = _tableViewerAlert.get();
 
             // dateParams is assumed to be present in the stored config; a null or empty string
-            // gives a null here and the next line throws into the catch, leaving the loading
-            // dialog shown.
+            // gives a null here and the next line throws into the catch, which hides the loading
+            // dialog and shows the error.
             eDateParams dateParams = JsonConvert.DeserializeObject<eDateParams>(_config.dateParams);
 
             // The interval name is stored as translated display text, so it is compared against
@@ -566,16 +566,16 @@ public partial class qualificationView : ContentPage
                 
             };
 
-            // typeResult is required here; the save button checks it before calling. Action taken
-            // is optional and sent as null when not chosen, while pending fields are always sent
-            // as not pending.
+            // typeResult or pendingtype is required here; the save button checks it before calling.
+            // Action taken is optional and sent as null when not chosen; the pending type is sent
+            // with the pending rating type. This page sets no reminder.
             Qualification qualification = new Qualification() 
             { 
-                uuidResultType = typeResult.uuid, 
+                uuidResultType = typeResult != null ? typeResult.uuid : null, 
                 uuidQualificationType = qualificationType.uuid,
                 uuidAction = actionTaken != null ? actionTaken.uuid : null,
-                uuidPendingType = null,
-                pending = false,
+                uuidPendingType = pendingtype != null ? pendingtype.uuid : null,
+                pending = qualificationType.uuid == "33E1FC38-E1DB-4994-A96C-3244093DBA63",
                 reminder = null,
                 reminderNote = null,
                 comment = DeviceInfo.Current.Platform == DevicePlatform.Android ? LBcommentAndroid.Text : LBcommentIOS.Text,
@@ -632,6 +632,8 @@ public partial class qualificationView : ContentPage
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
+            UserDialogs.Instance.HideLoading();
+            showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
         }
     }
 
@@ -643,7 +645,7 @@ public partial class qualificationView : ContentPage
     {
         try
         {
-            if (qualificationType != null && typeResult != null)
+            if (qualificationType != null && (typeResult != null || pendingtype != null))
             {
                 if (!string.IsNullOrEmpty(LBcommentAndroid.Text) || !string.IsNullOrEmpty(LBcommentIOS.Text))
                 {

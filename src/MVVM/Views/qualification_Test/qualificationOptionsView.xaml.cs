@@ -353,7 +353,7 @@ public partial class qualificationOptionsView : ContentPage
             // ItemsSource is cleared first and then reassigned after the sheet has expanded, so
             // the list is rebuilt each time it opens. The delays give the loading dialog and the
             // sheet animation time to appear.
-            await Task.Run(() => BTcvTypeResult.ItemsSource = _qualificationtype.resultType);
+            BTcvTypeResult.ItemsSource = _qualificationtype.resultType;
             await Task.Delay(100);
             await Task.Run(() => UserDialogs.Instance.HideLoading());
 
@@ -430,7 +430,7 @@ public partial class qualificationOptionsView : ContentPage
             await Task.Delay(100);
             // Same reload pattern as the result list: the sheet is expanded first, then the
             // pending types are attached.
-            await Task.Run(() => BTcvTypePending.ItemsSource = _qualificationtype.pendingType);
+            BTcvTypePending.ItemsSource = _qualificationtype.pendingType;
             await Task.Delay(100);
             await Task.Run(() => UserDialogs.Instance.HideLoading());
             BTcvTypePending.IsVisible = true;
@@ -738,7 +738,7 @@ public partial class qualificationOptionsView : ContentPage
            
             BTSactionTaken.State = DevExpress.Maui.Controls.BottomSheetState.FullExpanded;
             await Task.Delay(100);
-            await Task.Run(() => BTcvActionTaken.ItemsSource = _qualificationtype.actionTaken);
+            BTcvActionTaken.ItemsSource = _qualificationtype.actionTaken;
             await Task.Delay(100);
             await Task.Run(() => UserDialogs.Instance.HideLoading());
         }

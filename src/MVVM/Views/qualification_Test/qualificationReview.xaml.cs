@@ -403,11 +403,11 @@ public partial class qualificationReview : ContentPage
     {
         try
         {
-            // Either comment box having text enables the button, but only the Android box's text
-            // is copied into the comment that gets sent.
-            if ( LBcommentAndroid.Text.Length > 0 || LBcommentIOS.Text.Length > 0)
+            // Either comment box having text enables the button, and the box that has text is
+            // copied into the comment that gets sent.
+            if (!string.IsNullOrEmpty(LBcommentAndroid.Text) || !string.IsNullOrEmpty(LBcommentIOS.Text))
             {
-                commentQualification = LBcommentAndroid.Text;
+                commentQualification = string.IsNullOrEmpty(LBcommentAndroid.Text) ? LBcommentIOS.Text : LBcommentAndroid.Text;
                 return true;
             }
             else
@@ -416,8 +416,7 @@ public partial class qualificationReview : ContentPage
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
-            // Any exception, such as a null Text before the first edit, returns true, so the
-            // button ends up enabled.
+            // Any exception returns true, so the button ends up enabled.
             return true;
         }
     }
@@ -479,7 +478,7 @@ public partial class qualificationReview : ContentPage
         try
         {
             // Every path below closes the loading dialog: the failure branch, the success branch
-            // and the catch block.
+            // and the catch block, which also shows the error.
             UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
 
             ApiService serviceAPI = new ApiService();
@@ -652,6 +651,7 @@ public partial class qualificationReview : ContentPage
         {
             Console.WriteLine(ex.Message);
             UserDialogs.Instance.HideLoading();
+            showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
         }
     }
 
