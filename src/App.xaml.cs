@@ -48,7 +48,7 @@ public partial class App : Application
                 userCredentialTable dCredentialOldTable = getDataFromOldTableUser.get();
            
                 Console.WriteLine("---------------------------CREDENTIAL----------------------------");
-                Console.WriteLine(dCredentialOldTable.name);
+                Console.WriteLine(dCredentialOldTable?.name);
                 Console.WriteLine("---------------------------CREDENTIAL----------------------------");
 
                 GetDataFromOldTableConnectionEndPoint getDataFromOldTableConnectionEndPoint = new GetDataFromOldTableConnectionEndPoint();
@@ -61,7 +61,8 @@ public partial class App : Application
                 if (dCredentialOldTable != null)
                 {
                     configTableUserDB getUserLocal = new configTableUserDB();
-                    dGetLoginConfig dGetLoginConfigTableOldUser = getUserLocal.getByUuid(uuid);
+                    // Sin perfil guardado (p. ej. borrado por clearDbLocal) se migran igual los endpoints y la credencial
+                    dGetLoginConfig dGetLoginConfigTableOldUser = getUserLocal.getByUuid(uuid) ?? new dGetLoginConfig();
 
                     Console.WriteLine("---------------------------USER ANTERIOR----------------------------");
                     Console.WriteLine(dGetLoginConfigTableOldUser.username);
@@ -74,7 +75,8 @@ public partial class App : Application
                         name = endPoint.name,
                         value = endPoint.value
                     }).ToList();
-                    getServerLocal.post(eDatosConnectionEndpointOldTable);
+                    // Si no se guardan, las tablas anteriores se conservan y se intenta de nuevo en el siguiente inicio
+                    if (!getServerLocal.post(eDatosConnectionEndpointOldTable)) return;
                     string ServerOLd = getServerLocal.get("Server");
                     Console.WriteLine("---------------------------SERVER ACTUAL----------------------------");
                     Console.WriteLine(ServerOLd);
@@ -83,7 +85,7 @@ public partial class App : Application
                     getUserLocal.putUuidUser(uuidNewUser, dGetLoginConfigTableOldUser.uuidUser);
                     dGetLoginConfigTableOldUser.uuidUser = uuidNewUser;
                     dGetLoginConfigTableOldUser.ValueServer = ServerOLd; 
-                    getUserLocal.put(dGetLoginConfigTableOldUser);
+                    if (!getUserLocal.put(dGetLoginConfigTableOldUser)) return;
 
                     configTableUserCredentialDB userCredentialDB = new configTableUserCredentialDB();
                     userCredentialDB.post(new userCredentialTable_V2

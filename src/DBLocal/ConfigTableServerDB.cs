@@ -83,9 +83,9 @@ namespace Monitor_Mobile.DBLocal
 
         /// <summary>
         /// Adds endpoints whose value is not already stored. value is the primary key, so two names
-        /// can share one URL only as a single row.
+        /// can share one URL only as a single row. Returns false when the insert failed.
         /// </summary>
-        public void post(System.Collections.Generic.List<eDatosConnectionEndpoint> eDatosConnectionEndpoint)
+        public bool post(System.Collections.Generic.List<eDatosConnectionEndpoint> eDatosConnectionEndpoint)
         {
             try
             {
@@ -99,7 +99,7 @@ namespace Monitor_Mobile.DBLocal
 
                 // When the table is empty the whole list is inserted in one transaction. Duplicate
                 // values inside the incoming list then make that transaction fail and roll back,
-                // and the catch block logs the error.
+                // and the catch block logs the error and returns false.
                 if (serverList.Count > 0)
                 {
                     for (int i = 0; i < items.Count; i++)
@@ -114,11 +114,12 @@ namespace Monitor_Mobile.DBLocal
                 {
                     connection.InsertAll(items, true);
                 }
-
+                return true;
             }
             catch (System.Exception a)
             {
                 System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                return false;
             }
         }
         /// <summary>

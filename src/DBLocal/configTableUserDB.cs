@@ -136,9 +136,9 @@ namespace Monitor_Mobile.DBLocal
         /// <summary>
         /// Copies the profile's fields onto the row keyed by its uuidUser, one UPDATE per column
         /// with no transaction. A failure partway leaves the earlier columns already changed.
-        /// userFullName and success are never updated here.
+        /// userFullName and success are never updated here. Returns false when an update failed.
         /// </summary>
-        public void put(dGetLoginConfig eDatosGetLoginConfig)
+        public bool put(dGetLoginConfig eDatosGetLoginConfig)
         {
             try
             {
@@ -205,11 +205,12 @@ namespace Monitor_Mobile.DBLocal
                   connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidToken = ? where uuidUser = ?",
                   eDatosGetLoginConfig.uuidToken,
                   eDatosGetLoginConfig.uuidUser);
-
+                return true;
             }
             catch (System.Exception a)
             {
                 System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                return false;
             }
         }
         /// <summary>

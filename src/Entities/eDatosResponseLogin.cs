@@ -88,11 +88,11 @@ namespace Monitor_Mobile.Entities
                 _name = value;
 
                 // The name is trimmed, then split on runs of whitespace. Leading spaces therefore
-                // never produce an empty first word.
-                string[] substrings = System.Text.RegularExpressions.Regex.Split(_name.Trim(), @"\s+");
+                // never produce an empty first word. A null name is read as empty.
+                string[] substrings = System.Text.RegularExpressions.Regex.Split((_name ?? string.Empty).Trim(), @"\s+");
 
                 // A single word gives its first two letters ("Ana" gives "An"). A one-letter word
-                // is doubled ("A" gives "AA"). An empty name leaves avatar unchanged.
+                // is doubled ("A" gives "AA"). An empty or null name leaves avatar unchanged.
                 if (substrings.Count() == 1)
                 {
                     char[] primeraParte = substrings[0].ToCharArray();

@@ -96,4 +96,21 @@ public class ConfigTests
         Assert.Contains("1. Transferencias", screen);
         Assert.DoesNotContain("Tarjetas", screen);
     }
+
+    [Fact]
+    public async Task RolesComeFromTheUsersModule_BackFromTheRolesKeepsTheName()
+    {
+        using var phone = new Phone();
+        await phone.ScanQr();
+        // The server's reply lists the user's other module (Administración, one role) first.
+        phone.Backend.Data["environments"][0]["module"] = "MOD-ADM";
+        Assert.Contains("2. Supervisor", await phone.Run("type Usuario ana@norte", "type Contraseña ana-2024", "tap Iniciar sesión"));
+        await phone.Run("row 1");
+        Until(phone, "(alertsView)");
+        Assert.Contains("2. Supervisor", await phone.Run("tap Configuración", "tap btnNodos", "row 2"));
+
+        // Back without a role: the stored credential goes back to the node signed in.
+        await phone.Run("back");
+        Assert.Equal("ana@norte", phone.OnUi(() => new DBLocal.configTableUserCredentialDB().get().name));
+    }
 }

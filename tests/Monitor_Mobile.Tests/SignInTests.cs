@@ -147,7 +147,9 @@ public class SignInTests
     {
         using var phone = new Phone();
         phone.Backend.Data["app"]["latestVersion"] = "1.1";
-        Assert.Contains(Tag("T_UpdateVersion"), await phone.Run("swipe 4", "tap BTNnext", $"tap {Tag("t5")}"));
+        string screen = await phone.Run("swipe 4", "tap BTNnext", $"tap {Tag("t5")}");
+        Assert.Contains(Tag("T_UpdateVersion"), screen);
+        Assert.EndsWith("[loading] done", screen); // the version check's spinner is not left up behind its prompt
         Assert.Contains($"[browser] {phone.Backend.Url}/monitorapi/download", await phone.Run($"answer {Tag("T_Reintentar")}"));
     }
 }

@@ -99,6 +99,40 @@ public class StartTests
     }
 
     [Fact]
+    public async Task StartKeepsAnOldStoreItCannotMove_AndMovesOneWithoutAProfile()
+    {
+        using var phone = new Phone(withServer: false);
+        phone.OnUi(() => { Preferences.Set("isSavedConfiguration", true); Preferences.Set("isOnboardingView", true); return 0; });
+        phone.Device.Stop();
+        using (var users = new SQLiteConnection(credencialesUserDB.DatabasePath))
+        {
+            users.CreateTable<userCredentialTable>();
+            users.Insert(new userCredentialTable { name = "ana@norte", password = "ana-2024" });
+            users.Insert(new dGetLoginConfig { uuidUser = "OLD", username = "ana@norte" });
+        }
+        using (var servers = new SQLiteConnection(credencialesServerDB.DatabasePath))
+        {
+            servers.CreateTable<dConnectionEndpoint>();
+            // Two names on one URL, which the new table (keyed by URL) refuses.
+            servers.InsertAll(new[] { new dConnectionEndpoint { name = "Server", value = "http://127.0.0.1:1" }, new dConnectionEndpoint { name = "Config", value = "http://127.0.0.1:1" } });
+        }
+        phone.Restart();
+        Assert.Equal("ana@norte", phone.OnUi(() => new GetDataFromOldTableUser().get()?.name));
+        Assert.Equal(2, phone.OnUi(() => new GetDataFromOldTableConnectionEndPoint().get()).Count);
+
+        // Without a saved configuration the start clears the profile; the endpoints and the credential still move.
+        phone.OnUi(() => { Preferences.Set("isSavedConfiguration", false); return 0; });
+        phone.Device.Stop();
+        using (var servers = new SQLiteConnection(credencialesServerDB.DatabasePath)) servers.Delete<dConnectionEndpoint>("Config");
+        phone.Restart();
+        Assert.Contains("[entry \"ana@norte\"]", await phone.Run("screen"));
+        var (uuid, credential, endpoints) = phone.OnUi(() => (Preferences.Get("UserActive", ""), new configTableUserCredentialDB().get(), new configTableServerDB().getAllEndPoint()));
+        Assert.Equal((uuid, "ana@norte", "ana-2024"), (credential.uuid, credential.name, credential.password));
+        Assert.Equal("http://127.0.0.1:1", Assert.Single(endpoints).value);
+        Assert.Null(phone.OnUi(() => new GetDataFromOldTableUser().get()));
+    }
+
+    [Fact]
     public async Task LoginShowsItsTextsAndTheChangeUserIconForTwoUsers()
     {
         using var phone = new Phone();

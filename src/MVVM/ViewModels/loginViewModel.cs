@@ -114,9 +114,8 @@ namespace Monitor_Mobile.MVVM.ViewModels
 
 
 
-                // Throws when no credential row exists; the catch then leaves user empty and the
-                // placeholders untranslated.
-                this.user = _credentialService.get().name;
+                // Without a credential row the user is left empty and the labels are still translated.
+                this.user = _credentialService.get()?.name;
                 btnLogin= getTranslation.getTag("t5");
                 userPlaceholder= getTranslation.getTag("t3");
                 passwordPlaceholder = getTranslation.getTag("t4"); 
@@ -391,15 +390,16 @@ namespace Monitor_Mobile.MVVM.ViewModels
                         await updateUserInfo(dataUser, myObjResult);
 
                         // A user that differs from the stored one is sent to pick a role only when
-                        // the first module offers more than one role; with exactly one role,
+                        // the user's module offers more than one role; with exactly one role,
                         // updateUserInfo has already stored roleList[0], so loginTree can go
                         // straight on.
-                        if (myObjResult.organizationNode.moduleList[0].roleList.Count > 1)
+                        var roleList = myObjResult.organizationNode.moduleList.First(m => m.uuid == dataUser.uuidModule).roleList;
+                        if (roleList.Count > 1)
                         {
                             var goToRoleUserView = "RoleUserView";
                             var QueryParameters = new Dictionary<string, object>
                                 {
-                                    { "roleList", myObjResult.organizationNode.moduleList[0].roleList},
+                                    { "roleList", roleList},
                                     { "PreviewPage", "Login"},
                                     { "PreviewUuidUser", dataUser.uuidUser},
                                     { "dataPreviewLogin", dataPreviewLogin},
@@ -444,7 +444,10 @@ namespace Monitor_Mobile.MVVM.ViewModels
             catch (Exception e)
             {
                 Console.WriteLine("No se pudo consumir el servicio loginApi " + e.Message);
-
+                _isAccessFromBiometric = false;
+                _isAccesAUtomatic = false;
+                UserDialogs.Instance.HideLoading();
+                showAlert.Alert(getTranslation.getTag("t12"), getTranslation.getTag("t21"), "Ok");
             }
         }
 
@@ -462,10 +465,10 @@ namespace Monitor_Mobile.MVVM.ViewModels
                     UsuarioActual.nameNode = eDatosResponseLogin.organizationNode.name;
                     UsuarioActual.uuidNode = eDatosResponseLogin.organizationNode.uuid[0];
                     UsuarioActual.username = user;
-                    // Indexes [0] on uuid, moduleList and roleList assume the response always
-                    // carries at least one of each; an empty list throws here and the catch leaves
-                    // the row unsaved.
-                    UsuarioActual.uuidRole = eDatosResponseLogin.organizationNode.moduleList[0].roleList[0].uuid;
+                    // Indexes [0] on uuid and on the user's module's roleList assume the response
+                    // always carries at least one of each; an empty list throws here and the catch
+                    // leaves the row unsaved.
+                    UsuarioActual.uuidRole = eDatosResponseLogin.organizationNode.moduleList.First(m => m.uuid == UsuarioActual.uuidModule).roleList[0].uuid;
 
                     _credentialService.putAfterChangeModule(user);
                 }

@@ -167,6 +167,8 @@ namespace Monitor_Mobile.MVVM.ViewModels
             catch (Exception error)
             {
                 System.Console.WriteLine("No se obtuvo informacion de login " + error.Message);
+                UserDialogs.Instance.HideLoading();
+                showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
             }
         }
 
@@ -265,6 +267,8 @@ namespace Monitor_Mobile.MVVM.ViewModels
             catch (Exception ex)
             {
                 System.Console.WriteLine("No se obtuvo informacion de public key " + ex.Message);
+                UserDialogs.Instance.HideLoading();
+                showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
             }
         }
 

@@ -77,6 +77,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 }
                 else
                 {
+                    UserDialogs.Instance.HideLoading();
                     // If the JSON has no body or no latestVersion, data or its field is null. The
                     // resulting exception is caught below and the method returns false.
                     eDatosAppVersionResponse data = JsonConvert.DeserializeObject<eDatosAppVersionResponse>(response.Result);

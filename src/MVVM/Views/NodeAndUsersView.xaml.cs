@@ -229,6 +229,10 @@ public partial class NodeAndUsersView : ContentPage
 				string user = $"{credential.name.Split('@')[0]}@{node.domain}";
 				//Loguea con los datos obtenidos
 				await getDataLogin(user, credential.password);
+
+				//Vuelve a seleccionar el nodo del usuario guardado, asi un login fallido no deja marcado el nodo tocado
+				NodoActual = listadoDeNodos.FirstOrDefault(nodo => nodo.domain == UsuarioActual.username.Split('@')[1]);
+				cvNodos.SelectedItem = NodoActual;
 			}
 		}
 		catch(Exception ex)
@@ -408,16 +412,17 @@ public partial class NodeAndUsersView : ContentPage
 					// copies eUserInformation.uuidToken into the local user record.
 					eUserInformation.uuidToken = myObjResult.token;
 					await updateUserInfo(myObjResult, user);
-					// The role branch reads moduleList[0], not the module matched above; with more
-					// than one role the user picks one on RoleUserView, otherwise the single role
-					// saved by updateUserInfo is used for the tree login.
-					if (myObjResult.organizationNode.moduleList[0].roleList.Count > 1)
+					// The role branch reads the user's module, the one checked above; with more than
+					// one role the user picks one on RoleUserView, otherwise the single role saved
+					// by updateUserInfo is used for the tree login.
+					var roleList = myObjResult.organizationNode.moduleList.First(m => m.uuid == UsuarioActual.uuidModule).roleList;
+					if (roleList.Count > 1)
 					{
 						//Direccion a la vista para seleccionar rol 
 						url = $"/RoleUserView";
 						var navigationParameter = new Dictionary<string, object>
 						{
-							{"roleList", myObjResult.organizationNode.moduleList[0].roleList},
+							{"roleList", roleList},
 							{ "PreviewPage", "Nodos" },
 							{ "PreviewUuidUser", UsuarioActual.uuidUser },
 							{ "dataPreviewLogin", dataPreviewLogin }
@@ -462,7 +467,7 @@ public partial class NodeAndUsersView : ContentPage
 			UsuarioActual.uuidNode = eDatosResponseLogin.organizationNode.uuid[0];
 			UsuarioActual.uuidToken = eUserInformation.uuidToken;
 			UsuarioActual.username = user;
-			UsuarioActual.uuidRole = eDatosResponseLogin.organizationNode.moduleList[0].roleList[0].uuid;
+			UsuarioActual.uuidRole = eDatosResponseLogin.organizationNode.moduleList.First(m => m.uuid == UsuarioActual.uuidModule).roleList[0].uuid;
 			configTableUserDB.put(UsuarioActual);
 			configTableUserCredentialDB.putAfterChangeModule(user);
 		}

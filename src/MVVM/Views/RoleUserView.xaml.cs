@@ -42,8 +42,8 @@ public partial class RoleUserView : ContentPage
 	{     
         try
         {
-            // Subscribing here rather than in OnAppearing means the handler is added once per
-            // instance, while OnDisappearing removes it.
+            // OnDisappearing removes the handler, so OnAppearing adds it again each time the page
+            // is shown.
             Shell.Current.Navigating += OnShellNavigating;
         }
         catch (Exception ex)
@@ -108,8 +108,15 @@ public partial class RoleUserView : ContentPage
 
             string UserActive = Preferences.Get("UserActive", string.Empty);
 
+            // Quitarlo antes evita suscribirlo dos veces en la primera aparicion
+            Shell.Current.Navigating -= OnShellNavigating;
+            Shell.Current.Navigating += OnShellNavigating;
+
             // users database instance
             configTableUserDB = new configTableUserDB();
+
+            //set table credential instance, el regreso sin rol tambien la usa
+            configTableUserCredentialDB = new configTableUserCredentialDB();
 
             //query information about user
             UsuarioActual = configTableUserDB.getByUuid(UserActive);
