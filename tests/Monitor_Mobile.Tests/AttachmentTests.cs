@@ -1,3 +1,4 @@
+using AndroidHost;
 using Microsoft.Maui.Controls;
 using Monitor_Mobile.MVVM.Models;
 using Monitor_Mobile.MVVM.Views;
@@ -75,6 +76,20 @@ public class AttachmentTests
         Assert.DoesNotContain("btnOpenFile", await phone.Run("row 1"));
         Assert.IsType<StreamImageSource>(phone.OnUi(() => phone.Device.CurrentPage.FindByName<Image>("imgAttachmenteFile").Source));
         Assert.Contains("\n[image stream]", await phone.Run("tap imgButtonExpand")); // the photo over the whole page
+    }
+
+    [Fact]
+    public async Task LocationTurnedOffBeforeSavingPostsNoCommentWithTheEarlierLocation()
+    {
+        DeviceOptions device = null;
+        using var phone = new Phone(setup: o => (device = o).Location = "14.6,-90.5");
+        await OpenAttachments(phone);
+        await phone.Run("row 2", "tap AddAttachment", "type LBcommentAndroid Sin señal");
+        device.Location = "off"; // after the page read the location
+        string screen = await phone.Run("tap BTNsaveAttachment");
+        Told(screen, "T_ActivarUbicacion");
+        Assert.Single(screen.Split('\n'), l => l.StartsWith("+-- dialog"));
+        Assert.Single(phone.Backend.Snapshot()["comments"].Single(c => (string)c["key"] == "STR-CARD|H-MER|Viajes Sol")["list"]);
     }
 
     [Fact]

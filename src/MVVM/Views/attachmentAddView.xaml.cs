@@ -93,6 +93,7 @@ public partial class attachmentAddView : ContentPage
     }
 
     CancellationTokenSource _cancelTokenSource;
+    Task _photoEncoding = Task.CompletedTask;
 
     public attachmentAddView()
 	{
@@ -135,7 +136,7 @@ public partial class attachmentAddView : ContentPage
         {
             UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
             // The request gives up after 10 seconds. A timeout or denied permission lands in the
-            // catch and shows the enable-location alert.
+            // catch, and the enable-location alert is shown.
             GeolocationRequest request = new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10));
             // A new source replaces the old one on every call, so only the latest request can be
             // reached through this field.
@@ -150,7 +151,11 @@ public partial class attachmentAddView : ContentPage
         {
             Console.WriteLine(ex.Message);
             UserDialogs.Instance.HideLoading();
-            showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("T_ActivarUbicacion"), ("Ok"));
+            // A failed read leaves no location, so saving does not post an earlier one; when saving
+            // (false), BTNsaveAttachment_Clicked shows the alert for the missing location.
+            location = null;
+            if (dissableLoading)
+                showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("T_ActivarUbicacion"), ("Ok"));
         }
     }
     private async void BTNsaveAttachment_Clicked(object sender, EventArgs e)
@@ -162,8 +167,8 @@ public partial class attachmentAddView : ContentPage
             if ((LBcommentAndroid.Text != string.Empty && LBcommentAndroid.Text != null) || (LBcommentIOS.Text != string.Empty && LBcommentIOS.Text != null))
             {
                 // Location is read again right before posting so the comment carries a fresh
-                // position. The loading dialog is left open (false) and is hidden later in
-                // saveFileToViewer on every path.
+                // position. The loading dialog is left open (false) and is hidden later, in
+                // saveFileToViewer on every path or in the branch below.
                 await GetCurrentLocation(false);
                 // GetLocationAsync may return null with no exception, so a null here also means
                 // the location is unavailable.
@@ -202,7 +207,7 @@ public partial class attachmentAddView : ContentPage
             // part has the same gap, so generated file names are not guaranteed unique.
             string fechaFormateada = $"{fechaActual.Year}{fechaActual.Day}{fechaActual.Month}";
             string horaFormateada = $"{horaActual.Hour}{horaActual.Minute}{horaActual.Second}{horaActual.Millisecond}";
-            string extension = ".jpg";
+            string extension = ".png";
             string file;
             var jsonObject = new requestComment();
             var detail = new commentDetailActions();
@@ -217,9 +222,10 @@ public partial class attachmentAddView : ContentPage
             file = "iosImage_" + fechaFormateada.ToString() + "_" + horaFormateada.ToString();
 
             // With no photo chosen the comment is posted with an empty attachments list.
+            await _photoEncoding;
             if (!string.IsNullOrEmpty(myimageBase64))
             {
-                // The ".jpg" extension is sent even though the image bytes are PNG-encoded.
+                // The ".png" extension matches the PNG-encoded image bytes.
                 attacth.extension = extension;
                 attacth.file64 = myimageBase64;
                 attacth.name = file + extension;
@@ -254,7 +260,7 @@ public partial class attachmentAddView : ContentPage
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), ("Ok"));
-                serviceMonitorPlus.sendLogApiInformation(uri, Newtonsoft.Json.JsonConvert.SerializeObject(jsonObject), Newtonsoft.Json.JsonConvert.SerializeObject(result));
+                serviceMonitorPlus.sendLogApiInformation(uri, Newtonsoft.Json.JsonConvert.SerializeObject(myJson), Newtonsoft.Json.JsonConvert.SerializeObject(result));
                 return;
             }
 
@@ -265,7 +271,7 @@ public partial class attachmentAddView : ContentPage
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t12"), response.message, ("Ok"));
-                serviceMonitorPlus.sendLogApiInformation(uri, Newtonsoft.Json.JsonConvert.SerializeObject(jsonObject), Newtonsoft.Json.JsonConvert.SerializeObject(result));
+                serviceMonitorPlus.sendLogApiInformation(uri, Newtonsoft.Json.JsonConvert.SerializeObject(myJson), Newtonsoft.Json.JsonConvert.SerializeObject(result));
                 return;
             }
 
@@ -292,10 +298,9 @@ public partial class attachmentAddView : ContentPage
             var foto = await MediaPicker.CapturePhotoAsync();
             if (foto != null)
             {
-                // Both calls are async void and not awaited, so encoding and preview run
-                // concurrently. myimageBase64 may still be empty if Save is tapped before encoding
-                // finishes, and the comment then goes without an image.
-                pruebadeConvertirFoto(foto);
+                // Encoding and preview run concurrently; saving awaits _photoEncoding, so the
+                // comment carries the picked image even if Save is tapped before encoding finishes.
+                _photoEncoding = pruebadeConvertirFoto(foto);
                 
                 convertirFoto(foto);
             }
@@ -305,7 +310,7 @@ public partial class attachmentAddView : ContentPage
             Console.WriteLine(ex.Message);
         }
     }
-    private async void pruebadeConvertirFoto(FileResult foto)
+    private async Task pruebadeConvertirFoto(FileResult foto)
     {
         try
         {
@@ -360,6 +365,8 @@ public partial class attachmentAddView : ContentPage
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
+            myimageBase64 = null;
+            showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("T_SeleccionarImagen"), ("Ok"));
         }
     }
 
@@ -387,7 +394,7 @@ public partial class attachmentAddView : ContentPage
                     photo.Save(memory);
                     myimageBase64 = Convert.ToBase64String(memory.ToArray());
                     Console.WriteLine("IMAGEN BASE64: " + myimageBase64);
-                    imgAttachmenteFile.Source = ImageSource.FromStream(() => fotoStream);
+                    imgAttachmenteFile.Source = ImageSource.FromStream(() => new MemoryStream(memory.ToArray()));
                 }
             }
 
@@ -406,13 +413,14 @@ public partial class attachmentAddView : ContentPage
         try
         {
    
-            Stream fotoStream = await foto.OpenReadAsync();
+            using Stream fotoStream = await foto.OpenReadAsync();
             using (var stream = await foto.OpenReadAsync())
             using (var memoryStream = new MemoryStream())
             {
-                // The preview factory returns the same stream each time it is invoked, so it can
-                // only be read once from its start.
-                imgAttachmenteFile.Source = ImageSource.FromStream(() => fotoStream);
+                // The preview factory returns a new stream over the photo's bytes each time it is
+                // invoked, so the image can be loaded again.
+                await stream.CopyToAsync(memoryStream);
+                imgAttachmenteFile.Source = ImageSource.FromStream(() => new MemoryStream(memoryStream.ToArray()));
 
             }
         }
@@ -429,7 +437,7 @@ public partial class attachmentAddView : ContentPage
             var foto = await MediaPicker.PickPhotoAsync();
             if (foto != null)
             {
-                pruebadeConvertirFoto(foto);
+                _photoEncoding = pruebadeConvertirFoto(foto);
                 convertirFoto(foto);
             }
 

@@ -338,7 +338,7 @@ public partial class attachmentDetailView : ContentPage
 
                 var imageDecodeStream = new MemoryStream(imageAsBytes);
 
-                return ImageSource.FromStream(() => { return imageDecodeStream; });
+                return ImageSource.FromStream(() => { return new MemoryStream(imageDecodeStream.ToArray()); });
             }
             catch (Exception ex)
             {
@@ -357,7 +357,7 @@ public partial class attachmentDetailView : ContentPage
 
     private async void cvAttachmentDetail_SelectionChanged(object sender, CollectionViewSelectionChangedEventArgs e)
     {
-        var item = e.AddedItems[0];
+        var item = e.AddedItems.FirstOrDefault();
 
         if (item is dtAttachment alerta)
         {

@@ -195,7 +195,7 @@ public partial class attachmentPreviewDetailView : ContentPage
                 btnOpenFile.IsEnabled = false;
                 imgAttachmenteFile.HeightRequest = 300;
                 imgAttachmenteFile.WidthRequest = 300;
-                return ImageSource.FromStream(() => { return imageDecodeStream; });
+                return ImageSource.FromStream(() => { return new MemoryStream(imageDecodeStream.ToArray()); });
             }
             // Unrecognised extensions fall back to the gallery placeholder with no open button.
             btnOpenFile.IsVisible = false;

@@ -21,7 +21,7 @@ public sealed class DeviceOptions
         ("--data", "MONITOR_DATA_DIR", "<folder>  the device's data folder (preferences, app files); default under the user's local app data"),
         ("--camera", "MONITOR_CAMERA_IMAGE", "<image>  the picture the camera sees (a QR code to scan)"),
         ("--photos", "MONITOR_PHOTO_DIR", "<folder>  the photo folder: camera and gallery give its first image; default <data>/DCIM"),
-        ("--location", "MONITOR_LOCATION", "<lat,lon>  the device's location; none by default"),
+        ("--location", "MONITOR_LOCATION", "<lat,lon>|off  the device's location, or location turned off; none by default"),
         ("--fingerprint", "MONITOR_FINGERPRINT", "accept|deny|none|ask  the fingerprint reader's answer; ask (a dialog) by default"),
         ("--api", "MONITOR_API_URL", "<url>  the monitor API; default https://monitor-api.example"),
         ("--demo-server", "MONITOR_DEMO_SERVER", "<url>  the demo server; default https://monitor-server.example:60000"),

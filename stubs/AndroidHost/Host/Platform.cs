@@ -27,7 +27,7 @@ static class Platform
         Set(typeof(Launcher), "SetDefault", new Opener());
         Set(typeof(Map), "SetDefault", new Opener());
         Set(typeof(MediaPicker), "SetDefault", new Photos(o.PhotoDir));
-        Set(typeof(Geolocation), "SetDefault", new Gps(o.GeoLocation));
+        Set(typeof(Geolocation), "SetDefault", new Gps(o));
     }
 
     static void Set(Type api, string setter, object implementation) =>
@@ -195,11 +195,13 @@ sealed class Photos(string folder) : IMediaPicker
     public Task<FileResult?> CaptureVideoAsync(MediaPickerOptions? options = null) => Task.FromResult<FileResult?>(null);
 }
 
-/// <summary>The location service: the device's set location, or none when it has none.</summary>
-sealed class Gps(Location? location) : IGeolocation
+/// <summary>The location service: the device's set location, read at each request, or none when it has none;
+/// with location turned off ("off") a request throws, as Android's does.</summary>
+sealed class Gps(DeviceOptions o) : IGeolocation
 {
+    Location? location => o.Location == "off" ? throw new FeatureNotEnabledException("Location services are not enabled on device.") : o.GeoLocation;
     public bool IsListeningForeground => false;
-    public bool IsEnabled => location != null;
+    public bool IsEnabled => o.GeoLocation != null;
     public event EventHandler<GeolocationLocationChangedEventArgs>? LocationChanged { add { } remove { } }
     public event EventHandler<GeolocationListeningFailedEventArgs>? ListeningFailed { add { } remove { } }
     public Task<Location?> GetLastKnownLocationAsync() => Task.FromResult(location);
