@@ -145,5 +145,7 @@ public class ConfigTests
         // Back without a role: the stored credential goes back to the node signed in.
         await phone.Run("back");
         Assert.Equal("ana@norte", phone.OnUi(() => new DBLocal.configTableUserCredentialDB().get().name));
+        // and so does the session: the alerts are the signed-in node's.
+        Assert.Contains("4111 1111 1111 1111", await phone.Run("tap Alertas"));
     }
 }

@@ -75,6 +75,7 @@ public partial class RoleUserView : ContentPage
         try
         {
             configTableUserDB.put(dataPreviewLogin);
+            eUserInformation.uuidToken = dataPreviewLogin.uuidToken;
 
             //save table configTableCredentialDB
             configTableUserCredentialDB.putAfterChangeModule(dataPreviewLogin.username);
