@@ -106,11 +106,7 @@ public class AlertsTests
         using var phone = new Phone();
         await phone.SignIn("ana@norte", "ana-2024");
         // The Alert entry leads to a call that answers success with no alerts list in it.
-        phone.OnUi(() =>
-        {
-            using var db = new SQLite.SQLiteConnection(credencialesServerDB.DatabasePath);
-            return db.Execute("UPDATE dConnectionEndpoint_V2 SET value = ? WHERE name = 'Alert'", phone.Backend.Url + "/monitorapi/appversion/get?");
-        });
+        phone.PointAtAnEmptyReply("Alert");
         string screen = await phone.Run("row 1");
         Assert.Contains("(alertsDetailView)", screen);
         Assert.Contains(NoServer, screen);

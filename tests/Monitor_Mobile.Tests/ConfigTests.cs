@@ -50,10 +50,9 @@ public class ConfigTests
 
         // The Alert entry leads to a call that answers success with no configuration in it: nothing is saved.
         await phone.Run("answer Ok");
+        phone.PointAtAnEmptyReply("Alert");
         await phone.OnUi(() =>
         {
-            using var db = new SQLite.SQLiteConnection(DBLocal.credencialesServerDB.DatabasePath);
-            db.Execute("UPDATE dConnectionEndpoint_V2 SET value = ? WHERE name = 'Alert'", phone.Backend.Url + "/monitorapi/appversion/get?");
             Preferences.Set("isConfigSave", false);
             return Shell.Current.GoToAsync("//validateConfigUserView");
         });

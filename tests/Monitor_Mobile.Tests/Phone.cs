@@ -42,6 +42,13 @@ public sealed class Phone : IDisposable
 
     public T OnUi<T>(Func<T> f) => Device.OnUi(f);
 
+    /// <summary>Points a stored server entry at a back-end call that answers success and nothing more.</summary>
+    public void PointAtAnEmptyReply(string endpoint) => OnUi(() =>
+    {
+        using var db = new SQLite.SQLiteConnection(Monitor_Mobile.DBLocal.credencialesServerDB.DatabasePath);
+        return db.Execute("UPDATE dConnectionEndpoint_V2 SET value = ? WHERE name = ?", Backend.Url + "/monitorapi/appversion/get?", endpoint);
+    });
+
     /// <summary>Turns the phone off and on again with the same data folder.</summary>
     public void Restart()
     {

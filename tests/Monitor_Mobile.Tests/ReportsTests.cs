@@ -29,11 +29,7 @@ public class ReportsTests
         using var phone = new Phone();
         await phone.SignIn("ana@norte", "ana-2024");
         // The Dashboard entry leads to a call that answers success with no reports list in it.
-        phone.OnUi(() =>
-        {
-            using var db = new SQLite.SQLiteConnection(Monitor_Mobile.DBLocal.credencialesServerDB.DatabasePath);
-            return db.Execute("UPDATE dConnectionEndpoint_V2 SET value = ? WHERE name = 'Dashboard'", phone.Backend.Url + "/monitorapi/appversion/get?");
-        });
+        phone.PointAtAnEmptyReply("Dashboard");
         var screen = await phone.Run("tap Reportes");
         Assert.Contains("No se pudo conectar con el servidor", screen);
         Assert.EndsWith("[loading] done", screen);
