@@ -281,8 +281,13 @@ public partial class NodeAndUsersView : ContentPage
 				//Si existen las credenciales intenta logear al usuario con normalidad
 				if(!string.IsNullOrEmpty(credential.password))
 				{
-					//Loguea con los datos obtenidos
-					await getDataLogin(credential.name, credential.password); 
+					//Loguea con los datos obtenidos; si el login falla retorna al usuario anterior como usuario loggeado
+					if (!await getDataLogin(credential.name, credential.password))
+					{
+						Preferences.Set("UserActive", uuisUsuarioPreview);
+						UsuarioActual = configTableUserDB.getByUuid(uuisUsuarioPreview);
+						cvUsuarios.SelectedItem = listadoDeUsers.FirstOrDefault(usuario => usuario.uuidUser == UsuarioActual.uuidUser);
+					}
 				}
 				else
 				{
@@ -322,7 +327,7 @@ public partial class NodeAndUsersView : ContentPage
 	/// Encrypts the password with the public key stored on the selected user record before any
 	/// network call; the plain password never goes into the request built by loginApi.
 	/// </summary>
-	private async Task getDataLogin(string user, string password)
+	private async Task<bool> getDataLogin(string user, string password)
 	{
 		try
 		{
@@ -339,7 +344,7 @@ public partial class NodeAndUsersView : ContentPage
 			//Encrigtar la contraseña que viene como parametro de entrada con el token publico. Si se debe encriptar para mandar al forma encriptada en la api
 			string passwordEncrytp = encryptModel.EncryptPlus.EncryptText(password, publicKey);
 
-			await loginApi(serverUrl, user, uuidBridge, fingerPrintDeviceId, "Mobile", passwordEncrytp);
+			return await loginApi(serverUrl, user, uuidBridge, fingerPrintDeviceId, "Mobile", passwordEncrytp);
 
 		}
 		catch (Exception ex)
@@ -347,6 +352,7 @@ public partial class NodeAndUsersView : ContentPage
 
 			Console.WriteLine("No se pudo obtener toda la informacion para consumir el servicio " + ex.Message);
 			UserDialogs.Instance.HideLoading();
+			return false;
 		}
 	}
 	/// <summary>
@@ -354,7 +360,7 @@ public partial class NodeAndUsersView : ContentPage
 	/// the role screen can receive the state it had before this login. Every failure path hides the
 	/// loading dialog, because the tap handlers show it before calling in here.
 	/// </summary>
-	private async Task loginApi(string server, string user, string bridge, string fingerPrint, string appName, string password)
+	private async Task<bool> loginApi(string server, string user, string bridge, string fingerPrint, string appName, string password)
 	{
 		try
 		{
@@ -384,7 +390,7 @@ public partial class NodeAndUsersView : ContentPage
 				Console.WriteLine("No se puedo acceder a la api " + response.Message);
 				UserDialogs.Instance.HideLoading();
 				showAlert.Alert(getTranslation.getTag("t12"), getTranslation.getTag("t21"), "Ok");
-				return;
+				return false;
 			}
 			else
 			{
@@ -396,7 +402,7 @@ public partial class NodeAndUsersView : ContentPage
 				{
 					UserDialogs.Instance.HideLoading();
 					showAlert.Alert(getTranslation.getTag("t12"), myObjResult.message, "Ok");
-					return;
+					return false;
 				}
 
 				//Intenta acceder a las validaciones con el modulo que se selecciono
@@ -437,6 +443,7 @@ public partial class NodeAndUsersView : ContentPage
 						//Realiza el login tree
 						await loginTree(password, myObjResult.token, server);
 					}
+					return true;
 				}
 				else
 				{
@@ -450,6 +457,7 @@ public partial class NodeAndUsersView : ContentPage
 			UserDialogs.Instance.HideLoading();
 			Console.WriteLine("No se pudo consumir el servicio loginApi " + ex.Message);
 		}
+		return false;
 	}
 	/// <summary>
 	/// Writes the server's node, token, username and first role into the local user record, and the

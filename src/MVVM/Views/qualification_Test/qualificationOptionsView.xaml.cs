@@ -838,7 +838,8 @@ public partial class qualificationOptionsView : ContentPage
             else
             {
                 // A value is stored on the shared qualification type object as soon as it parses.
-                // Text that is not a number throws, and the previous value is kept.
+                // Text that is not a number throws and the previous value is kept; the save button
+                // then refuses the sheet.
                 _qualificationtype.indicators[0].value = double.Parse(textEdit);
                 BtbrImgamountAvoidedResearch.Source = "doneavatar";
             }
@@ -893,11 +894,11 @@ public partial class qualificationOptionsView : ContentPage
     {
         try
         {
-            // All three editors must be filled before the sheet closes, even if an indicator is
-            // hidden or not editable.
-            if(!string.IsNullOrEmpty(BTbrLbValueamountAvoidedResearch.Text)
-    && !string.IsNullOrEmpty(editoramountSaveResearch.Text)
-    && !string.IsNullOrEmpty(editoreamountLostResearch.Text))
+            // All three editors must hold a number before the sheet closes, even if an indicator is
+            // hidden or not editable; text that does not parse left the previous value in the indicator.
+            if(double.TryParse(BTbrLbValueamountAvoidedResearch.Text, out _)
+    && double.TryParse(editoramountSaveResearch.Text, out _)
+    && double.TryParse(editoreamountLostResearch.Text, out _))
             {
                 BTSindicators.State = DevExpress.Maui.Controls.BottomSheetState.Hidden;
                 // _indicators refers to the same list object as _qualificationtype.indicators, not
