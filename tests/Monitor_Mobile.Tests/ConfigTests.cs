@@ -2,7 +2,7 @@ using Monitor_Mobile.Entities;
 
 namespace Monitor_Mobile.Tests;
 
-/// <summary>Issue 5: the viewer configuration after sign-in, and configView to edit it.</summary>
+/// <summary>The viewer configuration after sign-in, and configView to edit it.</summary>
 public class ConfigTests
 {
     static string Until(Phone phone, string text)

@@ -2,7 +2,7 @@ using Microsoft.Maui.Controls;
 
 namespace Monitor_Mobile.Tests;
 
-/// <summary>Issue 8: rating an alert through qualificationTypeTest → qualificationOptionsView → qualificationReview.</summary>
+/// <summary>Rating an alert through qualificationTypeTest → qualificationOptionsView → qualificationReview.</summary>
 public class QualificationTests
 {
     /// <summary>Signed in, the first alert of the first group, its "Calificar" tile, then the type in that row.</summary>

@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Monitor_Mobile.Tests;
 
-/// <summary>Issue 9: the Reportes and Dashboard tabs.</summary>
+/// <summary>The Reportes and Dashboard tabs.</summary>
 public class ReportsTests
 {
     [Fact]

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Monitor_Mobile.Tests;
 
-/// <summary>Issue 4: environment by QR code and sign-in, against the back end in-process.</summary>
+/// <summary>Environment by QR code and sign-in, against the back end in-process.</summary>
 public class SignInTests
 {
     static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
