@@ -71,8 +71,7 @@ namespace Monitor_Mobile.DBLocal
             {
                 // Returns null on failure, so callers that read Count or iterate the result throw
                 // a NullReferenceException.
-                var response = connection.Table<dConnectionEndpoint_V2>().ToList();
-                return response;
+                return connection.Table<dConnectionEndpoint_V2>().ToList();
             }
             catch (System.Exception a)
             {

@@ -28,8 +28,7 @@ namespace Monitor_Mobile.DBLocal
         {
             try
             {
-                var result = connection.Table<Table.dConnectionEndpoint>().ToList();
-                return result;
+                return connection.Table<Table.dConnectionEndpoint>().ToList();
 
             }
             catch (System.Exception a)

@@ -123,8 +123,7 @@ namespace Monitor_Mobile.DBLocal
                 {
                     conf = connection.Table<viewerAlertConfig_table>().Where(x => x.uuidUser == uuidUser).FirstOrDefault();
                 }
-                var deserializeObject = Newtonsoft.Json.JsonConvert.DeserializeObject<eDateParams>(conf.dateParams);
-                return deserializeObject;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<eDateParams>(conf.dateParams);
             }
             catch (System.Exception a)
             {
