@@ -90,10 +90,10 @@ namespace Monitor_Mobile.DBLocal
             {
                 System.Collections.Generic.List<dConnectionEndpoint_V2> serverList = getAllEndPoint();
                 System.Collections.Generic.List<dConnectionEndpoint_V2> items =
-                eDatosConnectionEndpoint.Select(dConnectionEndPonit => new dConnectionEndpoint_V2()
+                eDatosConnectionEndpoint.Select(endpoint => new dConnectionEndpoint_V2()
                 {
-                    name = dConnectionEndPonit.name,
-                    value = dConnectionEndPonit.value
+                    name = endpoint.name,
+                    value = endpoint.value
                 }).ToList();
 
                 // When the table is empty the whole list is inserted in one transaction. Duplicate
@@ -152,10 +152,10 @@ namespace Monitor_Mobile.DBLocal
             try
             {
                 System.Collections.Generic.List<dConnectionEndpoint_V2> items =
-                eDatosConnectionEndpoint.Select(dConnectionEndPonit => new dConnectionEndpoint_V2()
+                eDatosConnectionEndpoint.Select(endpoint => new dConnectionEndpoint_V2()
                 {
-                    name = dConnectionEndPonit.name,
-                    value = dConnectionEndPonit.value
+                    name = endpoint.name,
+                    value = endpoint.value
                 }).ToList();
                 connection.UpdateAll(items, true);
 
