@@ -138,73 +138,73 @@ namespace Monitor_Mobile.DBLocal
         /// with no transaction. A failure partway leaves the earlier columns already changed.
         /// userFullName and success are never updated here. Returns false when an update failed.
         /// </summary>
-        public bool put(dGetLoginConfig eDatosGetLoginConfig)
+        public bool put(dGetLoginConfig profile)
         {
             try
             {
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set avatar = ? where uuidUser = ?",
-               eDatosGetLoginConfig.avatar,
-               eDatosGetLoginConfig.uuidUser);
+               profile.avatar,
+               profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameLanguage = ? where uuidUser = ?",
-                       eDatosGetLoginConfig.nameLanguage,
-                       eDatosGetLoginConfig.uuidUser);
+                       profile.nameLanguage,
+                       profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameModule = ? where uuidUser = ?",
-                       eDatosGetLoginConfig.nameModule,
-                       eDatosGetLoginConfig.uuidUser);
+                       profile.nameModule,
+                       profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameNode = ? where uuidUser = ?",
-                       eDatosGetLoginConfig.nameNode,
-                       eDatosGetLoginConfig.uuidUser);
+                       profile.nameNode,
+                       profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameRole = ? where uuidUser = ?",
-                        eDatosGetLoginConfig.nameRole,
-                        eDatosGetLoginConfig.uuidUser);
+                        profile.nameRole,
+                        profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nickNameModule = ? where uuidUser = ?",
-                      eDatosGetLoginConfig.nickNameModule,
-                      eDatosGetLoginConfig.uuidUser);
+                      profile.nickNameModule,
+                      profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nickNameNode = ? where uuidUser = ?",
-                     eDatosGetLoginConfig.nickNameNode,
-                     eDatosGetLoginConfig.uuidUser);
+                     profile.nickNameNode,
+                     profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set username = ? where uuidUser = ?",
-                     eDatosGetLoginConfig.username,
-                     eDatosGetLoginConfig.uuidUser);
+                     profile.username,
+                     profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidBridge = ? where uuidUser = ?",
-                    eDatosGetLoginConfig.uuidBridge,
-                    eDatosGetLoginConfig.uuidUser);
+                    profile.uuidBridge,
+                    profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidLanguage = ? where uuidUser = ?",
-                   eDatosGetLoginConfig.uuidLanguage,
-                   eDatosGetLoginConfig.uuidUser);
+                   profile.uuidLanguage,
+                   profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidModule = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.uuidModule,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.uuidModule,
+                  profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidNode = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.uuidNode,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.uuidNode,
+                  profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidRole = ? where uuidUser = ?",
-                   eDatosGetLoginConfig.uuidRole,
-                   eDatosGetLoginConfig.uuidUser);
+                   profile.uuidRole,
+                   profile.uuidUser);
                    
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set publicKey = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.publicKey,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.publicKey,
+                  profile.uuidUser);
                   
                   connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set ValueServer = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.ValueServer,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.ValueServer,
+                  profile.uuidUser);
                   
                   connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidToken = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.uuidToken,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.uuidToken,
+                  profile.uuidUser);
                 return true;
             }
             catch (System.Exception a)
