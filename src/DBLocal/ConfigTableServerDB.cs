@@ -59,9 +59,9 @@ namespace Monitor_Mobile.DBLocal
                 return response;
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return string.Empty;
             }
         }
@@ -73,9 +73,9 @@ namespace Monitor_Mobile.DBLocal
                 // a NullReferenceException.
                 return connection.Table<dConnectionEndpoint_V2>().ToList();
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo getAllEndPoint {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo getAllEndPoint {ex.Message}");
                 return null;
             }
         }
@@ -115,9 +115,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return true;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo post {ex.Message}");
                 return false;
             }
         }
@@ -137,9 +137,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return false;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo ExisstValueServer {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo ExisstValueServer {ex.Message}");
                 return false;
             }
         }
@@ -160,9 +160,9 @@ namespace Monitor_Mobile.DBLocal
                 connection.UpdateAll(items, true);
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         /// <summary>
@@ -174,9 +174,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM dConnectionEndpoint_V2");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }

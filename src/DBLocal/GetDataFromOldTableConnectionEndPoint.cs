@@ -31,9 +31,9 @@ namespace Monitor_Mobile.DBLocal
                 return connection.Table<Table.dConnectionEndpoint>().ToList();
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -47,9 +47,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM dConnectionEndpoint");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
 

@@ -33,9 +33,9 @@ namespace Monitor_Mobile.DBLocal
                 return connection.Table<Table.userCredentialTable>().FirstOrDefault();
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -46,9 +46,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM userCredentialTable");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }

@@ -48,9 +48,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -60,9 +60,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Insert(userCredentialTable);
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo post {ex.Message}");
             }
         }
         /// <summary>
@@ -85,9 +85,9 @@ namespace Monitor_Mobile.DBLocal
                     accesBiometric = accesBiometric
                 });
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         /// <summary>
@@ -106,9 +106,9 @@ namespace Monitor_Mobile.DBLocal
                     accesBiometric = getUser.accesBiometric
                 });
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         public void delete()
@@ -117,9 +117,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM userCredentialTable_V2");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }

@@ -42,9 +42,9 @@ namespace Monitor_Mobile.DBLocal
                     return connection.Table<dGetLoginConfig>().FirstOrDefault();
                 }
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -54,9 +54,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 return connection.Table<dGetLoginConfig>().ToList();
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -100,9 +100,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return exittsUser;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo post {ex.Message}");
                 return false;
             }
         }
@@ -127,9 +127,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return false;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el UserExxits post {a.Message}");
+                System.Console.WriteLine($"Fallo en el UserExxits post {ex.Message}");
                 return false;
             }
         }
@@ -207,9 +207,9 @@ namespace Monitor_Mobile.DBLocal
                   profile.uuidUser);
                 return true;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
                 return false;
             }
         }
@@ -233,9 +233,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
 
@@ -259,9 +259,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
 
@@ -284,9 +284,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         /// <summary>
@@ -298,9 +298,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM dGetLoginConfig");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }

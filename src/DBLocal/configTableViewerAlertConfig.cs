@@ -80,9 +80,9 @@ namespace Monitor_Mobile.DBLocal
                     connection.Insert(viewerAltConf);
                 }
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine(a.Message);
+                System.Console.WriteLine(ex.Message);
             }
         }
         public viewerAlertConfig_table get()
@@ -99,9 +99,9 @@ namespace Monitor_Mobile.DBLocal
                     return connection.Table<viewerAlertConfig_table>().Where(x => x.uuidUser == uuidUser).FirstOrDefault();
                 }
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -125,9 +125,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<eDateParams>(conf.dateParams);
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -141,9 +141,9 @@ namespace Monitor_Mobile.DBLocal
                 delete();
                 connection.Insert(viewerAlertConfig_table);
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo post {ex.Message}");
                 throw;
             }
         }
@@ -177,9 +177,9 @@ namespace Monitor_Mobile.DBLocal
                     _ = connection.Execute(sql, valor, uuidUser);
                 }
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         public void delete()
@@ -188,9 +188,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM viewerAlertConfig_table");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }
