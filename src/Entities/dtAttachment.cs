@@ -59,10 +59,10 @@ namespace Monitor_Mobile.Entities
                 }
                 else if (count >= 2)
                 {
-                    char[] chars1 = splitNames[0].ToCharArray();
-                    char[] chars2 = splitNames[1].ToCharArray();
+                    char[] firstWordChars = splitNames[0].ToCharArray();
+                    char[] secondWordChars = splitNames[1].ToCharArray();
 
-                    _avatarName = $"{chars1[0]}{chars2[0]}";
+                    _avatarName = $"{firstWordChars[0]}{secondWordChars[0]}";
                 }
             }
         }
