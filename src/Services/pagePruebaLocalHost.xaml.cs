@@ -26,8 +26,8 @@ public partial class pagePruebaLocalHost : ContentPage
 
 			// The empty JSON object is passed as the second argument; the result is read only for
 			// IsSuccess and then discarded.
-			var _DataResponse = await serviceApi.Get<JsonObject>(url, jsonObject);
-			_ = _DataResponse.IsSuccess;
+			var response = await serviceApi.Get<JsonObject>(url, jsonObject);
+			_ = response.IsSuccess;
 		}
 		catch (Exception ex)
 		{
