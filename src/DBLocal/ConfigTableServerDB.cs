@@ -59,9 +59,9 @@ namespace Monitor_Mobile.DBLocal
                 return response;
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return string.Empty;
             }
         }
@@ -71,12 +71,11 @@ namespace Monitor_Mobile.DBLocal
             {
                 // Returns null on failure, so callers that read Count or iterate the result throw
                 // a NullReferenceException.
-                var response = connection.Table<dConnectionEndpoint_V2>().ToList();
-                return response;
+                return connection.Table<dConnectionEndpoint_V2>().ToList();
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo getAllEndPoint {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo getAllEndPoint {ex.Message}");
                 return null;
             }
         }
@@ -91,10 +90,10 @@ namespace Monitor_Mobile.DBLocal
             {
                 System.Collections.Generic.List<dConnectionEndpoint_V2> serverList = getAllEndPoint();
                 System.Collections.Generic.List<dConnectionEndpoint_V2> items =
-                eDatosConnectionEndpoint.Select(dConnectionEndPonit => new dConnectionEndpoint_V2()
+                eDatosConnectionEndpoint.Select(endpoint => new dConnectionEndpoint_V2()
                 {
-                    name = dConnectionEndPonit.name,
-                    value = dConnectionEndPonit.value
+                    name = endpoint.name,
+                    value = endpoint.value
                 }).ToList();
 
                 // When the table is empty the whole list is inserted in one transaction. Duplicate
@@ -116,9 +115,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return true;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo post {ex.Message}");
                 return false;
             }
         }
@@ -138,9 +137,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return false;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo ExisstValueServer {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo ExisstValueServer {ex.Message}");
                 return false;
             }
         }
@@ -153,17 +152,17 @@ namespace Monitor_Mobile.DBLocal
             try
             {
                 System.Collections.Generic.List<dConnectionEndpoint_V2> items =
-                eDatosConnectionEndpoint.Select(dConnectionEndPonit => new dConnectionEndpoint_V2()
+                eDatosConnectionEndpoint.Select(endpoint => new dConnectionEndpoint_V2()
                 {
-                    name = dConnectionEndPonit.name,
-                    value = dConnectionEndPonit.value
+                    name = endpoint.name,
+                    value = endpoint.value
                 }).ToList();
                 connection.UpdateAll(items, true);
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         /// <summary>
@@ -175,9 +174,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM dConnectionEndpoint_V2");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }

@@ -42,9 +42,9 @@ namespace Monitor_Mobile.DBLocal
                     return connection.Table<dGetLoginConfig>().FirstOrDefault();
                 }
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -54,9 +54,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 return connection.Table<dGetLoginConfig>().ToList();
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo get {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo get {ex.Message}");
                 return null;
             }
         }
@@ -100,9 +100,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return exittsUser;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo post {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo post {ex.Message}");
                 return false;
             }
         }
@@ -127,9 +127,9 @@ namespace Monitor_Mobile.DBLocal
                 }
                 return false;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el UserExxits post {a.Message}");
+                System.Console.WriteLine($"Fallo en el UserExxits post {ex.Message}");
                 return false;
             }
         }
@@ -138,78 +138,78 @@ namespace Monitor_Mobile.DBLocal
         /// with no transaction. A failure partway leaves the earlier columns already changed.
         /// userFullName and success are never updated here. Returns false when an update failed.
         /// </summary>
-        public bool put(dGetLoginConfig eDatosGetLoginConfig)
+        public bool put(dGetLoginConfig profile)
         {
             try
             {
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set avatar = ? where uuidUser = ?",
-               eDatosGetLoginConfig.avatar,
-               eDatosGetLoginConfig.uuidUser);
+               profile.avatar,
+               profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameLanguage = ? where uuidUser = ?",
-                       eDatosGetLoginConfig.nameLanguage,
-                       eDatosGetLoginConfig.uuidUser);
+                       profile.nameLanguage,
+                       profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameModule = ? where uuidUser = ?",
-                       eDatosGetLoginConfig.nameModule,
-                       eDatosGetLoginConfig.uuidUser);
+                       profile.nameModule,
+                       profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameNode = ? where uuidUser = ?",
-                       eDatosGetLoginConfig.nameNode,
-                       eDatosGetLoginConfig.uuidUser);
+                       profile.nameNode,
+                       profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nameRole = ? where uuidUser = ?",
-                        eDatosGetLoginConfig.nameRole,
-                        eDatosGetLoginConfig.uuidUser);
+                        profile.nameRole,
+                        profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nickNameModule = ? where uuidUser = ?",
-                      eDatosGetLoginConfig.nickNameModule,
-                      eDatosGetLoginConfig.uuidUser);
+                      profile.nickNameModule,
+                      profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set nickNameNode = ? where uuidUser = ?",
-                     eDatosGetLoginConfig.nickNameNode,
-                     eDatosGetLoginConfig.uuidUser);
+                     profile.nickNameNode,
+                     profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set username = ? where uuidUser = ?",
-                     eDatosGetLoginConfig.username,
-                     eDatosGetLoginConfig.uuidUser);
+                     profile.username,
+                     profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidBridge = ? where uuidUser = ?",
-                    eDatosGetLoginConfig.uuidBridge,
-                    eDatosGetLoginConfig.uuidUser);
+                    profile.uuidBridge,
+                    profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidLanguage = ? where uuidUser = ?",
-                   eDatosGetLoginConfig.uuidLanguage,
-                   eDatosGetLoginConfig.uuidUser);
+                   profile.uuidLanguage,
+                   profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidModule = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.uuidModule,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.uuidModule,
+                  profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidNode = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.uuidNode,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.uuidNode,
+                  profile.uuidUser);
 
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidRole = ? where uuidUser = ?",
-                   eDatosGetLoginConfig.uuidRole,
-                   eDatosGetLoginConfig.uuidUser);
+                   profile.uuidRole,
+                   profile.uuidUser);
                    
                 connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set publicKey = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.publicKey,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.publicKey,
+                  profile.uuidUser);
                   
                   connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set ValueServer = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.ValueServer,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.ValueServer,
+                  profile.uuidUser);
                   
                   connection.ExecuteScalar<dGetLoginConfig>("UPDATE dGetLoginConfig set uuidToken = ? where uuidUser = ?",
-                  eDatosGetLoginConfig.uuidToken,
-                  eDatosGetLoginConfig.uuidUser);
+                  profile.uuidToken,
+                  profile.uuidUser);
                 return true;
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
                 return false;
             }
         }
@@ -233,9 +233,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
 
@@ -259,9 +259,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
 
@@ -284,9 +284,9 @@ namespace Monitor_Mobile.DBLocal
                 }
 
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo put {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo put {ex.Message}");
             }
         }
         /// <summary>
@@ -298,9 +298,9 @@ namespace Monitor_Mobile.DBLocal
             {
                 connection.Execute("DELETE FROM dGetLoginConfig");
             }
-            catch (System.Exception a)
+            catch (System.Exception ex)
             {
-                System.Console.WriteLine($"Fallo en el metodo delete {a.Message}");
+                System.Console.WriteLine($"Fallo en el metodo delete {ex.Message}");
             }
         }
     }
