@@ -56,8 +56,8 @@ public partial class qualificationActionTakenView : ContentPage
                 );
 
             string getActionTakenStructureURL = _readServer.get("Config") + "/catalogs/visor/action/taken/structure/uuidUser";
-            eResponse finishCalibrationAlert = await conexion.Post<JObject>(getActionTakenStructureURL, objectJson);
-            if (!finishCalibrationAlert.IsSuccess)
+            eResponse response = await conexion.Post<JObject>(getActionTakenStructureURL, objectJson);
+            if (!response.IsSuccess)
             {
                 // Clears any previously shown list so a failed request does not leave stale
                 // actions tappable.
@@ -67,18 +67,18 @@ public partial class qualificationActionTakenView : ContentPage
 
                 return;
             }
-            ResponseActionTaken requestValidation = JsonConvert.DeserializeObject<ResponseActionTaken>(finishCalibrationAlert.Result);
+            ResponseActionTaken result = JsonConvert.DeserializeObject<ResponseActionTaken>(response.Result);
 
             // The HTTP call succeeded but the server rejected the request; its own message is
             // shown and the current list is left as it was.
-            if (!requestValidation.success)
+            if (!result.success)
             {
                 UserDialogs.Instance.HideLoading();
-                showAlert.Alert(getTranslation.getTag("t12"), requestValidation.message, "Ok");
+                showAlert.Alert(getTranslation.getTag("t12"), result.message, "Ok");
             }
             else
             {
-                myStructureList = requestValidation.ActionsTaken;
+                myStructureList = result.ActionsTaken;
                 if (myStructureList.Count == 0)
                 {
                     await showAlert.AlertAsync(getTranslation.getTag("t12"), getTranslation.getTag("T_ListaVacia"), "Ok");
@@ -98,7 +98,7 @@ public partial class qualificationActionTakenView : ContentPage
                         // Matching is by uuid, not reference, because the passed actionTaken comes
                         // from an earlier navigation and is not an element of the freshly loaded
                         // list.
-                        var itemSelected = myStructureList.Where(_actionTaken => actionTaken.uuid == _actionTaken.uuid).FirstOrDefault();
+                        var itemSelected = myStructureList.Where(item => actionTaken.uuid == item.uuid).FirstOrDefault();
                         // SelectedItem is reset before assignment so the highlight is reapplied
                         // even if the same item was already selected; a null itemSelected (no uuid
                         // match) leaves nothing highlighted.
@@ -118,11 +118,11 @@ public partial class qualificationActionTakenView : ContentPage
     {
         try
         {
-            if (e.Item is lGeneric findAction)
+            if (e.Item is lGeneric tappedAction)
             {
                 // The key "actionTaken" must match the QueryProperty name on the receiving page
                 // for the choice to be delivered.
-                Dictionary<string, object> parametro = new() { { "actionTaken", findAction } };
+                Dictionary<string, object> parametro = new() { { "actionTaken", tappedAction } };
                 string route = "..";
                 await Task.Delay(10);
                 await Shell.Current.GoToAsync(route, false, parametro);
