@@ -16,17 +16,17 @@ public partial class qualificationIndicatorsView : ContentPage
     /// Set by Shell navigation through the "qualificationType" query parameter; getIndicators reads
     /// its uuid, so it must be set before the page appears.
     /// </summary>
-    eQualificationType qlfType;
+    eQualificationType _qualificationType;
     public eQualificationType qualificationType
     {
-        get => qlfType;
+        get => _qualificationType;
         set
         {
             // Skips OnPropertyChanged when the same value is assigned again.
-            if (Equals(qlfType, value))
+            if (Equals(_qualificationType, value))
                 return;
 
-            qlfType = value;
+            _qualificationType = value;
             OnPropertyChanged();
         }
     }
@@ -108,7 +108,7 @@ public partial class qualificationIndicatorsView : ContentPage
 
             // The request body keys must match what the server endpoint expects; a null
             // qualificationType throws here and is caught below.
-            var value = new JObject
+            var postData = new JObject
             {
                 new JProperty("uuidToken",eUserInformation.uuidToken),
                 new JProperty("uuidStructureViewerAlert",_tableViewverAlert.get().uuidStructureViewerAlert),
@@ -116,10 +116,10 @@ public partial class qualificationIndicatorsView : ContentPage
             };
 
             // The base address comes from the "Config" entry of the local server table.
-            string complementUrl = _readServer.get("Config")+"/visor/automatic/indicators/config";
+            string url = _readServer.get("Config")+"/visor/automatic/indicators/config";
             
-            var responseResponse = await _api.Post<JObject>(complementUrl,value);
-            if(!responseResponse.IsSuccess)
+            var response = await _api.Post<JObject>(url,postData);
+            if(!response.IsSuccess)
             {
                 // On a failed request the list is cleared before the alert so no old items stay
                 // shown.
@@ -132,7 +132,7 @@ public partial class qualificationIndicatorsView : ContentPage
 
             // A null or empty result makes dataObject null, so the success check throws and falls
             // to the catch.
-            var dataObject = JsonConvert.DeserializeObject<ResponseAutomaticIndicator>(responseResponse.Result);
+            var dataObject = JsonConvert.DeserializeObject<ResponseAutomaticIndicator>(response.Result);
             if(!dataObject.success)
             {
                 // The server's own message is shown, not a translated one.
