@@ -63,11 +63,11 @@ public partial class qualificationTypePendingView : ContentPage
                 // Matched by uuid, not by reference, because the object passed back through
                 // navigation need not be the same instance as the list entry; no match leaves
                 // nothing selected.
-                var _data = listPendingType.Where(_pending => _pending.uuid == Pendingtype.uuid).FirstOrDefault();
+                var itemToSelect = listPendingType.Where(item => item.uuid == Pendingtype.uuid).FirstOrDefault();
                 // Cleared first so reassigning the same item still refreshes the selected
                 // template.
                 cvPendingType.SelectedItem = null;
-                cvPendingType.SelectedItem = _data;
+                cvPendingType.SelectedItem = itemToSelect;
             }
             // Short pause keeps the loading indicator up while the list renders before it is
             // hidden.
@@ -84,12 +84,12 @@ public partial class qualificationTypePendingView : ContentPage
     {
         try
         {
-            var _pendingtype = e.Item as Pendingtype;
-            if (_pendingtype != null)
+            var tappedPending = e.Item as Pendingtype;
+            if (tappedPending != null)
             {
                 var parametro = new Dictionary<string, object>()
                 {
-                    { "pendingType",_pendingtype }
+                    { "pendingType",tappedPending }
                 };
                 var route = $"..";
                 await Task.Delay(10);

@@ -116,7 +116,7 @@ public partial class qualificationTypeResultView : ContentPage
         {
             UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
             ApiService _apiService = new ApiService();
-            var dataMix = new JObject(
+            var postData = new JObject(
                 new JProperty("uuidToken", eUserInformation.uuidToken),
                 new JProperty("uuidStructureViewerAlert", _tableViewverAlert.get().uuidStructureViewerAlert),
                 new JProperty("uuidQualificationType", qualificationType.uuid),
@@ -125,7 +125,7 @@ public partial class qualificationTypeResultView : ContentPage
             var url =
                 $"{_readServer.get("Config")}/catalogs/visor/result/type/structure/uuidUser";
 
-            var response = await _apiService.Post<JObject>(url, dataMix);
+            var response = await _apiService.Post<JObject>(url, postData);
 
             // A transport failure clears the list so stale entries from an earlier load aren't
             // offered.
@@ -162,7 +162,7 @@ public partial class qualificationTypeResultView : ContentPage
                     // is freshly deserialized and holds new objects; if no uuid matches, the
                     // selection is cleared.
                     var _selectedResult =
-                        myStructureList.Where(_typeResult => typeResult.uuid == _typeResult.uuid).FirstOrDefault();
+                        myStructureList.Where(item => typeResult.uuid == item.uuid).FirstOrDefault();
 
                     // Clearing first makes the view apply the selection even when the found item
                     // equals the one already selected.
