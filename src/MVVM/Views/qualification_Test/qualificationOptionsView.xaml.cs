@@ -478,15 +478,15 @@ public partial class qualificationOptionsView : ContentPage
             // This sets a default reminder of now plus the pending type's minutes. For example, at
             // 10:00 with minutes = 30 it gives 10:30:xx. It is overwritten later if the user edits
             // the time or date.
-            DateTime tiempoActual = DateTime.Now.AddMinutes(_pendingType.minutes);
+            DateTime reminderTime = DateTime.Now.AddMinutes(_pendingType.minutes);
             _reminder = new DateTimePlus
             {
-                year = tiempoActual.Year,
-                month = tiempoActual.Month,
-                day = tiempoActual.Day,
-                hour = tiempoActual.Hour,
-                minute = tiempoActual.Minute,
-                second = tiempoActual.Second
+                year = reminderTime.Year,
+                month = reminderTime.Month,
+                day = reminderTime.Day,
+                hour = reminderTime.Hour,
+                minute = reminderTime.Minute,
+                second = reminderTime.Second
             };
         }
         catch (Exception ex)
@@ -573,58 +573,58 @@ public partial class qualificationOptionsView : ContentPage
                 {
                     // int.Parse throws if the text is not a whole number. The catch below swallows
                     // the exception, so _reminder keeps its previous value.
-                    int minutesPlus = int.Parse(teReminderTime.Text);
-                    DateTime tiempoActual;
+                    int amountToAdd = int.Parse(teReminderTime.Text);
+                    DateTime reminderTime;
 
                     // Index 0 is the minutes entry and index 1 is the hours entry, in the order
                     // loadRangeTime adds them. The same number is therefore added as hours when
                     // index 1 is chosen: 2 gives now plus 2 hours.
                     if (cbTimeRange.SelectedIndex == 0)//si el campo de minutos se le suman
                     {
-                        tiempoActual = DateTime.Now.AddMinutes(minutesPlus);
+                        reminderTime = DateTime.Now.AddMinutes(amountToAdd);
                       
                     }
                     else //si el campo de horas se le suman
                     {
-                         tiempoActual = DateTime.Now.AddHours(minutesPlus);
+                         reminderTime = DateTime.Now.AddHours(amountToAdd);
                     }
 
                     _reminder = new DateTimePlus
                     {
-                        year = tiempoActual.Year,
-                        month = tiempoActual.Month,
-                        day = tiempoActual.Day,
-                        hour = tiempoActual.Hour,
-                        minute = tiempoActual.Minute,
-                        second = tiempoActual.Second
+                        year = reminderTime.Year,
+                        month = reminderTime.Month,
+                        day = reminderTime.Day,
+                        hour = reminderTime.Hour,
+                        minute = reminderTime.Minute,
+                        second = reminderTime.Second
                     };
                 }
                 else if (_pendingType.specificDate == true)
                 {
                     DateTime pickerDateTime = de_ReminderDate.Date.Value;
-                    DateTime pickerTimeTime = te_ReminderDate.Time.Value;
+                    DateTime pickerTime = te_ReminderDate.Time.Value;
                     _reminder = new DateTimePlus
                     {
                         year = pickerDateTime.Year,
                         month = pickerDateTime.Month,
                         day = pickerDateTime.Day,
-                        hour = pickerTimeTime.Hour,
-                        minute = pickerTimeTime.Minute,
-                        second = pickerTimeTime.Second
+                        hour = pickerTime.Hour,
+                        minute = pickerTime.Minute,
+                        second = pickerTime.Second
                     };
                 }
                 else
                 {
                     DateTime pickerDateTime = de_ReminderDate.Date.Value;
-                    DateTime pickerTimeTime = te_ReminderDate.Time.Value;
+                    DateTime pickerTime = te_ReminderDate.Time.Value;
                     _reminder = new DateTimePlus
                     {
                         year = pickerDateTime.Year,
                         month = pickerDateTime.Month,
                         day = pickerDateTime.Day,
-                        hour = pickerTimeTime.Hour,
-                        minute = pickerTimeTime.Minute,
-                        second = pickerTimeTime.Second
+                        hour = pickerTime.Hour,
+                        minute = pickerTime.Minute,
+                        second = pickerTime.Second
                     };
                 }
                 // Android and iOS use different note editors, so the note is read from the one
@@ -703,8 +703,8 @@ public partial class qualificationOptionsView : ContentPage
         {
             // The order of this list defines cbTimeRange indices: 0 means minutes and 1 means
             // hours, which getTimes depends on.
-            var nameCities = new List<string> { getTranslation.getTag("T_Minutes"), getTranslation.getTag("T_Hours") };
-            cbTimeRange.ItemsSource = nameCities; // Luego se le asigna a ItemSource
+            var timeUnits = new List<string> { getTranslation.getTag("T_Minutes"), getTranslation.getTag("T_Hours") };
+            cbTimeRange.ItemsSource = timeUnits; // Luego se le asigna a ItemSource
 
         }
         catch(Exception ex)
