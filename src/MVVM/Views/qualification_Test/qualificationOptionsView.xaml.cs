@@ -629,8 +629,7 @@ public partial class qualificationOptionsView : ContentPage
                 }
                 // Android and iOS use different note editors, so the note is read from the one
                 // that matches the running platform.
-                string reminderNote = Device.RuntimePlatform == Device.Android ? LB_reminderCommentAndroid.Text : LB_reminder_CommentIOS.Text;
-                _reminderNote = reminderNote;
+                _reminderNote = Device.RuntimePlatform == Device.Android ? LB_reminderCommentAndroid.Text : LB_reminder_CommentIOS.Text;
                 loadDataFromPicker();
                 // Only the save and close actions pass true. Field edits recompute the reminder
                 // but leave the sheet open.
@@ -669,8 +668,7 @@ public partial class qualificationOptionsView : ContentPage
         {
             // This puts the cursor at the end of the existing amount, so typing appends to it
             // instead of inserting before it.
-            int longitud=teReminderTime.Text.Length;
-            teReminderTime.CursorPosition = longitud;
+            teReminderTime.CursorPosition = teReminderTime.Text.Length;
         }
         catch (Exception ex)
         {
