@@ -281,8 +281,8 @@ public partial class qualificationReview : ContentPage
                 if (_pendingType.remember && _pendingType.times)
                 {
                     gr_reminder_time.IsVisible = true;
-                    string isTimer = Preferences.Get("rangeTime", string.Empty);
-                    lb_reminder_time_time.Text = $"{Preferences.Get("rangeTimeAmount", string.Empty)} {isTimer}";
+                    string timeUnit = Preferences.Get("rangeTime", string.Empty);
+                    lb_reminder_time_time.Text = $"{Preferences.Get("rangeTimeAmount", string.Empty)} {timeUnit}";
 
                 }
                 else if (_pendingType.remember && _pendingType.specificDate)
@@ -485,30 +485,30 @@ public partial class qualificationReview : ContentPage
 
 
 
-            viewerAlertConfig_table dataSetConfigST = _tableViewerAlert.get();
+            viewerAlertConfig_table config = _tableViewerAlert.get();
 
             // The stored config holds its date parameters as JSON text, and this turns it into an
             // object so the interval name can be rewritten.
-            eDateParams paramterDictionary = JsonConvert.DeserializeObject<eDateParams>(dataSetConfigST.dateParams);
+            eDateParams dateParams = JsonConvert.DeserializeObject<eDateParams>(config.dateParams);
 
             // The interval name is stored in its translated form, so it is compared against each
             // translated tag and replaced with the key the server expects; a value matching none
             // of them is sent unchanged.
-            if (paramterDictionary.intervalName == getTranslation.getTag("T_perDay"))
+            if (dateParams.intervalName == getTranslation.getTag("T_perDay"))
             {
-                paramterDictionary.intervalName = "dayOptionSearchDataType";
+                dateParams.intervalName = "dayOptionSearchDataType";
             }
-            else if (paramterDictionary.intervalName == getTranslation.getTag("T_perMonth"))
+            else if (dateParams.intervalName == getTranslation.getTag("T_perMonth"))
             {
-                paramterDictionary.intervalName = "monthOptionSearchDataType";
+                dateParams.intervalName = "monthOptionSearchDataType";
             }
-            else if (paramterDictionary.intervalName == getTranslation.getTag("T_perYear"))
+            else if (dateParams.intervalName == getTranslation.getTag("T_perYear"))
             {
-                paramterDictionary.intervalName = "yearOptionSearchDataType";
+                dateParams.intervalName = "yearOptionSearchDataType";
             }
-            else if (paramterDictionary.intervalName == getTranslation.getTag("T_CustomDate"))
+            else if (dateParams.intervalName == getTranslation.getTag("T_CustomDate"))
             {
-                paramterDictionary.intervalName = "customOptionSearchDataType";
+                dateParams.intervalName = "customOptionSearchDataType";
             }
                 
 
@@ -533,20 +533,20 @@ public partial class qualificationReview : ContentPage
                         second = fechaHoraActual.Second,
                     },
                     transactionId = dtChilds.transactionID,
-                    uuidEvent = dataSetConfigST.uuidEvent
+                    uuidEvent = config.uuidEvent
 
                 }
             };
 
             // The same grouper hash from preferences is sent both here and as grouperHash in the
             // outer request.
-            Amountcriteriaparams aux = new Amountcriteriaparams
+            Amountcriteriaparams amountCriteriaParams = new Amountcriteriaparams
             {
                 grouper = Microsoft.Maui.Storage.Preferences.Get("grouperColumnHash", string.Empty),
-                uuidStructureViewerAlert = dataSetConfigST.uuidStructureViewerAlert,
+                uuidStructureViewerAlert = config.uuidStructureViewerAlert,
                 eventList = new List<string>
                 {
-                    dataSetConfigST.uuidEvent
+                    config.uuidEvent
                 }
             };
 
@@ -601,18 +601,18 @@ public partial class qualificationReview : ContentPage
                     minute = fechaHoraActual.Minute,
                     second = fechaHoraActual.Second
                 },
-                amountCriteriaParams = aux,
+                amountCriteriaParams = amountCriteriaParams,
                 qualifyAlerts = lstAlert,
-                keyFilter = dataSetConfigST.keyFilter,
-                keyFilterValue = dataSetConfigST.keyFilterValue,
-                dateParams = paramterDictionary
+                keyFilter = config.keyFilter,
+                keyFilterValue = config.keyFilterValue,
+                dateParams = dateParams
             };
 
-            eQualification jsonObject = new eQualification
+            eQualification request = new eQualification
             {
                 uuidToken = eUserInformation.uuidToken,
                 pending = false,
-                uuidStructureViewerAlert = dataSetConfigST.uuidStructureViewerAlert,
+                uuidStructureViewerAlert = config.uuidStructureViewerAlert,
                 multiple = false,
                 grouperHash = Microsoft.Maui.Storage.Preferences.Get("grouperColumnHash", string.Empty),
                 detailByFilter = false,
@@ -621,15 +621,15 @@ public partial class qualificationReview : ContentPage
 
             // The server base address is read from the local server table under the key "Alert".
             string url = $"{_readServer.get("Alert")}/investigationCases.svc/alert/qualified";
-            eResponse response = await serviceAPI.Post(url, jsonObject);
+            eResponse response = await serviceAPI.Post(url, request);
             if (!response.IsSuccess)
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
                 // The token is cleared before the request body is written to the log, so the log
                 // call never receives it.
-                jsonObject.uuidToken = string.Empty;
-                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                request.uuidToken = string.Empty;
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(request), JsonConvert.SerializeObject(response));
             }
             else
             {
