@@ -585,7 +585,7 @@ public partial class qualificationReview : ContentPage
                 uuidResultType = _resultType != null ? _resultType.uuid : null,
                 uuidQualificationType = _qualificationtype.uuid,
                 uuidAction = _actionTaken != null ? _actionTaken.uuid : null,
-                pending = _qualificationtype.uuid == "33E1FC38-E1DB-4994-A96C-3244093DBA63" ? true : false,
+                pending = _qualificationtype.uuid == "33E1FC38-E1DB-4994-A96C-3244093DBA63",
                 uuidPendingType = _pendingType != null ? _pendingType.uuid : null,
                 reminder = _reminder,
                 reminderNote = _reminderNote,
