@@ -121,18 +121,18 @@ public partial class qualificationView : ContentPage
         }
     }
 
-    private List<lQualify> _myAlertsList = new List<lQualify>();
+    private List<lQualify> _qualifyList = new List<lQualify>();
 
-    public List<lQualify> myAlertsList
+    public List<lQualify> qualifyList
     {
-        get => _myAlertsList;
+        get => _qualifyList;
         set
         {
-            if (Equals(_myAlertsList, value))
+            if (Equals(_qualifyList, value))
                 return;
 
-            _myAlertsList = value;
-            OnPropertyChanged(nameof(myAlertsList));
+            _qualifyList = value;
+            OnPropertyChanged(nameof(qualifyList));
         }
     }
 
@@ -229,17 +229,17 @@ public partial class qualificationView : ContentPage
                 // in a fixed order: 0 rating type, then 1 pending or result, 2 action taken, 3
                 // indicators. With no qualification type only row 0 exists, and typeResult or
                 // actionTaken set without one would throw out of range and be caught.
-                myAlertsList[0].description = qualificationType.qualificationName;
+                qualifyList[0].description = qualificationType.qualificationName;
             }
 
             if (typeResult != null)
             {
-                myAlertsList[1].description = typeResult.name;
+                qualifyList[1].description = typeResult.name;
             }
 
             if (actionTaken != null)
             {
-                myAlertsList[2].description = actionTaken.name;
+                qualifyList[2].description = actionTaken.name;
             }
 
             if (pendingtype != null)
@@ -247,12 +247,12 @@ public partial class qualificationView : ContentPage
                 // The pending entry is the second row when the pending qualification type is
                 // chosen, so it shares slot 1 with the result row; runs after the typeResult
                 // assignment and wins if both are set.
-                myAlertsList[1].description = pendingtype.name;
+                qualifyList[1].description = pendingtype.name;
             }
             // ItemsSource is reset to null first because the same list instance is reassigned;
             // assigning it again alone may not make the view redraw the changed descriptions.
             cvQualification.ItemsSource = null;
-            cvQualification.ItemsSource = myAlertsList;
+            cvQualification.ItemsSource = qualifyList;
 
             BTNsaveQualify.IsEnabled = isActiveButtonSaveQualify();
 
@@ -295,9 +295,9 @@ public partial class qualificationView : ContentPage
 
             // The list is rebuilt on every appearance so returning from a selection page, which
             // sets the query properties, yields rows matching the current qualification type.
-            myAlertsList.Clear();
+            qualifyList.Clear();
 
-            myAlertsList.Add(new lQualify()
+            qualifyList.Add(new lQualify()
             {
                 name = getTranslation.getTag("T_Calificacion2"),
                 description = getTranslation.getTag("T_SeleccioneCalificacion"),
@@ -313,7 +313,7 @@ public partial class qualificationView : ContentPage
             // translations.
             if (qualificationType != null && qualificationType.uuid == "33E1FC38-E1DB-4994-A96C-3244093DBA63")
             {
-                myAlertsList.Add(new lQualify()
+                qualifyList.Add(new lQualify()
                 {
                     name = "tipo de pendiente",
                     description = "tipo de pendiente descp",
@@ -326,7 +326,7 @@ public partial class qualificationView : ContentPage
             }
             else if (qualificationType != null && qualificationType.uuid != "33E1FC38-E1DB-4994-A96C-3244093DBA63")
             {
-                myAlertsList.Add(new lQualify()
+                qualifyList.Add(new lQualify()
                 {
                     name = getTranslation.getTag("T_TipoResult"),
                     description = getTranslation.getTag("T_SelectTipoResult"),
@@ -337,7 +337,7 @@ public partial class qualificationView : ContentPage
                     image = "icon_100_typeresult",
                 });
 
-                myAlertsList.Add(new lQualify()
+                qualifyList.Add(new lQualify()
                 {
                     name = getTranslation.getTag("T_AccionTomada"),
                     description = getTranslation.getTag("T_SeleccioneAccionTomada"),
@@ -348,7 +348,7 @@ public partial class qualificationView : ContentPage
                     image = "icon_100_actiontaken",
                 });
 
-                myAlertsList.Add(new lQualify()
+                qualifyList.Add(new lQualify()
                 {
                     name = getTranslation.getTag("T_Indicadores"),
                     description = getTranslation.getTag("T_IngreseIndicadores"),
@@ -422,7 +422,7 @@ public partial class qualificationView : ContentPage
                 // Any row other than the first needs a qualification type, since the next rows
                 // only make sense once a rating type is picked; the first row always opens the
                 // rating type list.
-                if (Tapeditem.index != myAlertsList[0].index)
+                if (Tapeditem.index != qualifyList[0].index)
                 {
                     if (qualificationType != null)
                     {
