@@ -10,8 +10,6 @@ using Newtonsoft.Json;
 using Acr.UserDialogs;
 using Newtonsoft.Json.Linq;
 using Microsoft.Maui.Devices.Sensors;
-using Http = Microsoft.Maui;
-using LocalStorage = Monitor_Mobile.DBLocal;
 using System.Collections.Generic;
 using System.Linq;
 
