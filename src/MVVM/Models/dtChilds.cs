@@ -267,17 +267,17 @@ namespace Monitor_Mobile.MVVM.Models
                         // Subtracting '0' turns an ASCII digit into its value. char.IsNumber also
                         // accepts other Unicode digits, and those give other numbers and so fall
                         // to the generic icon.
-                        int num = iconAlert.ToCharArray()[0] - '0';
+                        int firstDigit = iconAlert.ToCharArray()[0] - '0';
 
-                        if (num == 4)
+                        if (firstDigit == 4)
                         {
                             return "icon_100_visa";
                         }
-                        else if (num == 5 || num == 2)
+                        else if (firstDigit == 5 || firstDigit == 2)
                         {
                             return "icon_100_mastercard";
                         }
-                        else if (num == 3)
+                        else if (firstDigit == 3)
                         {
                             return "icon_100_amex";
                         }

@@ -284,17 +284,17 @@ namespace Monitor_Mobile.MVVM.Models
                 {
                     if (char.IsNumber(iconAlert[0]))
                     {
-                        int num = iconAlert.ToCharArray()[0] - '0';
+                        int firstDigit = iconAlert.ToCharArray()[0] - '0';
 
-                        if (num == 4)
+                        if (firstDigit == 4)
                         {
                             return "icon_100_visa";
                         }
-                        else if (num == 5 || num == 2)
+                        else if (firstDigit == 5 || firstDigit == 2)
                         {
                             return "icon_100_mastercard";
                         }
-                        else if (num == 3)
+                        else if (firstDigit == 3)
                         {
                             return "icon_100_amex";
                         }
