@@ -267,9 +267,9 @@ namespace Monitor_Mobile.MVVM.ViewModels
                         // matches UserActive, so repeated demo sign-ins reuse it.
                         if (readUserInformation.getByUuid(Preferences.Get("UserActive", string.Empty)) == null)
                         {
-                            qrViewModel qrObj = new qrViewModel();
+                            qrViewModel demoQrViewModel = new qrViewModel();
 
-                            eDatosQr objData = new eDatosQr
+                            eDatosQr demoQrData = new eDatosQr
                             {
                                 srv = urlDemoServer,
                                 uuidToken = "<DEMO_APP_TOKEN>",
@@ -277,7 +277,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                             
 
                             UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
-                            await qrObj.GetLoginConfig(objData, true);
+                            await demoQrViewModel.GetLoginConfig(demoQrData, true);
                         }
 
 
@@ -361,14 +361,14 @@ namespace Monitor_Mobile.MVVM.ViewModels
 
                     return;
                 }
-                var myObjResult = JsonConvert.DeserializeObject<eDatosResponseLogin>(response.Result);
+                var loginResponse = JsonConvert.DeserializeObject<eDatosResponseLogin>(response.Result);
 
-                if (!(myObjResult.success))
+                if (!(loginResponse.success))
                 {
                     UserDialogs.Instance.HideLoading();
                     _isAccessFromBiometric = false;
                     _isAccesAUtomatic = false;
-                    showAlert.Alert(getTranslation.getTag("t12"), myObjResult.message, "Ok");
+                    showAlert.Alert(getTranslation.getTag("t12"), loginResponse.message, "Ok");
                     serviceMonitorPlus.sendLogApiInformation(url, null, JsonConvert.SerializeObject(response));
 
 
@@ -378,22 +378,22 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 // Access is granted only if the module whose uuid matches the active user's
                 // uuidModule has mobile set; a missing module gives false from FirstOrDefault and
                 // lands in the access-denied branch.
-                if (myObjResult.organizationNode.moduleList.Where(m => m.uuid == readUserInformation.getByUuid(Preferences.Get("UserActive", string.Empty)).uuidModule).Select(m => m.mobile).FirstOrDefault())
+                if (loginResponse.organizationNode.moduleList.Where(m => m.uuid == readUserInformation.getByUuid(Preferences.Get("UserActive", string.Empty)).uuidModule).Select(m => m.mobile).FirstOrDefault())
                 {
-                    eUserInformation.uuidToken = myObjResult.token;
+                    eUserInformation.uuidToken = loginResponse.token;
                     serviceMonitorPlus.sendUserInformation(true);
 
                     Table.dGetLoginConfig dataUser = readUserInformation.getByUuid(Preferences.Get("UserActive", string.Empty));
 
                     if (dataUser.username != user)
                     {
-                        await updateUserInfo(dataUser, myObjResult);
+                        await updateUserInfo(dataUser, loginResponse);
 
                         // A user that differs from the stored one is sent to pick a role only when
                         // the user's module offers more than one role; with exactly one role,
                         // updateUserInfo has already stored roleList[0], so loginTree can go
                         // straight on.
-                        var roleList = myObjResult.organizationNode.moduleList.First(m => m.uuid == dataUser.uuidModule).roleList;
+                        var roleList = loginResponse.organizationNode.moduleList.First(m => m.uuid == dataUser.uuidModule).roleList;
                         if (roleList.Count > 1)
                         {
                             var goToRoleUserView = "RoleUserView";
@@ -415,14 +415,14 @@ namespace Monitor_Mobile.MVVM.ViewModels
                         }
                         else
                         {
-                            await loginTree(password, myObjResult.token);
+                            await loginTree(password, loginResponse.token);
                         }
                     }
                     else
                     {
-                        await updateUserInfo(dataUser, myObjResult);
+                        await updateUserInfo(dataUser, loginResponse);
 
-                        await loginTree(password, myObjResult.token);
+                        await loginTree(password, loginResponse.token);
 
                     }
 
@@ -435,7 +435,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                     UserDialogs.Instance.HideLoading();
                     showAlert.Alert(getTranslation.getTag("t12"), getTranslation.getTag("T_AccesoDenegado"), "Ok");
 
-                    serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(myObjResult));
+                    serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(loginResponse));
 
 
                 }
@@ -776,7 +776,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 // QR setup to add another.
                 if (listadoDeUsuarios.Count > 1) 
                 {
-                    var goToConfigPage2 = "NodeAndUsersView";
+                    var goToNodeAndUsersPage = "NodeAndUsersView";
                     var QueryParameters = new Dictionary<string, object>
                                 {
                                     { "listadoDeUsers", listadoDeUsuarios},
@@ -784,7 +784,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                                     { "PreviewPage", "Login"},
                                 };
 
-                    await Shell.Current.GoToAsync(goToConfigPage2, animate: false, QueryParameters);                    
+                    await Shell.Current.GoToAsync(goToNodeAndUsersPage, animate: false, QueryParameters);                    
                 }
                 else
                 {
