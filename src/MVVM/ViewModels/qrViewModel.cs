@@ -145,20 +145,20 @@ namespace Monitor_Mobile.MVVM.ViewModels
                     return;
                 }
 
-                eDatosGetLoginConfig myObjResult = JsonConvert.DeserializeObject<eDatosGetLoginConfig>(response.Result);
+                eDatosGetLoginConfig loginConfig = JsonConvert.DeserializeObject<eDatosGetLoginConfig>(response.Result);
 
-                if (!myObjResult.success)
+                if (!loginConfig.success)
                 {
                     Preferences.Set("isSavedConfiguration", false);
                     UserDialogs.Instance.HideLoading();
-                    showAlert.Alert(getTranslation.getTag("t13"), myObjResult.message, "Ok");
+                    showAlert.Alert(getTranslation.getTag("t13"), loginConfig.message, "Ok");
                     serviceMonitorPlus.sendLogApiInformation(url, null, JsonConvert.SerializeObject(response));
                   
                     return;
                 }
                 uuidUser = Guid.NewGuid().ToString().ToUpper();
-                await saveServerConfig(myObjResult.connectionEndpoint);
-                await saveUserConfig(myObjResult, isDefaultServer, myObjResult.connectionEndpoint.Where(x => x.name == "Server").FirstOrDefault().value);
+                await saveServerConfig(loginConfig.connectionEndpoint);
+                await saveUserConfig(loginConfig, isDefaultServer, loginConfig.connectionEndpoint.Where(x => x.name == "Server").FirstOrDefault().value);
                 await GetPublicKey(eDatosQr, _ApiService, isDefaultServer);
 
             }
