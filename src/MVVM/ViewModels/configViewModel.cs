@@ -271,7 +271,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
 
                 //Recibe los user, el preview y el actual
                 var dataInformation = configTableUserDB.getByUuid(userPreview);
-                var user = configTableUserDB.getAll();
+                var allUsers = configTableUserDB.getAll();
                 
                 configTableServerDB configTableServerDB = new configTableServerDB();
                 ApiService _apiService = new ApiService();
@@ -333,8 +333,8 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 dGetLoginConfig informationUser = readUserInformation.getByUuid(Preferences.Get("UserActive", String.Empty));
                 userCredentialTable_V2 userCrede = readUserCredentialDB.get();
 
-                var oServer = readServerInformation.get("Security");
-                await loginApi(oServer, userCrede.name, informationUser.uuidBridge, fingerPrintDeviceModel.getDeviceFingerprint(), "Mobile", EncryptPlus.EncryptText(userCrede.password,informationUser.publicKey));
+                var securityServer = readServerInformation.get("Security");
+                await loginApi(securityServer, userCrede.name, informationUser.uuidBridge, fingerPrintDeviceModel.getDeviceFingerprint(), "Mobile", EncryptPlus.EncryptText(userCrede.password,informationUser.publicKey));
             }
             catch (Exception ex)
             {
