@@ -31,20 +31,20 @@ namespace Monitor_Mobile.MVVM.Models
             {
 
                 var configuration = await getUserInformacion();
-                string translation;
+                string language;
 
                 if (configuration != null)
                 {
-                    translation = configuration.nameLanguage;
+                    language = configuration.nameLanguage;
                 }
                 else
                 {
                     // With no stored user, the device culture name is used instead, for example
                     // "es-GT" or "en-US".
-                    translation = System.Globalization.CultureInfo.CurrentCulture.Name;
+                    language = System.Globalization.CultureInfo.CurrentCulture.Name;
                 };
 
-               await selectTags(translation);
+               await selectTags(language);
             }
             catch (Exception ex)
             {
