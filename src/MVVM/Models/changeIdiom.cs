@@ -60,8 +60,7 @@ namespace Monitor_Mobile.MVVM.Models
         {
             try
             {
-                dGetLoginConfig select = _userDb.getByUuid(Preferences.Get("UserActive", string.Empty));
-                return select;
+                return _userDb.getByUuid(Preferences.Get("UserActive", string.Empty));
 
             }
             catch (Exception ex)

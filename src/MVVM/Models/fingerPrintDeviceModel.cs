@@ -26,8 +26,7 @@ namespace Monitor_Mobile.MVVM.Models
             // Adding, removing or reordering any part here changes the fingerprint of every
             // device.
             string fingerprint = $"{deviceInformation.platform}{deviceInformation.idiom}{deviceInformation.isVirtual}{deviceInformation.manufacturer}{deviceInformation.model}";
-            string sha256Hash = GetSha256Hash(SHA256.Create(), fingerprint);
-            deviceInformation.fingerprintDevice = sha256Hash;
+            deviceInformation.fingerprintDevice = GetSha256Hash(SHA256.Create(), fingerprint);
 
             return deviceInformation.fingerprintDevice;
         }
