@@ -197,10 +197,10 @@ namespace Monitor_Mobile.MVVM.ViewModels
                         platform = DeviceInfo.Current.Platform.ToString().ToUpper(),
                         deviceType = DeviceInfo.Current.DeviceType.ToString().ToUpper(),
                         virtualDevice = DeviceInfo.Current.DeviceType == DeviceType.Virtual ? "true" : "false",
-                        manuFacturer = DeviceInfo.Manufacturer.ToString().ToUpper(),
-                        deviceName = DeviceInfo.Name.ToString().ToUpper(),
-                        osVersion = DeviceInfo.VersionString.ToString().ToUpper(),
-                        model = DeviceInfo.Model.ToString().ToUpper(),
+                        manuFacturer = DeviceInfo.Manufacturer.ToUpper(),
+                        deviceName = DeviceInfo.Name.ToUpper(),
+                        osVersion = DeviceInfo.VersionString.ToUpper(),
+                        model = DeviceInfo.Model.ToUpper(),
                         appVersion = AppInfo.VersionString.ToString().ToUpper(),
                     }
 
