@@ -265,7 +265,6 @@ namespace Monitor_Mobile.MVVM.ViewModels
             {
                 UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
 
-                var tok = eUserInformation.uuidToken;
                 var userPreview = active?.uuidUser ?? Preferences.Get("UserActive", string.Empty);
                 configTableUserDB configTableUserDB = new configTableUserDB();
 

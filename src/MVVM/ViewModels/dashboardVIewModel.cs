@@ -129,7 +129,6 @@ namespace Monitor_Mobile.MVVM.ViewModels
         Color ICustomPointColorizer.GetColor(ColoredPointInfo info)
         {
             string argument = info.QualitativeArgument.ToString();
-            Color result = new Color();
             return Color.FromHex("#0086ef");
         }
 
