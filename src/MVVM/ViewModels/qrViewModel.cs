@@ -60,7 +60,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 if (dataQR != string.Empty)
                 {
 
-                    eDatosQr _eDatosQr = await serializeEdatosQR(dataQR);
+                    eDatosQr _eDatosQr = await deserializeEdatosQR(dataQR);
 
                     if (_eDatosQr != null)
                     {
@@ -103,7 +103,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
         }
 
         #region metodos para obtener informacion y gargar db local
-        private async Task<eDatosQr> serializeEdatosQR(string dataQR)
+        private async Task<eDatosQr> deserializeEdatosQR(string dataQR)
         {
             try
             {
