@@ -265,13 +265,12 @@ namespace Monitor_Mobile.MVVM.ViewModels
             {
                 UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
 
-                var tok = eUserInformation.uuidToken;
                 var userPreview = active?.uuidUser ?? Preferences.Get("UserActive", string.Empty);
                 configTableUserDB configTableUserDB = new configTableUserDB();
 
                 //Recibe los user, el preview y el actual
                 var dataInformation = configTableUserDB.getByUuid(userPreview);
-                var user = configTableUserDB.getAll();
+                var allUsers = configTableUserDB.getAll();
                 
                 configTableServerDB configTableServerDB = new configTableServerDB();
                 ApiService _apiService = new ApiService();
@@ -333,8 +332,8 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 dGetLoginConfig informationUser = readUserInformation.getByUuid(Preferences.Get("UserActive", String.Empty));
                 userCredentialTable_V2 userCrede = readUserCredentialDB.get();
 
-                var oServer = readServerInformation.get("Security");
-                await loginApi(oServer, userCrede.name, informationUser.uuidBridge, fingerPrintDeviceModel.getDeviceFingerprint(), "Mobile", EncryptPlus.EncryptText(userCrede.password,informationUser.publicKey));
+                var securityServer = readServerInformation.get("Security");
+                await loginApi(securityServer, userCrede.name, informationUser.uuidBridge, fingerPrintDeviceModel.getDeviceFingerprint(), "Mobile", EncryptPlus.EncryptText(userCrede.password,informationUser.publicKey));
             }
             catch (Exception ex)
             {

@@ -10,8 +10,6 @@ using Newtonsoft.Json;
 using Acr.UserDialogs;
 using Newtonsoft.Json.Linq;
 using Microsoft.Maui.Devices.Sensors;
-using Http = Microsoft.Maui;
-using LocalStorage = Monitor_Mobile.DBLocal;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -62,7 +60,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 if (dataQR != string.Empty)
                 {
 
-                    eDatosQr _eDatosQr = await serializeEdatosQR(dataQR);
+                    eDatosQr _eDatosQr = await deserializeEdatosQR(dataQR);
 
                     if (_eDatosQr != null)
                     {
@@ -105,7 +103,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
         }
 
         #region metodos para obtener informacion y gargar db local
-        private async Task<eDatosQr> serializeEdatosQR(string dataQR)
+        private async Task<eDatosQr> deserializeEdatosQR(string dataQR)
         {
             try
             {
@@ -147,20 +145,20 @@ namespace Monitor_Mobile.MVVM.ViewModels
                     return;
                 }
 
-                eDatosGetLoginConfig myObjResult = JsonConvert.DeserializeObject<eDatosGetLoginConfig>(response.Result);
+                eDatosGetLoginConfig loginConfig = JsonConvert.DeserializeObject<eDatosGetLoginConfig>(response.Result);
 
-                if (!myObjResult.success)
+                if (!loginConfig.success)
                 {
                     Preferences.Set("isSavedConfiguration", false);
                     UserDialogs.Instance.HideLoading();
-                    showAlert.Alert(getTranslation.getTag("t13"), myObjResult.message, "Ok");
+                    showAlert.Alert(getTranslation.getTag("t13"), loginConfig.message, "Ok");
                     serviceMonitorPlus.sendLogApiInformation(url, null, JsonConvert.SerializeObject(response));
                   
                     return;
                 }
                 uuidUser = Guid.NewGuid().ToString().ToUpper();
-                await saveServerConfig(myObjResult.connectionEndpoint);
-                await saveUserConfig(myObjResult, isDefaultServer, myObjResult.connectionEndpoint.Where(x => x.name == "Server").FirstOrDefault().value);
+                await saveServerConfig(loginConfig.connectionEndpoint);
+                await saveUserConfig(loginConfig, isDefaultServer, loginConfig.connectionEndpoint.Where(x => x.name == "Server").FirstOrDefault().value);
                 await GetPublicKey(eDatosQr, _ApiService, isDefaultServer);
 
             }
