@@ -26,68 +26,68 @@ namespace Monitor_Mobile.MVVM.Views;
 [QueryProperty(nameof(attachment), "attachment")]
 public partial class attachmentDetailView : ContentPage
 {
-    lGeneric uw;
+    lGeneric _attachment;
     public lGeneric attachment
     {
-        get => uw;
+        get => _attachment;
         set
         {
             // The setter raises the change notification only when the value actually differs.
-            if (Equals(uw, value))
+            if (Equals(_attachment, value))
                 return;
-            uw = value;
+            _attachment = value;
             OnPropertyChanged(nameof(attachment));
         }
     }
 
-    configTableServerDB ux;
+    configTableServerDB __readServer;
     private configTableServerDB _readServer
     {
-        get => ux;
+        get => __readServer;
         set
         {
-            if (Equals(ux, value))
+            if (Equals(__readServer, value))
                 return;
-            ux = value;
+            __readServer = value;
             OnPropertyChanged(nameof(_readServer));
         }
     }
 
-    configTableViewerAlertConfig uy;
+    configTableViewerAlertConfig __tableViewverAlert;
     private configTableViewerAlertConfig _tableViewverAlert
     {
-        get => uy;
+        get => __tableViewverAlert;
         set
         {
-            if (Equals(uy, value))
+            if (Equals(__tableViewverAlert, value))
                 return;
-            uy = value;
+            __tableViewverAlert = value;
             OnPropertyChanged(nameof(_tableViewverAlert));
         }
     }
 
-    viewerAlertConfig_table uz;
+    viewerAlertConfig_table _viewerAlertConfig_table;
     private viewerAlertConfig_table viewerAlertConfig_table
     {
-        get => uz;
+        get => _viewerAlertConfig_table;
         set
         {
-            if (Equals(uz, value))
+            if (Equals(_viewerAlertConfig_table, value))
                 return;
-            uz = value;
+            _viewerAlertConfig_table = value;
             OnPropertyChanged(nameof(viewerAlertConfig_table));
         }
     }
 
-    List<dtAttachment> va = new List<dtAttachment>();
+    List<dtAttachment> _myAlertsList = new List<dtAttachment>();
     public List<dtAttachment> myAlertsList
     {
-        get => va;
+        get => _myAlertsList;
         set
         {
-            if (Equals(va, value))
+            if (Equals(_myAlertsList, value))
                 return;
-            va = value;
+            _myAlertsList = value;
             OnPropertyChanged(nameof(myAlertsList));
         }
     }
