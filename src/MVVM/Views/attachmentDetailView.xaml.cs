@@ -167,22 +167,22 @@ public partial class attachmentDetailView : ContentPage
             };
 
             var url = _readServer.get("Alert") + "/comments.svc/comment/read";
-            var requestQueryAlert = await _apiService.Post(url,
+            var response = await _apiService.Post(url,
                                                          jsonObject);
 
             // The loading dialog is hidden before the alert is shown, and the request and response
             // are logged for diagnosis.
-            if (!requestQueryAlert.IsSuccess)
+            if (!response.IsSuccess)
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"),
                                      getTranslation.getTag("t21"),
                                      "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(requestQueryAlert));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
 
-            var requestResult = JsonConvert.DeserializeObject<responseGetComments>(requestQueryAlert.Result);
+            var requestResult = JsonConvert.DeserializeObject<responseGetComments>(response.Result);
 
             // A failed server answer clears the list, so stale rows from an earlier load are not
             // shown next to the error.
@@ -193,7 +193,7 @@ public partial class attachmentDetailView : ContentPage
                 showAlert.Alert(getTranslation.getTag("t12"),
                                  requestResult.message,
                                  "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(requestQueryAlert));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
 
@@ -201,20 +201,16 @@ public partial class attachmentDetailView : ContentPage
             // returning to the page does not add the comments a second time.
             myAlertsList.Clear();
 
-            var responseDataCommentsServices = new responseGetComments();
-
-            responseDataCommentsServices = requestResult;
-
             // When the server reports success but returns no comments, the list is cleared and the
             // user is told there are no attachments.
-            if (responseDataCommentsServices.valid.Count > 0)
+            if (requestResult.valid.Count > 0)
             {
-                foreach (var itmComments in responseDataCommentsServices.valid)
+                foreach (var itmComments in requestResult.valid)
                 {
-                    var itmvarMyAlertsMain = new dtAttachment();
-                    itmvarMyAlertsMain.name = itmComments.ownerName;
-                    itmvarMyAlertsMain.description = itmComments.text;
-                    itmvarMyAlertsMain.userPhoto = itmComments.ownerAvatar;
+                    var attachmentItem = new dtAttachment();
+                    attachmentItem.name = itmComments.ownerName;
+                    attachmentItem.description = itmComments.text;
+                    attachmentItem.userPhoto = itmComments.ownerAvatar;
 
                     if (itmComments.attachments != null && itmComments.attachments.Count() > 0)
                     {
@@ -222,25 +218,25 @@ public partial class attachmentDetailView : ContentPage
                         // a comment sets its icon and extension.
                         foreach (var item in itmComments.attachments)
                         {
-                            itmvarMyAlertsMain.iconAlert = item.file64;
-                            itmvarMyAlertsMain.extension = item.extension;
+                            attachmentItem.iconAlert = item.file64;
+                            attachmentItem.extension = item.extension;
                         }
                     }
 
-                    itmvarMyAlertsMain.latitude = itmComments.latitude;
-                    itmvarMyAlertsMain.longitude = itmComments.longitude;
+                    attachmentItem.latitude = itmComments.latitude;
+                    attachmentItem.longitude = itmComments.longitude;
                     // Builds a day/month/two-digit-year string with no zero padding, so 5 March
                     // 2024 becomes "5/3/24". Substring(2, 2) needs a year of at least four digits;
                     // a shorter year throws, and the outer catch hides the loading dialog.
-                    itmvarMyAlertsMain.dateTransaction = itmComments.validityStart.day.ToString() + "/" + itmComments.validityStart.month.ToString() + "/" + itmComments.validityStart.year.ToString().Substring(2, 2);
+                    attachmentItem.dateTransaction = itmComments.validityStart.day.ToString() + "/" + itmComments.validityStart.month.ToString() + "/" + itmComments.validityStart.year.ToString().Substring(2, 2);
                     // Hour, minute and second are not zero padded, so 09:05:07 is shown as
                     // "9:5:7".
-                    itmvarMyAlertsMain.hourTransaction = itmComments.validityStart.hour.ToString() + ":" + itmComments.validityStart.minute.ToString() + ":" + itmComments.validityStart.second.ToString();
+                    attachmentItem.hourTransaction = itmComments.validityStart.hour.ToString() + ":" + itmComments.validityStart.minute.ToString() + ":" + itmComments.validityStart.second.ToString();
                     // A null extension is replaced with an empty string because the icon lookup
                     // calls Contains on it. An empty string matches no branch, so the item gets no
                     // icon.
-                    itmvarMyAlertsMain.attachmentFile = await convertStringToImageSoureOrFile(itmvarMyAlertsMain.extension != null ? itmvarMyAlertsMain.extension : string.Empty);
-                    myAlertsList.Add(itmvarMyAlertsMain);
+                    attachmentItem.attachmentFile = await convertStringToImageSoureOrFile(attachmentItem.extension != null ? attachmentItem.extension : string.Empty);
+                    myAlertsList.Add(attachmentItem);
                 }
 
                 // A plain List does not notify the view of changes, so the source is set to null
