@@ -235,14 +235,14 @@ public partial class alertsView : ContentPage
         }
     }
 
-    private async Task getDataParent(viewerAlertConfig_table _Table, eDateParams eDateParams) // Obtener los datos
+    private async Task getDataParent(viewerAlertConfig_table viewerAlertConfig, eDateParams eDateParams) // Obtener los datos
     {
 
         try
         {
-            List<string> list = new List<string>();
-            list.Clear();
-            list.Add(_Table.uuidEvent);
+            List<string> uuidEventList = new List<string>();
+            uuidEventList.Clear();
+            uuidEventList.Add(viewerAlertConfig.uuidEvent);
             // The request always asks for the first page: rows 0 to 49. The total label therefore
             // counts only the rows returned, at most 50, not every alert in the queue.
             eDateParams.all = false;
@@ -252,10 +252,10 @@ public partial class alertsView : ContentPage
             var jsonObject = JObject.FromObject(new // Objeto para la petición
             {
                 uuidToken = eUserInformation.uuidToken,
-                uuidStructureViewerAlert = _Table.uuidStructureViewerAlert,
-                uuidEvents = new JArray(list.Select(x => new JValue(x))),
-                filter = _Table.keyFilter,
-                filterValue = _Table.keyFilterValue,
+                uuidStructureViewerAlert = viewerAlertConfig.uuidStructureViewerAlert,
+                uuidEvents = new JArray(uuidEventList.Select(x => new JValue(x))),
+                filter = viewerAlertConfig.keyFilter,
+                filterValue = viewerAlertConfig.keyFilterValue,
                 dateParams = eDateParams,
                 pm_nu_tipo = 1,
                 firstRow = 0,
@@ -299,10 +299,8 @@ public partial class alertsView : ContentPage
             {
                 Preferences.Set("isConfigSave", false);
 
-                ResponseDataParent _struct = new ResponseDataParent();
-                _struct = _ResponseDataParent;
                 Models.dtParent dtParent = new Models.dtParent();
-                myAlertsList = _struct.dtParent;
+                myAlertsList = _ResponseDataParent.dtParent;
 
                 // The search filter stays on the collection view, so alerts loaded here are
                 // filtered at once by any text already in the search box.
@@ -452,7 +450,7 @@ public partial class alertsView : ContentPage
             UserDialogs.Instance.ShowLoading(Models.getTranslation.getTag("t1"));
             // This local instance hides the page's _apiService property within this method.
             ApiService _apiService = new ApiService();
-            eBlockRequest jsonObject = new eBlockRequest
+            eBlockRequest blockRequest = new eBlockRequest
             {
                 alertId = dtParent.alertId,
                 uuidStructureViewerAlert = _tableViewverAlert.get().uuidStructureViewerAlert,
@@ -463,7 +461,7 @@ public partial class alertsView : ContentPage
             };
             string uriRestApi = _readServer.get("Alert") + "/investigationCases.svc/alert/block";
             // On a failed lock the page stays on the list and the alert is not opened.
-            var response = await _apiService.Post(uriRestApi, jsonObject);
+            var response = await _apiService.Post(uriRestApi, blockRequest);
             if(!response.IsSuccess)
             {
                 UserDialogs.Instance.HideLoading();
@@ -474,7 +472,7 @@ public partial class alertsView : ContentPage
             // release the lock with the same identifiers.
             var parameters = new Dictionary<string, object?>
             {
-                { "objectToBlock", jsonObject }
+                { "objectToBlock", blockRequest }
             };
             Console.WriteLine($"ALERTA BLOQUEADA");
             string navigationRoute = "alertsDetailView"; // Ruta de navegación
