@@ -43,7 +43,6 @@ public partial class alertsDetailView : ContentPage
         }
     }
 
-    //MTD 002
     private void getAllTraslation()
     {
         try
@@ -75,7 +74,6 @@ public partial class alertsDetailView : ContentPage
         }
     }
 
-    //MTD 003
     private async Task getAlerts()
     {
         try
@@ -107,7 +105,6 @@ public partial class alertsDetailView : ContentPage
         }
     }
 
-    //MTD 004
     private async Task getDataChild(viewerAlertConfig_table configTableAlert, eDateParams dateParams)
     {
         try
@@ -161,9 +158,7 @@ public partial class alertsDetailView : ContentPage
             }
             else
             {
-                var myDataChild = new ResponseDataChild();
-                myDataChild = dataResponse;
-                myAlertsList = myDataChild.dtChilds;
+                myAlertsList = dataResponse.dtChilds;
                 alertList.ItemsSource = myAlertsList;
                 lbTotalAlerts.Text = myAlertsList.Count().ToString();
                 // Keeps the spinner up a short time after the list is bound, before it is hidden.
@@ -183,7 +178,6 @@ public partial class alertsDetailView : ContentPage
         }
     }
 
-    //MTD 005
     private void txtSearch_TextChanged(object sender, EventArgs e)
     {
         // Filters only the loaded rows on the client, matching identifierDetailColumn by prefix.
@@ -214,7 +208,7 @@ public partial class alertsDetailView : ContentPage
         try
         {
             UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
-            var ApiService = new ApiService();
+            var apiService = new ApiService();
 
             // blocked = false releases the lock taken for this alert. The queue sent is the viewer
             // config's keyFilterValue, read again here rather than from the copy loaded by
@@ -230,7 +224,7 @@ public partial class alertsDetailView : ContentPage
             };
 
             var uri = _readServer.get("Alert") + "/investigationCases.svc/alert/block";
-            var responseApi = await ApiService.Post<eBlockRequest>(uri, request);
+            var responseApi = await apiService.Post<eBlockRequest>(uri, request);
             if (!responseApi.IsSuccess)
             {
                 UserDialogs.Instance.HideLoading();
@@ -256,13 +250,13 @@ public partial class alertsDetailView : ContentPage
 
             // A tap that lands on no dtChilds item only hides the spinner; on a match the spinner
             // stays up until the details page takes over.
-            if (e.Item is Models.dtChilds selectedParent)
+            if (e.Item is Models.dtChilds selectedChild)
             {
                 // The whole loaded list goes along with the tapped item, so the details page
                 // receives every loaded alert and not just the selected one.
                 var parametro = new Dictionary<string, object>
                 {
-                    { "dtChilds", selectedParent},
+                    { "dtChilds", selectedChild},
                     { "myAlertsList", myAlertsList }
                 };
 
