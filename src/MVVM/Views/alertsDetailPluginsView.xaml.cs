@@ -250,32 +250,32 @@ public partial class alertsDetailPluginsView : ContentPage
                                        new JProperty("uuidAlert", dtChilds.alertId),
                                        new JProperty("uuidEvent", _tableViewverAlert.get().uuidEvent)
                                   );
-            var url2 = $"{_readServer.get("Alert")}/investigationCases.svc/get/alertConditions";
-            var response = await serviceApi.Post<JObject>(url2, jsonObject);
+            var url = $"{_readServer.get("Alert")}/investigationCases.svc/get/alertConditions";
+            var response = await serviceApi.Post<JObject>(url, jsonObject);
             if (!response.IsSuccess)
             {
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 showAlert.Alert($"{getTranslation.getTag("t13")}", $"{getTranslation.getTag("t21")}", "Ok");
                 // The failed request body and response are logged to the monitoring service
                 // together with the URL.
-                serviceMonitorPlus.sendLogApiInformation(url2, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
 
-            var ResponseDetail = JsonConvert.DeserializeObject<ResponseConditions>(response.Result);
+            var responseConditions = JsonConvert.DeserializeObject<ResponseConditions>(response.Result);
             // A successful HTTP call can still carry success = false; the server message is then
             // shown and myStructureList is left unchanged.
-            if (!ResponseDetail.success)
+            if (!responseConditions.success)
             {
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
-                showAlert.Alert($"{getTranslation.getTag("t12")}", ResponseDetail.message, "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url2, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                showAlert.Alert($"{getTranslation.getTag("t12")}", responseConditions.message, "Ok");
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
             }
             else
             {
                 // Replacing the list instance, rather than adding to it, is what raises
                 // PropertyChanged for the binding.
-                myStructureList = ResponseDetail.alertConditions;
+                myStructureList = responseConditions.alertConditions;
                 await Task.Delay(100);
             }
             Acr.UserDialogs.UserDialogs.Instance.HideLoading();
@@ -380,28 +380,28 @@ public partial class alertsDetailPluginsView : ContentPage
                                      new JProperty("alertID", dtChilds.alertId),
                                      new JProperty("textOnly", true)
                                 );
-            var url2 = $"{_readServer.get("Alert")}/investigationCases/alert/message";
-            var response = await serviceApi.Post<JObject>(url2, jsonObject);
+            var url = $"{_readServer.get("Alert")}/investigationCases/alert/message";
+            var response = await serviceApi.Post<JObject>(url, jsonObject);
             if (!response.IsSuccess)
             {
                 LBMensajeAlerta.Text = string.Empty;
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 showAlert.Alert($"{getTranslation.getTag("t13")}", $"{getTranslation.getTag("t21")}", "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url2, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
             }
             else
             {
-                var ResponseDetail = JsonConvert.DeserializeObject<ResponseAlertMessage>(response.Result);
-                if (!ResponseDetail.success)
+                var responseAlertMessage = JsonConvert.DeserializeObject<ResponseAlertMessage>(response.Result);
+                if (!responseAlertMessage.success)
                 {
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                     LBMensajeAlerta.Text = string.Empty;
-                    showAlert.Alert($"{getTranslation.getTag("t13")}", ResponseDetail.message, "Ok");
-                    serviceMonitorPlus.sendLogApiInformation(url2, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                    showAlert.Alert($"{getTranslation.getTag("t13")}", responseAlertMessage.message, "Ok");
+                    serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
                 }
                 else
                 {
-                    LBMensajeAlerta.Text = ResponseDetail.alertMessage;
+                    LBMensajeAlerta.Text = responseAlertMessage.alertMessage;
                 }
             }
             // The one-second delay runs on every path before the dialog is hidden, so the loading
@@ -425,19 +425,19 @@ public partial class alertsDetailPluginsView : ContentPage
         try
         {
             var serviceApi = new ApiService();
-            var jsonObject = new eGetVisorRequest
+            var visorRequest = new eGetVisorRequest
             {
                 uuidToken = eUserInformation.uuidToken,
                 uuid = _tableViewverAlert.get().uuidStructureViewerAlert,
                 uuidEvent = _tableViewverAlert.get().uuidEvent
             };
 
-            var url2 = $"{_readServer.get("Config")}/visor.svc/getVisor";
-            var response = await serviceApi.Post<eGetVisorRequest>(url2, jsonObject);
+            var url = $"{_readServer.get("Config")}/visor.svc/getVisor";
+            var response = await serviceApi.Post<eGetVisorRequest>(url, visorRequest);
             if (!response.IsSuccess)
             {
                 showAlert.Alert($"{getTranslation.getTag("t13")}", $"{getTranslation.getTag("t21")}", "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url2, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(visorRequest), JsonConvert.SerializeObject(response));
 
             }
             else
