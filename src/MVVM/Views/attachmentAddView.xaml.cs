@@ -209,7 +209,7 @@ public partial class attachmentAddView : ContentPage
             string horaFormateada = $"{horaActual.Hour}{horaActual.Minute}{horaActual.Second}{horaActual.Millisecond}";
             string extension = ".png";
             string file;
-            var jsonObject = new requestComment();
+            var commentRequest = new requestComment();
             var detail = new commentDetailActions();
             var nuevo = new eCommentDetail();
             nuevo.text = Microsoft.Maui.Devices.DeviceInfo.Current.Platform == DevicePlatform.Android? LBcommentAndroid.Text: LBcommentIOS.Text;
@@ -219,7 +219,7 @@ public partial class attachmentAddView : ContentPage
             var attachments = new List<eCommentDetailAttachment>();
             var attacth = new eCommentDetailAttachment();
             // The "iosImage_" prefix is used on every platform.
-            file = "iosImage_" + fechaFormateada.ToString() + "_" + horaFormateada.ToString();
+            file = "iosImage_" + fechaFormateada + "_" + horaFormateada;
 
             // With no photo chosen the comment is posted with an empty attachments list.
             await _photoEncoding;
@@ -236,7 +236,7 @@ public partial class attachmentAddView : ContentPage
             nuevo.attachments = attachments;
             detail.@new = nuevo;
 
-            jsonObject.detail = detail;
+            commentRequest.detail = detail;
 
             // The viewer config is read at save time rather than in the constructor, so the
             // current stored value is used.
@@ -300,7 +300,7 @@ public partial class attachmentAddView : ContentPage
             {
                 // Encoding and preview run concurrently; saving awaits _photoEncoding, so the
                 // comment carries the picked image even if Save is tapped before encoding finishes.
-                _photoEncoding = pruebadeConvertirFoto(foto);
+                _photoEncoding = convertirFotoABase64(foto);
                 
                 convertirFoto(foto);
             }
@@ -310,7 +310,7 @@ public partial class attachmentAddView : ContentPage
             Console.WriteLine(ex.Message);
         }
     }
-    private async Task pruebadeConvertirFoto(FileResult foto)
+    private async Task convertirFotoABase64(FileResult foto)
     {
         try
         {
@@ -437,7 +437,7 @@ public partial class attachmentAddView : ContentPage
             var foto = await MediaPicker.PickPhotoAsync();
             if (foto != null)
             {
-                _photoEncoding = pruebadeConvertirFoto(foto);
+                _photoEncoding = convertirFotoABase64(foto);
                 convertirFoto(foto);
             }
 
