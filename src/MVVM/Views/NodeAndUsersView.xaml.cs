@@ -527,7 +527,7 @@ public partial class NodeAndUsersView : ContentPage
 				else
 				{
 					//Recarga la casi toda la infromacion del usuario seleccionado
-					dGetLoginConfig uuidHoraEntrada = configTableUserDB.getByUuid(Preferences.Get("UserActive", string.Empty));
+					dGetLoginConfig usuarioRecargado = configTableUserDB.getByUuid(Preferences.Get("UserActive", string.Empty));
 
 					//Setea el uuid del usuario
 					eUserInformation.uuidUser = myObjResult.uuidUser;
