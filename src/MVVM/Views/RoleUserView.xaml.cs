@@ -227,12 +227,12 @@ public partial class RoleUserView : ContentPage
             }
 
             //deserializar
-            ResponseLoginTree loginTree = JsonConvert.DeserializeObject<ResponseLoginTree>(response.Result);
+            ResponseLoginTree loginTreeResponse = JsonConvert.DeserializeObject<ResponseLoginTree>(response.Result);
 
-            if (!loginTree.success)
+            if (!loginTreeResponse.success)
             {
                 UserDialogs.Instance.HideLoading();
-                showAlert.Alert(getTranslation.getTag("t12"), loginTree.message, "Ok");
+                showAlert.Alert(getTranslation.getTag("t12"), loginTreeResponse.message, "Ok");
                 return;
             }
 
@@ -242,7 +242,7 @@ public partial class RoleUserView : ContentPage
 
             // Only the user uuid from the response is kept; the stored login data is not changed
             // here.
-            eUserInformation.uuidUser = loginTree.uuidUser;
+            eUserInformation.uuidUser = loginTreeResponse.uuidUser;
 
             // Set before navigating, because the navigations below raise Navigating; with the flag
             // still false a pop would restore the previous user over the role just chosen.
