@@ -148,8 +148,7 @@ public partial class attachmentPreviewDetailView : ContentPage
                 imagenSinEncabezado = imageString;
             }
             byte[] imageBytes = Convert.FromBase64String(imagenSinEncabezado);
-            var imageDecodeStream = new MemoryStream(imageBytes);
-            return imageDecodeStream;
+            return new MemoryStream(imageBytes);
 
         }
         catch (Exception ex)
