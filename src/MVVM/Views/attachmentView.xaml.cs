@@ -163,7 +163,7 @@ public partial class attachmentView : ContentPage
                         // Detail entries key their column as "COL-" plus the column hash, so the
                         // prefix is needed to match. The first match wins, and with no match the
                         // description stays unset.
-                        string dataValue = currentDetailTransactions.Where(objAlert => objAlert.dataIndexHash == "COL-" + item.hashColumn).Select(objAlert => objAlert.columnValue).FirstOrDefault();
+                        string dataValue = currentDetailTransactions.Where(detailTransaction => detailTransaction.dataIndexHash == "COL-" + item.hashColumn).Select(detailTransaction => detailTransaction.columnValue).FirstOrDefault();
                         if (dataValue != null)
                             newColumn.description = dataValue;
 
