@@ -137,13 +137,13 @@ public partial class reportsView : ContentPage
             var item = e.Item as itemsReport;
             if (item != null)
             {
-                var query = "reportsDetailView";
+                var route = "reportsDetailView";
                 var dictionaryItem = new Dictionary<string, object> {
                 { "report", item } ,
                 };
                 // The report object travels as a navigation parameter under the key "report",
                 // which the detail page must read by that name.
-                await Shell.Current.GoToAsync(query, false, dictionaryItem);
+                await Shell.Current.GoToAsync(route, false, dictionaryItem);
             }
         }
         catch (Exception err)
