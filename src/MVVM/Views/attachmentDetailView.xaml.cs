@@ -26,68 +26,68 @@ namespace Monitor_Mobile.MVVM.Views;
 [QueryProperty(nameof(attachment), "attachment")]
 public partial class attachmentDetailView : ContentPage
 {
-    lGeneric uw;
+    lGeneric _attachment;
     public lGeneric attachment
     {
-        get => uw;
+        get => _attachment;
         set
         {
             // The setter raises the change notification only when the value actually differs.
-            if (Equals(uw, value))
+            if (Equals(_attachment, value))
                 return;
-            uw = value;
+            _attachment = value;
             OnPropertyChanged(nameof(attachment));
         }
     }
 
-    configTableServerDB ux;
+    configTableServerDB __readServer;
     private configTableServerDB _readServer
     {
-        get => ux;
+        get => __readServer;
         set
         {
-            if (Equals(ux, value))
+            if (Equals(__readServer, value))
                 return;
-            ux = value;
+            __readServer = value;
             OnPropertyChanged(nameof(_readServer));
         }
     }
 
-    configTableViewerAlertConfig uy;
+    configTableViewerAlertConfig __tableViewverAlert;
     private configTableViewerAlertConfig _tableViewverAlert
     {
-        get => uy;
+        get => __tableViewverAlert;
         set
         {
-            if (Equals(uy, value))
+            if (Equals(__tableViewverAlert, value))
                 return;
-            uy = value;
+            __tableViewverAlert = value;
             OnPropertyChanged(nameof(_tableViewverAlert));
         }
     }
 
-    viewerAlertConfig_table uz;
+    viewerAlertConfig_table _viewerAlertConfig_table;
     private viewerAlertConfig_table viewerAlertConfig_table
     {
-        get => uz;
+        get => _viewerAlertConfig_table;
         set
         {
-            if (Equals(uz, value))
+            if (Equals(_viewerAlertConfig_table, value))
                 return;
-            uz = value;
+            _viewerAlertConfig_table = value;
             OnPropertyChanged(nameof(viewerAlertConfig_table));
         }
     }
 
-    List<dtAttachment> va = new List<dtAttachment>();
+    List<dtAttachment> _myAlertsList = new List<dtAttachment>();
     public List<dtAttachment> myAlertsList
     {
-        get => va;
+        get => _myAlertsList;
         set
         {
-            if (Equals(va, value))
+            if (Equals(_myAlertsList, value))
                 return;
-            va = value;
+            _myAlertsList = value;
             OnPropertyChanged(nameof(myAlertsList));
         }
     }
@@ -167,22 +167,22 @@ public partial class attachmentDetailView : ContentPage
             };
 
             var url = _readServer.get("Alert") + "/comments.svc/comment/read";
-            var requestQueryAlert = await _apiService.Post(url,
+            var response = await _apiService.Post(url,
                                                          jsonObject);
 
             // The loading dialog is hidden before the alert is shown, and the request and response
             // are logged for diagnosis.
-            if (!requestQueryAlert.IsSuccess)
+            if (!response.IsSuccess)
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"),
                                      getTranslation.getTag("t21"),
                                      "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(requestQueryAlert));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
 
-            var requestResult = JsonConvert.DeserializeObject<responseGetComments>(requestQueryAlert.Result);
+            var requestResult = JsonConvert.DeserializeObject<responseGetComments>(response.Result);
 
             // A failed server answer clears the list, so stale rows from an earlier load are not
             // shown next to the error.
@@ -193,7 +193,7 @@ public partial class attachmentDetailView : ContentPage
                 showAlert.Alert(getTranslation.getTag("t12"),
                                  requestResult.message,
                                  "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(requestQueryAlert));
+                serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
 
@@ -201,20 +201,16 @@ public partial class attachmentDetailView : ContentPage
             // returning to the page does not add the comments a second time.
             myAlertsList.Clear();
 
-            var responseDataCommentsServices = new responseGetComments();
-
-            responseDataCommentsServices = requestResult;
-
             // When the server reports success but returns no comments, the list is cleared and the
             // user is told there are no attachments.
-            if (responseDataCommentsServices.valid.Count > 0)
+            if (requestResult.valid.Count > 0)
             {
-                foreach (var itmComments in responseDataCommentsServices.valid)
+                foreach (var itmComments in requestResult.valid)
                 {
-                    var itmvarMyAlertsMain = new dtAttachment();
-                    itmvarMyAlertsMain.name = itmComments.ownerName;
-                    itmvarMyAlertsMain.description = itmComments.text;
-                    itmvarMyAlertsMain.userPhoto = itmComments.ownerAvatar;
+                    var attachmentItem = new dtAttachment();
+                    attachmentItem.name = itmComments.ownerName;
+                    attachmentItem.description = itmComments.text;
+                    attachmentItem.userPhoto = itmComments.ownerAvatar;
 
                     if (itmComments.attachments != null && itmComments.attachments.Count() > 0)
                     {
@@ -222,25 +218,25 @@ public partial class attachmentDetailView : ContentPage
                         // a comment sets its icon and extension.
                         foreach (var item in itmComments.attachments)
                         {
-                            itmvarMyAlertsMain.iconAlert = item.file64;
-                            itmvarMyAlertsMain.extension = item.extension;
+                            attachmentItem.iconAlert = item.file64;
+                            attachmentItem.extension = item.extension;
                         }
                     }
 
-                    itmvarMyAlertsMain.latitude = itmComments.latitude;
-                    itmvarMyAlertsMain.longitude = itmComments.longitude;
+                    attachmentItem.latitude = itmComments.latitude;
+                    attachmentItem.longitude = itmComments.longitude;
                     // Builds a day/month/two-digit-year string with no zero padding, so 5 March
                     // 2024 becomes "5/3/24". Substring(2, 2) needs a year of at least four digits;
                     // a shorter year throws, and the outer catch hides the loading dialog.
-                    itmvarMyAlertsMain.dateTransaction = itmComments.validityStart.day.ToString() + "/" + itmComments.validityStart.month.ToString() + "/" + itmComments.validityStart.year.ToString().Substring(2, 2);
+                    attachmentItem.dateTransaction = itmComments.validityStart.day.ToString() + "/" + itmComments.validityStart.month.ToString() + "/" + itmComments.validityStart.year.ToString().Substring(2, 2);
                     // Hour, minute and second are not zero padded, so 09:05:07 is shown as
                     // "9:5:7".
-                    itmvarMyAlertsMain.hourTransaction = itmComments.validityStart.hour.ToString() + ":" + itmComments.validityStart.minute.ToString() + ":" + itmComments.validityStart.second.ToString();
+                    attachmentItem.hourTransaction = itmComments.validityStart.hour.ToString() + ":" + itmComments.validityStart.minute.ToString() + ":" + itmComments.validityStart.second.ToString();
                     // A null extension is replaced with an empty string because the icon lookup
                     // calls Contains on it. An empty string matches no branch, so the item gets no
                     // icon.
-                    itmvarMyAlertsMain.attachmentFile = await convertStringToImageSoureOrFile(itmvarMyAlertsMain.extension != null ? itmvarMyAlertsMain.extension : string.Empty);
-                    myAlertsList.Add(itmvarMyAlertsMain);
+                    attachmentItem.attachmentFile = await convertStringToImageSoureOrFile(attachmentItem.extension != null ? attachmentItem.extension : string.Empty);
+                    myAlertsList.Add(attachmentItem);
                 }
 
                 // A plain List does not notify the view of changes, so the source is set to null
