@@ -79,16 +79,16 @@ public partial class attachmentDetailView : ContentPage
         }
     }
 
-    List<dtAttachment> _myAlertsList = new List<dtAttachment>();
-    public List<dtAttachment> myAlertsList
+    List<dtAttachment> _attachmentList = new List<dtAttachment>();
+    public List<dtAttachment> attachmentList
     {
-        get => _myAlertsList;
+        get => _attachmentList;
         set
         {
-            if (Equals(_myAlertsList, value))
+            if (Equals(_attachmentList, value))
                 return;
-            _myAlertsList = value;
-            OnPropertyChanged(nameof(myAlertsList));
+            _attachmentList = value;
+            OnPropertyChanged(nameof(attachmentList));
         }
     }
 
@@ -199,7 +199,7 @@ public partial class attachmentDetailView : ContentPage
 
             // The same list instance is reused on every load. It is emptied first so that
             // returning to the page does not add the comments a second time.
-            myAlertsList.Clear();
+            attachmentList.Clear();
 
             // When the server reports success but returns no comments, the list is cleared and the
             // user is told there are no attachments.
@@ -236,14 +236,14 @@ public partial class attachmentDetailView : ContentPage
                     // calls Contains on it. An empty string matches no branch, so the item gets no
                     // icon.
                     attachmentItem.attachmentFile = await convertStringToImageSoureOrFile(attachmentItem.extension != null ? attachmentItem.extension : string.Empty);
-                    myAlertsList.Add(attachmentItem);
+                    attachmentList.Add(attachmentItem);
                 }
 
                 // A plain List does not notify the view of changes, so the source is set to null
                 // and then back to the same list to make the collection view read the refilled
                 // items again.
                 cvAttachmentDetail.ItemsSource = null;
-                cvAttachmentDetail.ItemsSource = myAlertsList;
+                cvAttachmentDetail.ItemsSource = attachmentList;
                 await Task.Delay(100);
             }
             else
