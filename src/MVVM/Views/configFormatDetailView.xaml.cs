@@ -1,5 +1,3 @@
-using System.CodeDom.Compiler;
-
 namespace Monitor_Mobile.MVVM.Views;
 
 public partial class configFormatDetailView : ContentPage
