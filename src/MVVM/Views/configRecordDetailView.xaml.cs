@@ -1,5 +1,5 @@
 namespace Monitor_Mobile.MVVM.Views {
-	public partial class configRecordDetailView : global::Microsoft.Maui.Controls.ContentPage {
+	public partial class configRecordDetailView : ContentPage {
 		/// <summary>
 		/// Partial class; the other half is generated from configRecordDetailView.xaml via x:Class.
 		/// </summary>
