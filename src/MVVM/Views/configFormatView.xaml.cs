@@ -20,7 +20,7 @@ public partial class configFormatView : ContentPage
     private string _formatSelect;
     #endregion
     #region Structure DataBase Local
-    private configTableServerDB _0_readServerInformation
+    private configTableServerDB readServerInformation
     {
         set
         {
@@ -30,7 +30,7 @@ public partial class configFormatView : ContentPage
         }
         get => _readServerInformation;
     }
-    private configTableViewerAlertConfig _4_tableViewverAlert
+    private configTableViewerAlertConfig tableViewverAlert
     {
         set
         {
@@ -42,7 +42,7 @@ public partial class configFormatView : ContentPage
     }
     #endregion
     #region Structure send Api
-    private ApiService _5_apiService
+    private ApiService apiService
     {
         set
         {
@@ -52,7 +52,7 @@ public partial class configFormatView : ContentPage
         }
         get => _apiService;
     }
-    private List<lGeneric> _listItemsStructureViewerAlert1
+    private List<lGeneric> listItemsStructureViewerAlert
     {
         set
         {
@@ -86,9 +86,9 @@ public partial class configFormatView : ContentPage
             // or on one of its handled failures.
             UserDialogs.Instance.ShowLoading(getTranslation.getTag("t1"));
             InitializeComponent();
-            _0_readServerInformation = new();
-            _5_apiService = new();
-            _4_tableViewverAlert = new();
+            readServerInformation = new();
+            apiService = new();
+            tableViewverAlert = new();
             Title = getTranslation.getTag("T_Buzon");
         }
         catch (Exception ex)
@@ -117,10 +117,10 @@ public partial class configFormatView : ContentPage
             // The request carries both the session token and the layout currently stored locally.
             var jsonObject = new JObject(
             new JProperty("uuidToken", eUserInformation.uuidToken ),
-            new JProperty("uuidStructureViewerAlert", _4_tableViewverAlert.get().uuidStructureViewerAlert)
+            new JProperty("uuidStructureViewerAlert", tableViewverAlert.get().uuidStructureViewerAlert)
             );
-            string uri = _0_readServerInformation.get("Config") + "/catalogs.svc/visor/getAllStructureViewerAlert";
-            var response = await _5_apiService.Post(uri, jsonObject);
+            string uri = readServerInformation.get("Config") + "/catalogs.svc/visor/getAllStructureViewerAlert";
+            var response = await apiService.Post(uri, jsonObject);
 
             // On a transport failure the loading overlay must be hidden before returning,
             // otherwise it stays on screen because the success path that hides it is skipped.
@@ -144,11 +144,11 @@ public partial class configFormatView : ContentPage
             }
             // The list goes through the property wrapper so the change notification fires before
             // the collection view is bound to it.
-            _listItemsStructureViewerAlert1 = result.structureViewerAlert;
-            cvItems.ItemsSource = _listItemsStructureViewerAlert1;
+            listItemsStructureViewerAlert = result.structureViewerAlert;
+            cvItems.ItemsSource = listItemsStructureViewerAlert;
             // Preselects the row whose uuid matches the value passed in through navigation; when
             // nothing matches, FirstOrDefault yields null and no row is highlighted.
-            cvItems.SelectedItem = getItemSelect(_uuidFormatSelect, _listItemsStructureViewerAlert1);
+            cvItems.SelectedItem = getItemSelect(_uuidFormatSelect, listItemsStructureViewerAlert);
             // The short pause gives the collection view time to render the selection before the
             // loading overlay is hidden.
             await Task.Delay(100);
@@ -181,16 +181,16 @@ public partial class configFormatView : ContentPage
         try
         {
             // actualiza  uuidStructureViewerAlert , nameStructureViewerAlert
-            if (data.uuid != _4_tableViewverAlert.get().uuidStructureViewerAlert)
+            if (data.uuid != tableViewverAlert.get().uuidStructureViewerAlert)
             {
                 // The uuid is written before the name and the dependent keys, so the stored layout
                 // identifier is updated first.
-                _4_tableViewverAlert.put("uuidStructureViewerAlert", data.uuid);
-                _4_tableViewverAlert.put("nameStructureViewerAlert", data.name);
-                _4_tableViewverAlert.put("uuidEvent", string.Empty);
-                _4_tableViewverAlert.put("nameEvent", string.Empty);
-                _4_tableViewverAlert.put("keyFilterValue", string.Empty);
-                _4_tableViewverAlert.put("keyFilterName", string.Empty);
+                tableViewverAlert.put("uuidStructureViewerAlert", data.uuid);
+                tableViewverAlert.put("nameStructureViewerAlert", data.name);
+                tableViewverAlert.put("uuidEvent", string.Empty);
+                tableViewverAlert.put("nameEvent", string.Empty);
+                tableViewverAlert.put("keyFilterValue", string.Empty);
+                tableViewverAlert.put("keyFilterName", string.Empty);
             }
         }
         catch (Exception ex)
