@@ -129,29 +129,29 @@ public partial class configQueueView : ContentPage
                                              new JProperty("uuidQueue", dataItem.keyFilterValue)
                                              );
             string url = _readServerInformation.get("Config") + "/catalogs.svc/configuration/monitor/queue";
-            eResponse isExistApiUrlEndpoint = await _apiService.Post<Newtonsoft.Json.Linq.JObject>(url, jsonObject);
+            eResponse response = await _apiService.Post<Newtonsoft.Json.Linq.JObject>(url, jsonObject);
 
             // A transport failure and a server reply with success false are reported with
             // different messages, but both hide the loading dialog first, since the catch below is
             // not reached on these paths.
-            if (!isExistApiUrlEndpoint.IsSuccess)
+            if (!response.IsSuccess)
             {
                 UserDialogs.Instance.HideLoading();
                 showAlert.Alert(getTranslation.getTag("t13"), getTranslation.getTag("t21"), "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url, getLogRequest(jsonObject), JsonConvert.SerializeObject(isExistApiUrlEndpoint));
+                serviceMonitorPlus.sendLogApiInformation(url, getLogRequest(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
 
-            responseQueueFormat getValue = JsonConvert.DeserializeObject<responseQueueFormat>(isExistApiUrlEndpoint.Result);
+            responseQueueFormat result = JsonConvert.DeserializeObject<responseQueueFormat>(response.Result);
 
-            if (!getValue.success)
+            if (!result.success)
             {
                 UserDialogs.Instance.HideLoading();
-                showAlert.Alert(getTranslation.getTag("t12"), getValue.message, "Ok");
-                serviceMonitorPlus.sendLogApiInformation(url, getLogRequest(jsonObject), JsonConvert.SerializeObject(isExistApiUrlEndpoint));
+                showAlert.Alert(getTranslation.getTag("t12"), result.message, "Ok");
+                serviceMonitorPlus.sendLogApiInformation(url, getLogRequest(jsonObject), JsonConvert.SerializeObject(response));
                 return;
             }
-            _listItemsqueues = getValue.list;
+            _listItemsqueues = result.list;
             cvItems.ItemsSource = _listItemsqueues;
             // Matches on the query parameter, not on the stored keyFilterValue sent to the server,
             // so the highlight depends on the caller passing the key; null here leaves nothing
@@ -179,13 +179,13 @@ public partial class configQueueView : ContentPage
         return JsonConvert.SerializeObject(copy);
     }
 
-    private lGeneric getItemSelect(string _keyFilterValue, List<lGeneric> _listItemsqueues)
+    private lGeneric getItemSelect(string uuidQueue, List<lGeneric> listadoQueues)
     {
         try
         {
             // Comparison is ordinal string equality on uuid; with duplicate uuids the first match
             // wins, and an empty list gives null.
-            return _listItemsqueues.Where(item => item.uuid == _keyFilterValue).FirstOrDefault();
+            return listadoQueues.Where(item => item.uuid == uuidQueue).FirstOrDefault();
         }
         catch (Exception ex)
         {
