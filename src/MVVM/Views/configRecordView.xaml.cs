@@ -96,19 +96,19 @@ public partial class configRecordView : ContentPage
             }
 
             //Deserializar respuesta
-            responseRecordFormat _temp = JsonConvert.DeserializeObject<responseRecordFormat>(response.Result);
+            responseRecordFormat result = JsonConvert.DeserializeObject<responseRecordFormat>(response.Result);
 
             //Validar contenido
-            if (_temp.success == false)
+            if (result.success == false)
             {
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
-                showAlert.Alert(getTranslation.getTag("t12"), _temp.message, "Ok");
+                showAlert.Alert(getTranslation.getTag("t12"), result.message, "Ok");
                 serviceMonitorPlus.sendLogApiInformation(uriAPI, JsonConvert.SerializeObject(logRequest), JsonConvert.SerializeObject(response));
                 return;
             }
 
             //Si todo es correcto
-            _listItemsRecordFormat= _temp.events;
+            _listItemsRecordFormat= result.events;
             // A failed request or a success flag of false returns before this point, so the list
             // keeps no items.
             cvItems.ItemsSource = _listItemsRecordFormat;
@@ -129,13 +129,13 @@ public partial class configRecordView : ContentPage
     /// Returns null when no event matches the uuid or the list is null, which leaves nothing
     /// selected.
     /// </summary>
-    private lGeneric getItemSelect(string _uuidEvent, List<lGeneric> _listItemsRecordFormat)
+    private lGeneric getItemSelect(string uuidEventSelect, List<lGeneric> listadoEvents)
     {
         try
         {
             // The match uses the uuid received as a query parameter, not the uuidEvent saved in
             // the local table.
-            return _listItemsRecordFormat.Where(item => item.uuid == _uuidEvent).FirstOrDefault();
+            return listadoEvents.Where(item => item.uuid == uuidEventSelect).FirstOrDefault();
         }
         catch (Exception ex)
         {
