@@ -77,7 +77,7 @@ public partial class configRecordView : ContentPage
             logRequest["uuidToken"] = "***";
 
             //Direccion de la API
-            string uriAPI = $"{_readServerInformation.get("Config")}/catalogs.svc/{"visor"}/{"getEventsByStructureViewerAlert"}";
+            string uriAPI = $"{_readServerInformation.get("Config")}/catalogs.svc/visor/getEventsByStructureViewerAlert";
 
             //Call API
             eResponse response = await _apiService.Post<JObject>(uriAPI, jsonObject);
