@@ -127,8 +127,8 @@ public partial class validateConfigUserView : ContentPage
     {
         try
         {
-            configTableUserDB readUserInformation = new configTableUserDB();
-            readUserInformation.getByUuid(Preferences.Get("UserActive", string.Empty));
+            configTableUserDB userTable = new configTableUserDB();
+            userTable.getByUuid(Preferences.Get("UserActive", string.Empty));
 
             JObject jsonObject = new JObject(
                new JProperty("uuidToken", eUserInformation.uuidToken),
@@ -149,27 +149,27 @@ public partial class validateConfigUserView : ContentPage
                 return;
             }
 
-            responseViewerAlertConfig myObjResult = JsonConvert.DeserializeObject<responseViewerAlertConfig>(result.Result);
+            responseViewerAlertConfig configResult = JsonConvert.DeserializeObject<responseViewerAlertConfig>(result.Result);
 
             // A transport success can still carry success=false in the body. In that case the
             // server's own message is shown.
-            if (!myObjResult.success)
+            if (!configResult.success)
             {
                 await Shell.Current.GoToAsync("//loginView", false);
-                showAlert.Alert(getTranslation.getTag("t12"), myObjResult.message, "Ok");
+                showAlert.Alert(getTranslation.getTag("t12"), configResult.message, "Ok");
                 serviceMonitorPlus.sendLogApiInformation(uri, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(result));
                 return;
             }
 
             // The result code is stored before branching, so it is recorded for both the "1" and
             // the other outcomes.
-            eAlertInformation.resultCodeViewerAlertConfig = myObjResult.code;
+            eAlertInformation.resultCodeViewerAlertConfig = configResult.code;
 
             //Si el codigo es 1, tiene visor de alerta asociado
-            if (myObjResult.code == "1")
+            if (configResult.code == "1")
             {
                 eViewerAlertConfig myAlertConfig = new eViewerAlertConfig();
-                myAlertConfig = myObjResult.viewerAlertConfig;
+                myAlertConfig = configResult.viewerAlertConfig;
 
                 // The config is saved before isConfigSave is set and before navigation. The alerts
                 // screen is opened only after this call returns.
