@@ -168,8 +168,7 @@ public partial class validateConfigUserView : ContentPage
             //Si el codigo es 1, tiene visor de alerta asociado
             if (configResult.code == "1")
             {
-                eViewerAlertConfig myAlertConfig = new eViewerAlertConfig();
-                myAlertConfig = configResult.viewerAlertConfig;
+                eViewerAlertConfig myAlertConfig = configResult.viewerAlertConfig;
 
                 // The config is saved before isConfigSave is set and before navigation. The alerts
                 // screen is opened only after this call returns.
