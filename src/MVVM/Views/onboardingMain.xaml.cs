@@ -88,26 +88,26 @@ public partial class onboardingMain : ContentPage
                 {
                     // Each page is 5 shorter than the carousel, 625 in the example above.
                     page = new onboarding1View(),
-                    height = (double)screenHeight - 5,
-                    width = (double)screenWidth
+                    height = screenHeight - 5,
+                    width = screenWidth
                 },
                 new onboardingModel
                 {
                     page = new onboarding2View(),
-                    height = (double)screenHeight - 5,
-                    width = (double)screenWidth
+                    height = screenHeight - 5,
+                    width = screenWidth
                 },
                 new onboardingModel
                 {
                     page = new onboarding3View(),
-                    height = (double)screenHeight - 5,
-                    width = (double)screenWidth
+                    height = screenHeight - 5,
+                    width = screenWidth
                 },
                 new onboardingModel
                 {
                     page = new onboarding4View(),
-                    height = (double)screenHeight - 5,
-                    width = (double)screenWidth
+                    height = screenHeight - 5,
+                    width = screenWidth
                 },
 
             };
