@@ -138,7 +138,7 @@ public partial class onboardingMain : ContentPage
             // seen.
             if (Preferences.Get("isOnboardingView", false))
             {
-                string path = $"//loginView";
+                string path = "//loginView";
                 await Shell.Current.GoToAsync(path, false);
             }
         }
@@ -209,7 +209,7 @@ public partial class onboardingMain : ContentPage
             // opens even if a delete failed.
             await clearDbLocal();
             Preferences.Set("isOnboardingView", true);
-            string path = $"//loginView";
+            string path = "//loginView";
             await Shell.Current.GoToAsync(path, false);
 
         }
