@@ -143,8 +143,8 @@ public partial class loginView : ContentPage
                 credential.accesBiometric = false;
                 credential.name = userName;
                 credential.password = string.Empty;
-                configTableUserCredentialDB userCredential = new configTableUserCredentialDB();
-                userCredential.post(credential);
+                configTableUserCredentialDB credentialDb = new configTableUserCredentialDB();
+                credentialDb.post(credential);
             }
             await changeIdiom.change();
             ViewModel.loadUser();
