@@ -34,7 +34,7 @@ public class AttachmentTests
         await OpenAttachments(phone);
         string screen = await phone.Run("row 2");
         Assert.Contains("1. Factura del comercio | Subido por: Luis Méndez", screen);
-        var row = phone.OnUi(() => ((attachmentDetailView)phone.Device.CurrentPage).myAlertsList.Single());
+        var row = phone.OnUi(() => ((attachmentDetailView)phone.Device.CurrentPage).attachmentList.Single());
         Assert.Equal(("5/3/25", "9:5:7", "icon_100_pdf"), (row.dateTransaction, row.hourTransaction, ((FileImageSource)row.attachmentFile).File));
     }
 

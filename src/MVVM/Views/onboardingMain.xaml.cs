@@ -39,7 +39,7 @@ public partial class onboardingMain : ContentPage
     }
     List<onboardingModel> _pages;
     public List<onboardingModel>
-        view
+        pages
     {
         get => _pages;
         set
@@ -49,7 +49,7 @@ public partial class onboardingMain : ContentPage
                 return;
 
             _pages = value;
-            OnPropertyChanged(nameof(view));
+            OnPropertyChanged(nameof(pages));
         }
     }
     public onboardingMain()
@@ -82,7 +82,7 @@ public partial class onboardingMain : ContentPage
             // 170 leaves 630.
             this.screenHeight -= (_marginHeight + _gridHeightDots + _gridHeightnext);
             this.onboarding.HeightRequest = screenHeight;
-            this.onboarding.ItemsSource = view = new List<onboardingModel>()
+            this.onboarding.ItemsSource = pages = new List<onboardingModel>()
             {
                 new onboardingModel
                 {
