@@ -347,7 +347,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
             {
                 ApiService _apiService = new ApiService();
 
-                requestLogin jsonObject = new requestLogin()
+                requestLogin loginRequest = new requestLogin()
                 {
                     user = user,
                     bridge = bridge,
@@ -359,9 +359,9 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 var uri = server + "/userInteraction.svc/login";
 
                 // This serialized copy is never used; Post receives the request object itself.
-                var jsonConvert = Newtonsoft.Json.JsonConvert.SerializeObject(jsonObject);
+                var jsonConvert = Newtonsoft.Json.JsonConvert.SerializeObject(loginRequest);
                 Console.WriteLine("Break");
-                var response = await _apiService.Post(uri, jsonObject);
+                var response = await _apiService.Post(uri, loginRequest);
                 if (!response.IsSuccess)
                 {
                     Console.WriteLine("No se puedo acceder a la api " + response.Message);

@@ -334,7 +334,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 dataPreviewLogin = readUserInformation.getByUuid(Preferences.Get("UserActive", string.Empty));
 
 
-                var jsonObject = new requestLogin()
+                var loginRequest = new requestLogin()
                 {
                     user = user,
                     bridge = bridge,
@@ -344,9 +344,9 @@ namespace Monitor_Mobile.MVVM.ViewModels
                 };
 
                 var url = $"{server}/userInteraction.svc/login";
-                JsonConvert.SerializeObject(jsonObject);
+                JsonConvert.SerializeObject(loginRequest);
                 Console.WriteLine("Break");
-                var response = await apiService.Post<requestLogin>(url, jsonObject);
+                var response = await apiService.Post<requestLogin>(url, loginRequest);
 
                 if (!response.IsSuccess)
                 {
@@ -435,7 +435,7 @@ namespace Monitor_Mobile.MVVM.ViewModels
                     UserDialogs.Instance.HideLoading();
                     showAlert.Alert(getTranslation.getTag("t12"), getTranslation.getTag("T_AccesoDenegado"), "Ok");
 
-                    serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(jsonObject), JsonConvert.SerializeObject(loginResponse));
+                    serviceMonitorPlus.sendLogApiInformation(url, JsonConvert.SerializeObject(loginRequest), JsonConvert.SerializeObject(loginResponse));
 
 
                 }

@@ -395,18 +395,18 @@ public partial class NodeAndUsersView : ContentPage
 			else
 			{
 				//Deserializar el resultado
-				var myObjResult = JsonConvert.DeserializeObject<eDatosResponseLogin>(response.Result);
+				var loginResponse = JsonConvert.DeserializeObject<eDatosResponseLogin>(response.Result);
 
 				//Si no se obtuvo la información suficiente manda las alertas pertinentes
-				if (!myObjResult.success)
+				if (!loginResponse.success)
 				{
 					UserDialogs.Instance.HideLoading();
-					showAlert.Alert(getTranslation.getTag("t12"), myObjResult.message, "Ok");
+					showAlert.Alert(getTranslation.getTag("t12"), loginResponse.message, "Ok");
 					return false;
 				}
 
 				//Intenta acceder a las validaciones con el modulo que se selecciono
-				var availableForMobile = myObjResult.organizationNode.moduleList
+				var availableForMobile = loginResponse.organizationNode.moduleList
 					.Where(m => m.uuid == configTableUserDB.getByUuid(Preferences.Get("UserActive", string.Empty)).uuidModule)
 					.Select(m => m.mobile)
 					.FirstOrDefault();
@@ -416,12 +416,12 @@ public partial class NodeAndUsersView : ContentPage
 				{
 					// The token is stored globally before updateUserInfo runs, because that method
 					// copies eUserInformation.uuidToken into the local user record.
-					eUserInformation.uuidToken = myObjResult.token;
-					await updateUserInfo(myObjResult, user);
+					eUserInformation.uuidToken = loginResponse.token;
+					await updateUserInfo(loginResponse, user);
 					// The role branch reads the user's module, the one checked above; with more than
 					// one role the user picks one on RoleUserView, otherwise the single role saved
 					// by updateUserInfo is used for the tree login.
-					var roleList = myObjResult.organizationNode.moduleList.First(m => m.uuid == UsuarioActual.uuidModule).roleList;
+					var roleList = loginResponse.organizationNode.moduleList.First(m => m.uuid == UsuarioActual.uuidModule).roleList;
 					if (roleList.Count > 1)
 					{
 						//Direccion a la vista para seleccionar rol 
@@ -441,7 +441,7 @@ public partial class NodeAndUsersView : ContentPage
 					else
 					{
 						//Realiza el login tree
-						await loginTree(password, myObjResult.token, server);
+						await loginTree(password, loginResponse.token, server);
 					}
 					return true;
 				}
@@ -516,13 +516,13 @@ public partial class NodeAndUsersView : ContentPage
 			else
 			{
 				//Deserializar el resultado
-				var myObjResult = JsonConvert.DeserializeObject<ResponseLoginTree>(response.Result);
+				var loginTreeResponse = JsonConvert.DeserializeObject<ResponseLoginTree>(response.Result);
 
 				//Si no se obtuvo la información suficiente manda las alertas pertinentes
-				if (!myObjResult.success)
+				if (!loginTreeResponse.success)
 				{
 					UserDialogs.Instance.HideLoading();
-					showAlert.Alert(getTranslation.getTag("t12"), myObjResult.message, "Ok");
+					showAlert.Alert(getTranslation.getTag("t12"), loginTreeResponse.message, "Ok");
 				}
 				else
 				{
@@ -530,7 +530,7 @@ public partial class NodeAndUsersView : ContentPage
 					dGetLoginConfig usuarioRecargado = configTableUserDB.getByUuid(Preferences.Get("UserActive", string.Empty));
 
 					//Setea el uuid del usuario
-					eUserInformation.uuidUser = myObjResult.uuidUser;
+					eUserInformation.uuidUser = loginTreeResponse.uuidUser;
 					
 					//Retorna a la vista anterior
 					url = $"..";
